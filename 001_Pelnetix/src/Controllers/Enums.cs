@@ -1,0 +1,25 @@
+namespace Pelnetix.Controllers
+{
+    /// <summary>
+    /// Says which kind of thing was completed.
+    /// </summary>
+    public enum CompletionType {
+        Level,
+        Quest,
+        MiniQuest,
+        Status,
+    }
+
+    public enum MiniQuestsMode { InProgress, All }
+
+    /// <summary>
+    /// None means no quest view mode applies.
+    /// </summary>
+    public enum QuestViewMode { Complete, InProgress, Upcoming, None}
+
+    public enum RegistrationMode { SignUp, LogIn }
+
+    public enum StepType { Learning, Test, Mission, Reflection }
+
+    public enum StrengthType { Top, Bottom }
+}

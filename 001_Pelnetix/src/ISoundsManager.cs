@@ -1,0 +1,10 @@
+namespace Pelnetix
+{
+    /// <summary>
+    /// soundName identifies which sound to play.
+    /// </summary>
+    public interface ISoundsManager
+    {
+        void PlaySound(string soundName);
+    }
+}

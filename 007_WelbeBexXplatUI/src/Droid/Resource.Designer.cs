@@ -1,0 +1,5 @@
+namespace WelbeBex.Xplat.UI.Droid {
+    public class Resource : global::_Microsoft.Android.Resource.Designer.Resource
+    {
+    }
+}
