@@ -303,7 +303,7 @@ namespace Pelnetix.Controllers
             // The lookup compares the user's quest ID as a string against quest.ID, so both sides
             // must format the same way. If no user quest matches, FirstOrDefault yields null and
             // reading Status throws.
-            var questComplete = App.UserData.Quests.FirstOrDefault(q => q.ID.ToString() == quest.ID).Status == Status.Completed;
+            var questComplete = App.UserData.Quests.FirstOrDefault(q => q.ID.ToString() == quest.ID).Status == Status.Complete;
             // True only when this level is the quest's final level; Last throws if the quest has
             // no levels.
             var lastLevel = quest.Levels.Last().ID == level.ID;
@@ -319,7 +319,7 @@ namespace Pelnetix.Controllers
                 var completionController = new GenericCompletionController(quest, level, CompletionType.Quest);
                 controllerSwitcher.SwitchToViewController(completionController);
             }
-            else if (App.UserData.Quests.All(q => q.Status == Status.Completed) && completionType == CompletionType.Quest)
+            else if (App.UserData.Quests.All(q => q.Status == Status.Complete) && completionType == CompletionType.Quest)
             {
                 var chartController = new ChartCompletionController(quest, level, CompletionType.Status, false);
                 controllerSwitcher.SwitchToViewController(chartController);

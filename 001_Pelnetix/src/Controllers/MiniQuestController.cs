@@ -78,7 +78,7 @@ namespace Pelnetix.Controllers
                 var firstLevel = AppData.Quests.First().Levels.FirstOrDefault(l => l.Number == 1);
                 // User level IDs are compared as strings, because the model level IDs are strings.
                 var userLevel = App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == firstLevel.ID);
-                if (userLevel.Status != Status.Completed)
+                if (userLevel.Status != Status.Complete)
                     return true;
                 return false;
             }
@@ -92,7 +92,7 @@ namespace Pelnetix.Controllers
             var userQuest = App.UserData.Quests.FirstOrDefault(userQuest => userQuest.ID.ToString() == q.ID);
             if (userQuest == null)
                 return false;
-            return userQuest.Status == Status.Completed;
+            return userQuest.Status == Status.Complete;
         });
 
         #endregion
@@ -502,7 +502,7 @@ namespace Pelnetix.Controllers
                         // A quest counts as in progress unless the user has a matching record with
                         // status Completed. A quest with no user record at all is still listed
                         // here.
-                        var incompleteMiniQuests = (from q in category.Quests where !(App.UserData.Quests.FirstOrDefault(l => l.ID.ToString() == q.ID) is UserQuest userQuest && userQuest.Status == Status.Completed) select q).ToList();
+                        var incompleteMiniQuests = (from q in category.Quests where !(App.UserData.Quests.FirstOrDefault(l => l.ID.ToString() == q.ID) is UserQuest userQuest && userQuest.Status == Status.Complete) select q).ToList();
                         if (incompleteMiniQuests != null && incompleteMiniQuests.Count > 0)
                         {
                             // The category is cloned before its quest list is narrowed, so the
@@ -625,7 +625,7 @@ namespace Pelnetix.Controllers
             switch (userStep.Status)
             {
                 case Status.Locked:
-                case Status.Unlocked:
+                case Status.NotStarted:
                     return;
                 case Status.InProgress:
                     // An in-progress step is replaced with null, so the flow controller is opened

@@ -254,7 +254,7 @@ namespace Pelnetix.Controllers
 		/// Completed. While true, the whole mini quest section is hidden and
 		/// ShowMiniQuestEmptyViewNative does nothing.
 		/// </summary>
-		private bool NeedsToCompleteSelfAwareness => !(App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == AppData.Quests.First().Levels.FirstOrDefault(l => l.Number == 1).ID).Status == Status.Completed);
+		private bool NeedsToCompleteSelfAwareness => !(App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == AppData.Quests.First().Levels.FirstOrDefault(l => l.Number == 1).ID).Status == Status.Complete);
 		#endregion
 
 	
@@ -480,7 +480,7 @@ namespace Pelnetix.Controllers
 				if (q.Levels.Any(l =>
 				{
 					var level = App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == l.ID);
-					return level.Status == Status.Completed;
+					return level.Status == Status.Complete;
 				}))
 				{
 					// No Level was In progress and there is at least  a level that has not been started or that is locked
@@ -497,7 +497,7 @@ namespace Pelnetix.Controllers
 					|| q.Levels.Any(l =>
 					{
 						var level = App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == l.ID);
-						return level.Status == Status.Unknown;
+						return level.Status == Status.Locked;
 					})))
 					{
 						return true;
@@ -557,7 +557,7 @@ namespace Pelnetix.Controllers
 
 					case 1:
 						var toStartQuest = toStartQuests[e.Position.Row];
-						var completedSkillLevel = toStartQuest.Levels.FirstOrDefault(l => App.UserData.QuestLevels.FirstOrDefault(level => l.ID == level.ID.ToString()).Status == Status.Completed);
+						var completedSkillLevel = toStartQuest.Levels.FirstOrDefault(l => App.UserData.QuestLevels.FirstOrDefault(level => l.ID == level.ID.ToString()).Status == Status.Complete);
 						// Level numbers start at 1, so Levels[Number] is the level after the
 						// completed one. For example, if level 2 of 4 is completed, Levels[2] (the
 						// third level) is started. If the completed level is the last one, the
@@ -578,7 +578,7 @@ namespace Pelnetix.Controllers
 			{
 				// Only mini quests whose user record exists and is Completed are listed. Quests
 				// with no record are skipped.
-				foreach (var quest in category.Quests.Where(l => App.UserData.Quests.FirstOrDefault(qs => qs.ID.ToString() == l.ID)?.Status == Status.Completed))
+				foreach (var quest in category.Quests.Where(l => App.UserData.Quests.FirstOrDefault(qs => qs.ID.ToString() == l.ID)?.Status == Status.Complete))
 				{
 					categoryQuests.Add((category, quest));
 				}
@@ -665,16 +665,16 @@ namespace Pelnetix.Controllers
 
 				var quest = AppData.Quests.FirstOrDefault(q => q.ID == args.Level.QuestID);
 				var level = App.UserData.QuestLevels.FirstOrDefault(l => l.ID.ToString() == args.Level.ID);
-				// A level other than its quest's first one, whose user status is still Unknown,
+				// A level other than its quest's first one, whose user status is still Locked,
 				// goes through the purchase screen instead of starting.
-				if (args.Level.ID != AppData.Quests.FirstOrDefault(q => q.ID == args.Level.QuestID)?.Levels.First().ID && level.Status == Status.Unknown)
+				if (args.Level.ID != AppData.Quests.FirstOrDefault(q => q.ID == args.Level.QuestID)?.Levels.First().ID && level.Status == Status.Locked)
 				{
 					var purchaseController = new IAPController(quest, args.Level, true);
 					Log.Debug("Setting the purchaseController.PurchaseSuccessful action to our Reload method");
 					purchaseController.PurchaseSuccessful = () =>
 					{
 						// After a successful purchase, the same level is raised again after 0.3 s.
-						// If its status has left Unknown by then, the else branch starts it.
+						// If its status has left Locked by then, the else branch starts it.
 						DoAfter(0.3, () => FlowManager.Shared.LevelSelected(args.Level));
 					};
 					PresentController(new NavigationController(purchaseController), true);
@@ -743,7 +743,7 @@ namespace Pelnetix.Controllers
 						         return false;
 					         }
 					         
-					         return userQuest.Status == Status.Completed;
+					         return userQuest.Status == Status.Complete;
 				         }))
 				{
 					categoryQuests.Add((category, quest));
@@ -766,7 +766,7 @@ namespace Pelnetix.Controllers
 				if (q.Levels.Any(l =>
 				{
 					var level = App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == l.ID);
-					return level.Status == Status.Completed;
+					return level.Status == Status.Complete;
 				}))
 				{
 					// No Level was In progress and there is at least  a level that has not been started or that is locked
@@ -783,7 +783,7 @@ namespace Pelnetix.Controllers
 						    || q.Levels.Any(l =>
 						    {
 							    var level = App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == l.ID);
-							    return level.Status == Status.Unknown;
+							    return level.Status == Status.Locked;
 						    })))
 					{
 						return true;

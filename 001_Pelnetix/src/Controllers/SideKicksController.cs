@@ -150,7 +150,7 @@ namespace Pelnetix.Controllers
                     var completedLevels = q.Levels.Where(l =>
                     {
                         var levelState = App.UserData.QuestLevels.FirstOrDefault(qs => qs.ID.ToString() == l.ID);
-                        return levelState.Status == Models.Status.Completed;
+                        return levelState.Status == Models.Status.Complete;
                     });
                     if (completedLevels is null)
                     {

@@ -228,7 +228,7 @@ namespace Pelnetix.Controllers
       get
       {
         var level4 = AppData.Quests.First().Levels.FirstOrDefault(l => l.Number == 4);
-        return App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == level4.ID).Status == Status.Completed;
+        return App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == level4.ID).Status == Status.Complete;
       }
     }
 

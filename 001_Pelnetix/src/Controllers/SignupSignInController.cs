@@ -428,7 +428,7 @@ namespace Pelnetix.Controllers
                         // An empty QuestSteps list also gives true, so StartedSelfAwareness
                         // becomes false. For example, steps {NotStarted, Started} give false, and
                         // StartedSelfAwareness becomes true.
-                        bool containsStarted = userData.Value.QuestSteps.All(s => s.Status != Status.Started && s.Status != Status.Completed);
+                        bool containsStarted = userData.Value.QuestSteps.All(s => s.Status != Status.InProgress && s.Status != Status.Complete);
                         Settings.StartedSelfAwareness = !containsStarted;
                         App.Instance.SwitchToState(App.State.Main);
                     });

@@ -458,7 +458,7 @@ namespace Pelnetix.Controllers
                         var completedLevels = quest.Levels.Where(l =>
                         {
                             var questLevel = App.UserData.QuestLevels.FirstOrDefault(qs => qs.ID.ToString() == l.ID);
-                            return questLevel.Status == Status.Completed;
+                            return questLevel.Status == Status.Complete;
                         });
 
                         // The filter is lazy, so Count and ToArray each run the user-status
@@ -495,10 +495,10 @@ namespace Pelnetix.Controllers
                         var notPurchasedLevels = quest.Levels.Where(l =>
                         {
                             var questLevel = App.UserData.QuestLevels.FirstOrDefault(level => l.ID == level.ID.ToString());
-                            return questLevel.Status == Status.NotPurchased;
+                            return questLevel.Status == Status.Locked;
                         }).Any();
 
-                        // A quest counts as coming up if any level is NotStarted or NotPurchased.
+                        // A quest counts as coming up if any level is NotStarted or Locked.
                         if (upcomingLevels || notPurchasedLevels)
                             questDisplayViewController = new QuestComingUpView(AppData, quest);
                         break;
@@ -590,15 +590,15 @@ namespace Pelnetix.Controllers
 			var questLevel = App.UserData.QuestLevels.FirstOrDefault(l => l.ID.ToString() == args.Level.ID);
 
             // The first level of a quest never goes to purchase, even when its user status is
-            // NotPurchased. Any other NotPurchased level opens the purchase screen instead of
+            // Locked. Any other Locked level opens the purchase screen instead of
             // starting.
-            if (args.Level.ID != AppData.Quests.FirstOrDefault(q => q.ID == args.Level.QuestID)?.Levels.First().ID && questLevel.Status == Status.NotPurchased)
+            if (args.Level.ID != AppData.Quests.FirstOrDefault(q => q.ID == args.Level.QuestID)?.Levels.First().ID && questLevel.Status == Status.Locked)
             {
                 var viewController = new IAPController(quest2, args.Level, true);
 
                 Log.Debug("Setting the purchaseController.PurchaseSuccessful action to our Reload method");
                 // After a purchase, the same level selection is raised again 0.3 s later. By then
-                // the status is no longer NotPurchased, so the level starts normally.
+                // the status is no longer Locked, so the level starts normally.
                 viewController.PurchaseSuccessful = () => Async.DoAfter(0.3, () => FlowManager.Shared.LevelSelected(args.Level));
 
                 PresentController(new NavigationController(viewController), true);
@@ -659,7 +659,7 @@ namespace Pelnetix.Controllers
         }
 
         /// <summary>
-        /// Tapping a NotStarted or NotPurchased step does nothing. Tapping an in-progress step
+        /// Tapping a NotStarted or Locked step does nothing. Tapping an in-progress step
         /// opens its level with no step, while a completed step opens on that step.
         /// </summary>
         void StepSelected(StepSelectedEventArgs args)
@@ -670,7 +670,7 @@ namespace Pelnetix.Controllers
             var step = args.Step;
             var status = App.UserData.QuestSteps.FirstOrDefault(s => s.ID == step.ID).Status;
 
-            if (status == Status.NotStarted || status == Status.NotPurchased)
+            if (status == Status.NotStarted || status == Status.Locked)
                 return;
 
             if (status == Status.InProgress)

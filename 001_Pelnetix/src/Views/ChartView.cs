@@ -109,7 +109,7 @@ public class ChartView : XContainerView {
 
         // Assumes the segment just added is last in the dictionary's enumeration.
         var seg = Segments.Values.Last();
-        seg.view.AsNative().Alpha = seg.status == Status.Completed ? 0.9f : 0.3f;
+        seg.view.AsNative().Alpha = seg.status == Status.Complete ? 0.9f : 0.3f;
 
         seg.view.AsNative().Id = View.GenerateViewId();
         this.constraintLayout.AddView(seg.view.AsNative());
@@ -144,11 +144,11 @@ public class ChartView : XContainerView {
         segment.view.AsNative().Animate().ScaleX(1f).SetDuration(1000).Start();
         // Alpha fades in to the status alpha over 1000 ms, dips to a lower value for 200 ms, then
         // returns over 400 ms. Completed goes 0.9 → 0.5 → 0.9 and InProgress goes 0.3 → 0.2 → 0.3.
-        segment.view.AsNative().Animate().Alpha(segment.status == Status.Completed ? 0.9f : 0.3f).SetDuration(1000).WithEndAction(new Java.Lang.Runnable(() => {
+        segment.view.AsNative().Animate().Alpha(segment.status == Status.Complete ? 0.9f : 0.3f).SetDuration(1000).WithEndAction(new Java.Lang.Runnable(() => {
 
-            segment.view.AsNative().Animate().Alpha(segment.status == Status.Completed ? 0.5f : 0.2f).SetDuration(200).WithEndAction(new Java.Lang.Runnable(() => {
+            segment.view.AsNative().Animate().Alpha(segment.status == Status.Complete ? 0.5f : 0.2f).SetDuration(200).WithEndAction(new Java.Lang.Runnable(() => {
 
-                segment.view.AsNative().Animate().Alpha(segment.status == Status.Completed ? 0.9f : 0.3f).SetDuration(400).WithEndAction(new Java.Lang.Runnable(() => {
+                segment.view.AsNative().Animate().Alpha(segment.status == Status.Complete ? 0.9f : 0.3f).SetDuration(400).WithEndAction(new Java.Lang.Runnable(() => {
                    
                     // Only the last character of the key is parsed, so completion fires only for
                     // segments whose level number ends in 5. A key such as "Q_15" also matches,
@@ -252,7 +252,7 @@ public class ChartView : XContainerView {
                 // Within a quest, segments 1..inprogress are marked Completed and the rest
                 // InProgress, so with 2 completed and 1 in progress, keys _1 and _2 are Completed
                 // and _3 is InProgress.
-                Segments.Add($"{quest.ID}_{i + 1}", (segment, i < completedInprogressLevels.inprogress ? Status.Completed : Status.InProgress));
+                Segments.Add($"{quest.ID}_{i + 1}", (segment, i < completedInprogressLevels.inprogress ? Status.Complete : Status.InProgress));
             }
 
             index++;
@@ -278,7 +278,7 @@ public class ChartView : XContainerView {
             // New segments are added only when a count has grown since the last snapshot. The
             // snapshot is refreshed for every quest afterwards.
             if (completedInprogressLevels.inprogress > Quests[quest].InprogresslevelsIndex) {
-                AddSegmentView(quest, completedInprogressLevels, Status.Completed);
+                AddSegmentView(quest, completedInprogressLevels, Status.Complete);
             }
 
             if (completedInprogressLevels.completed > Quests[quest].CompletedlevelsIndex) {
@@ -303,14 +303,14 @@ public class ChartView : XContainerView {
             string questName = GetSegmentQuestName(index);
             // Completed segments use the image numbered by the completed count, and InProgress
             // segments use the total count.
-            view.Image = Image.FromBundle($"pelnetix_graphs_{questName}_{(status == Status.Completed ? completionLevel.inprogress : completionLevel.total)}");
+            view.Image = Image.FromBundle($"pelnetix_graphs_{questName}_{(status == Status.Complete ? completionLevel.inprogress : completionLevel.total)}");
             view.ScaleMode = ImageScaleMode.Center;
 
         });
 
         // The key is one past the image number, so a Completed segment whose image is "_2" is
         // stored under "_3". Any existing entry with that key is replaced in the dictionary.
-        string key = $"{quest.ID}_{(status == Status.Completed ? completionLevel.inprogress : completionLevel.total) + 1}";
+        string key = $"{quest.ID}_{(status == Status.Complete ? completionLevel.inprogress : completionLevel.total) + 1}";
 
         if (Segments.ContainsKey(key)) {
             Segments.Remove(key);
@@ -333,7 +333,7 @@ public class ChartView : XContainerView {
 
             // The tuple names are crossed: "inprogress" counts Completed levels and "completed"
             // counts InProgress ones, and every caller reads them with that crossing.
-            levelsCount.inprogress += (userLevel.Status == Status.Completed ? 1 : 0);
+            levelsCount.inprogress += (userLevel.Status == Status.Complete ? 1 : 0);
             levelsCount.completed += (userLevel.Status == Status.InProgress ? 1 : 0);
         }
 

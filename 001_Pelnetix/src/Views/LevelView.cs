@@ -171,7 +171,7 @@ namespace Pelnetix.Views
                 // IDs are compared as strings, so QuestLevels IDs are converted with ToString() to
                 // match the model's string IDs. A missing user record for level 1 gives null and
                 // throws on Status.
-                return App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == firstLevel.ID).Status != Status.Completed && quest.ID != App.UserData.Quests.First().ID.ToString();
+                return App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == firstLevel.ID).Status != Status.Complete && quest.ID != App.UserData.Quests.First().ID.ToString();
             }
         }
 

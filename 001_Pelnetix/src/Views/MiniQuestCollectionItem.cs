@@ -322,12 +322,12 @@ namespace Pelnetix.Views
             // The shown level is the first one whose user record has Started status, or else the
             // first level of the quest. The inner lookup matches the string Level ID against the
             // user level ID's ToString().
-            Level = Quest.Levels.FirstOrDefault(l => App.UserData.QuestLevels.FirstOrDefault(level => l.ID == level.ID.ToString()).Status == Status.Started) ?? Quest.Levels[0];
+            Level = Quest.Levels.FirstOrDefault(l => App.UserData.QuestLevels.FirstOrDefault(level => l.ID == level.ID.ToString()).Status == Status.InProgress) ?? Quest.Levels[0];
             UserQuestLevel userLevel = App.UserData.QuestLevels.FirstOrDefault(l => Level.ID == l.ID.ToString());
             var userSteps = App.UserData.QuestSteps.Where(s => Level.Steps.Any(ls => ls.ID == s.ID)).ToList();
             // Days, actions and the button depend on whether this chosen level has been started by
             // the user.
-            bool hasInProgressMission = userLevel.Status == Status.Started;
+            bool hasInProgressMission = userLevel.Status == Status.InProgress;
 
             // GroupTitle is shown upper-cased as the small heading above the card.
             skillTitle.Text = category.GroupTitle.ToUpper();
@@ -354,19 +354,19 @@ namespace Pelnetix.Views
             bool missionStarted = false;
             // Steps are checked in order: learn, test, mission, reflect. The first started one
             // picks the button text and userStepIndex, so if two are Started the earlier one wins.
-            if (userSteps.Count >= 1 && userSteps[0].Status == Status.Started)
+            if (userSteps.Count >= 1 && userSteps[0].Status == Status.InProgress)
             {
                 // learn step
                 textButton.Text = "CONTINUE MY LEARNING"; // learn
                 userStepIndex = 0;
             }
-            else if (userSteps.Count >= 2 && userSteps[1].Status == Status.Started)
+            else if (userSteps.Count >= 2 && userSteps[1].Status == Status.InProgress)
             {
                 // test step
                 textButton.Text = "TEST MY LEARNING"; // test
                 userStepIndex = 1;
             }
-            else if (userSteps.Count >= 3 && userSteps[2].Status == Status.Started)
+            else if (userSteps.Count >= 3 && userSteps[2].Status == Status.InProgress)
             {
                 // mission
                 var totalModules = Level.Steps[2].Modules.Count();
@@ -390,7 +390,7 @@ namespace Pelnetix.Views
 
                 missionStarted = true;
             }
-            else if (userSteps.Count >= 4 && userSteps[3].Status == Status.Started)
+            else if (userSteps.Count >= 4 && userSteps[3].Status == Status.InProgress)
             {
                 // reflect step
                 textButton.Text = "CONTINUE MY REFLECTION"; // reflect

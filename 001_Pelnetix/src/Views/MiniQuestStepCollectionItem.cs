@@ -163,7 +163,7 @@ namespace Pelnetix.Views
             {
                 // Locked and Incomplete look the same: a plain dot with muted text.
                 case Status.Locked:
-                case Status.Incomplete:
+                case Status.NotStarted:
                     indicatorImage.Image = Image.FromBundle("dot");
                     title.TextColour = BrandColour.Stone4;
                     title.Font = BrandFont.MuliRegular(12);
@@ -175,7 +175,7 @@ namespace Pelnetix.Views
                     title.Font = BrandFont.MuliSemiBold(12);
                     inProgressIcon.IsHidden = false;
                     break;
-                case Status.Completed:
+                case Status.Complete:
                     indicatorImage.Image = Image.FromBundle("tick");
                     title.TextColour = BrandColour.Stone2;
                     title.Font = BrandFont.MuliRegular(12);

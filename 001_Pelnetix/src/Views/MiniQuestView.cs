@@ -193,7 +193,7 @@ namespace Pelnetix.Views {
                     // whose visibility is fixed in Initialise.
                     Actioned -= ViewActioned;
                     break;
-                case Status.Started:
+                case Status.InProgress:
                     this.completionIcon.AsNative().Visibility = ViewStates.Gone;
                     this.completionLabel.AsNative().Visibility = ViewStates.Gone;
                     this.progressView.AsNative().Visibility = ViewStates.Visible;
@@ -202,7 +202,7 @@ namespace Pelnetix.Views {
                     this.badgeIconBG.AsNative().Visibility = ViewStates.Gone;
                     Actioned -= ViewActioned;
                     break;
-                case Status.Completed:
+                case Status.Complete:
                     this.completionIcon.AsNative().Visibility = ViewStates.Visible;
                     this.completionLabel.AsNative().Visibility = ViewStates.Visible;
                     this.progressView.AsNative().Visibility = ViewStates.Gone;

@@ -172,7 +172,7 @@ namespace Pelnetix.Views {
 			// and Complete swaps the dot for a tick.
 			switch (status) {
 				case Status.Locked: // Locked
-				case Status.Unlocked: // Unlocked
+				case Status.NotStarted: // Unlocked
 					indicatorImage.Image = Image.FromBundle("dot");
 					subtitle.TextColour = BrandColour.Stone4;
 					title.TextColour = BrandColour.Stone4;
@@ -181,7 +181,7 @@ namespace Pelnetix.Views {
 					subtitle.Font = BrandFont.MuliRegular(14);
 					title.Font = BrandFont.MuliRegular(20);
 					break;
-				case Status.Active: // Active
+				case Status.InProgress: // Active
 					indicatorImage.Image = Image.FromBundle("dot").TintedImage(BrandColour.Electric);
 					subtitle.TextColour = BrandColour.Stone1;
 					title.TextColour = BrandColour.Stone1;

@@ -77,10 +77,10 @@ namespace Pelnetix.Views
 				QuestStartedStepCollectionItem cell = item as QuestStartedStepCollectionItem;
 
 				cell.Step = steps[position.Row];
-				// A step counts as selected only when the user's record for it is COMPLETED;
+				// A step counts as selected only when the user's record for it is Complete;
 				// FirstOrDefault gives null when the user has no record with that ID, and reading
 				// Status then fails.
-				cell.IsSelected = App.UserData.QuestSteps.FirstOrDefault(s => s.ID == cell.Step.ID).Status == Status.COMPLETED;
+				cell.IsSelected = App.UserData.QuestSteps.FirstOrDefault(s => s.ID == cell.Step.ID).Status == Status.Complete;
 				cell.IsLast = position.Row == steps.Count - 1;
 				cell.IsFirst = position.Row == 0;
 
@@ -400,7 +400,7 @@ namespace Pelnetix.Views
 		{
 			// Picks the last step in level order that the user has completed, so tapping the card
 			// opens the latest finished step.
-			var lastCompltedStep = Level.Steps.LastOrDefault(s => App.UserData.QuestSteps.Any(qs => qs.ID == s.ID && qs.Status == Status.COMPLETED));
+			var lastCompltedStep = Level.Steps.LastOrDefault(s => App.UserData.QuestSteps.Any(qs => qs.ID == s.ID && qs.Status == Status.Complete));
 			if (lastCompltedStep != null)
 			{
 				FlowManager.Shared.StepSelected(lastCompltedStep);

@@ -113,9 +113,9 @@ namespace Pelnetix.Views
             }
             else
             {
-                // Counts the levels with Status.Success across every entry in
+                // Counts the levels with Status.Complete across every entry in
                 // App.UserData.QuestLevels, not only those of this status.
-                var levelsCompleted = Ext.Count(Ext.Where(App.UserData.QuestLevels, l => l.Status == Pelnetix.Models.Status.Success));
+                var levelsCompleted = Ext.Count(Ext.Where(App.UserData.QuestLevels, l => l.Status == Pelnetix.Models.Status.Complete));
                 // Status.Levels is text and must parse as an integer, or int.Parse throws.
                 // Example: Levels "5" with 3 levels done leaves 2, shown as "Complete 2 more
                 // levels".
