@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using WelbeBex.Xplat.UI.Droid;
 using WelbeBex.Xplat.UI;
-using WelbeBex.Xplat.UI.Graphics.Droid;
 using WelbeBex.Xplat;
 
 namespace Pelnetix

@@ -18,7 +18,6 @@ using Pelnetix.Models;
 using AndroidPurchase = Android.BillingClient.Api.Purchase;
 using XPlatProduct = Pelnetix.Services.IIAPManager.Product;
 using System;
-using WelbeBex.Xplat.Extensions;
 
 namespace Pelnetix
 {

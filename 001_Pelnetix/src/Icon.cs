@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
-using WelbeBex.Xplat.Bootstrapper;
+using static WelbeBex.Xplat.Bootstrapper;
 using WelbeBex.Xplat.UI;
 
 namespace Pelnetix

@@ -88,7 +88,7 @@ internal class DeclarativeDataSource : OrderedDictionary<Either<int?, ItemBinder
 		var ddc = new DeclarativeDataSource();
 		foreach (var kv in dict)
 		{
-			ddc.Add(kv);
+			ddc.Add(kv.Key, kv.Value);
 		}
 
 		return ddc;

@@ -15,5 +15,7 @@ namespace WelbeBex.Xplat.UI
 		Up,
 		Left,
 		Right,
+		Vertical,
+		Horizontal,
 	}
 }

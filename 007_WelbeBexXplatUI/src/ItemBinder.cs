@@ -10,7 +10,7 @@ namespace WelbeBex.Xplat.UI
     /// </summary>
     public sealed class ItemBinder : IEquatable<ItemBinder>
     {
-        internal object Configurator { get; private set; }
+        internal dynamic Configurator { get; private set; }
         public Type ItemType { get; private set; }
         internal object Data { get; private set; }
         /// <summary>

@@ -6,8 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
 using AndroidX.RecyclerView.Widget;
-using WelbeBex.Xplat.DataStructures;
-using WelbeBex.Xplat.UI.Droid.XCollectionView;
+using LogLevel = WelbeBex.Xplat.UI.Droid.XCollectionView.Configuration.LogLevels;
 
 namespace WelbeBex.Xplat.UI
 {
@@ -72,7 +71,7 @@ namespace WelbeBex.Xplat.UI
         internal static void WarnIfDiffHashCodesNotUnique(int[] newHashes, string detail)
         {
             // Returns before grouping whenever warnings would be dropped anyway.
-            if(Droid.XCollectionView.Config.LogLevel > LogLevel.WARNING){
+            if(Droid.XCollectionView.Config.LogLevel > LogLevel.Warning){
                 return;
             }
 

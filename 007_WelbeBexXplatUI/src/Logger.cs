@@ -3,7 +3,8 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Linq;
-using WelbeBex.Xplat.UI.Droid.XCollectionView;
+using static WelbeBex.Xplat.UI.Droid.XCollectionView;
+using LogLevel = WelbeBex.Xplat.UI.Droid.XCollectionView.Configuration.LogLevels;
 
 namespace WelbeBex.Xplat.UI{
     /// <summary>
@@ -26,7 +27,7 @@ namespace WelbeBex.Xplat.UI{
             var logSlowEventsThreshold = Config.LogSlowEventsThreshold.HasValue &&
                                          Config.LogSlowEventsThreshold.Value <= elapsedMs;
 
-            const LogLevel p_level = LogLevel.VERBOSE;
+            const LogLevel p_level = LogLevel.Verbose;
             // Lower levels are more verbose: a message prints when the configured level is at or
             // below its own.
             if(Config.LogLevel <= p_level || logSlowEventsThreshold){
@@ -48,7 +49,7 @@ namespace WelbeBex.Xplat.UI{
             var logSlowEventsThreshold = Config.LogSlowEventsThreshold.HasValue &&
                                          Config.LogSlowEventsThreshold.Value <= elapsedMs;
 
-            const LogLevel p_level = LogLevel.DEBUG;
+            const LogLevel p_level = LogLevel.Debug;
             if(Config.LogLevel <= p_level || logSlowEventsThreshold){
                 if (elapsedMs > 0)
                 {
@@ -66,7 +67,7 @@ namespace WelbeBex.Xplat.UI{
             var elapsedMs = watch?.Elapsed.TotalMilliseconds ?? 0;
             var logSlowEventsThreshold = Config.LogSlowEventsThreshold.HasValue && Config.LogSlowEventsThreshold.Value <= elapsedMs;
 
-            const LogLevel p_level = LogLevel.INFO;
+            const LogLevel p_level = LogLevel.Info;
             if(Config.LogLevel <= p_level || logSlowEventsThreshold){
                 if (elapsedMs > 0)
                 {
@@ -83,7 +84,7 @@ namespace WelbeBex.Xplat.UI{
         {
             // Warnings ignore the slow-event threshold, and print the stopwatch time whenever one
             // is given, even zero.
-            const LogLevel p_level = LogLevel.WARNING;
+            const LogLevel p_level = LogLevel.Warning;
             if(Config.LogLevel <= p_level){
                 if (watch != null)
                 {

@@ -12,7 +12,6 @@ using Pelnetix.Core;
 using Pelnetix.Models;
 using Newtonsoft.Json;
 using Debug = System.Diagnostics.Debug;
-using WelbeBex.Xplat.Graphics;
 
 namespace Pelnetix.Controllers
 {

@@ -11,7 +11,6 @@ using Pelnetix.Models;
 
 using WelbeBex.Graphics;
 using WelbeBex.Xplat.UI;
-using WelbeBex.Xplat.UI.AttributedLabel.Droid;
 using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Controllers

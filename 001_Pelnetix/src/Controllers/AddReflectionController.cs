@@ -15,7 +15,6 @@ using Pelnetix.Views;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using WelbeBex.Xplat.Utilities.Extensions;
 
 namespace Pelnetix.Controllers
 {

@@ -14,7 +14,6 @@ using Pelnetix.Core;
 using Pelnetix.Models;
 using Newtonsoft.Json;
 using Debug = System.Diagnostics.Debug;
-using WelbeBex.Xplat.Graphics;
 using AndroidX.RecyclerView.Widget;
 
 namespace Pelnetix.Controllers

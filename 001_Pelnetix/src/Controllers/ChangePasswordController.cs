@@ -160,7 +160,7 @@ namespace Pelnetix.Controllers
 
                 if (result.Error == null)
                 {
-                    await WelbeBex.Xplat.UI.DroidExtensions.OpenAsync(new Alert
+                    await WelbeBex.Xplat.UI.Droid.DroidExtensions.OpenAsync(new Alert
                     {
                         Mode = AlertMode.Normal,
                         Title = "Success",

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using XCollectionView.Lib;
 using WelbeBex.Xplat;
 using Pelnetix.Models;
 using Pelnetix.Views;

@@ -204,7 +204,7 @@ namespace Pelnetix.Controllers
             if ( result.Error == null)
             {
                 AuthManager.UserDetailsUpdated();
-                await WelbeBex.Xplat.UI.DroidExtensions.OpenAsync(new Alert
+                await WelbeBex.Xplat.UI.Droid.DroidExtensions.OpenAsync(new Alert
                 {
                     Mode = AlertMode.Normal,
                     Title = "Success",

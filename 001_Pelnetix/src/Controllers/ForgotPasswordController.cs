@@ -15,6 +15,7 @@ using System.Threading;
 using Android.App;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 using static Android.Views.ViewGroup;
 
 namespace Pelnetix.Controllers

@@ -10,6 +10,7 @@ using Pelnetix.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 

@@ -5,11 +5,9 @@ using Android.Views;
 using Android.Widget;
 using Com.Airbnb.Lottie;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Bootstrapper;
-using WelbeBex.Xplat.Foundation;
+using static WelbeBex.Xplat.Bootstrapper;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using WelbeBex.Xplat.UI.Graphics;
 
 namespace Pelnetix.Controllers
 {

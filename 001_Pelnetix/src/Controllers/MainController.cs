@@ -3,7 +3,7 @@ using Android.Views;
 using Android.Widget;
 using System.Linq;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Bootstrapper;
+using static WelbeBex.Xplat.Bootstrapper;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 

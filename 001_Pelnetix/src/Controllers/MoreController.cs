@@ -1,6 +1,7 @@
 using AndroidX.ConstraintLayout.Widget;
 
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Controllers;
 

@@ -15,7 +15,6 @@ using Pelnetix.Controllers;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using static WelbeBex.Xplat.Async;
-using static WelbeBex.Xplat.UI.CompatibilityExtensions;
 using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Controllers

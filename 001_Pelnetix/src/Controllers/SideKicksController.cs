@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Controllers
 {

@@ -7,6 +7,7 @@ using AndroidX.Browser.CustomTabs;
 using AndroidX.ConstraintLayout.Widget;
 using Com.Airbnb.Lottie;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 using static Android.Text.Style.SpanTypes;
 using static Android.Views.ViewGroup;
 

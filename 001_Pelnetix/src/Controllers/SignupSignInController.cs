@@ -14,7 +14,6 @@ using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static Android.Views.ViewGroup;
-using static WelbeBex.Xplat.UI.CompatibilityExtensions;
 using Encoding = System.Text.Encoding;
 using Exception = System.Exception;
 using Path = System.IO.Path;

@@ -15,9 +15,6 @@ using Pelnetix.Views;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using WelbeBex.Xplat.XCollectionView.Cells;
-using WelbeBex.Xplat.XCollectionView.Layout;
-using XCollectionView.Cells;
 
 namespace Pelnetix.Controllers
 {

@@ -8,7 +8,6 @@ namespace Pelnetix.Controllers
     using WelbeBex.Xplat;
     using WelbeBex.Xplat.UI;
     using WelbeBex.Xplat.UI.Droid;
-    using WelbeBex.Xplat.Utils;
 
     using Pelnetix.Views;
     using Pelnetix.Models;

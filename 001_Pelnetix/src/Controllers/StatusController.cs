@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Controllers
 {

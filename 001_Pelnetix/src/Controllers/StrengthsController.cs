@@ -8,7 +8,6 @@ using AndroidX.Core.Widget;
 using Pelnetix.Models;
 using Pelnetix.Views;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Extensions;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 

@@ -9,9 +9,6 @@ using Android.Text.Method;
 using Pelnetix.Services;
 using Microsoft.Extensions.Logging;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Data;
-using WelbeBex.Xplat.Device;
-using WelbeBex.Xplat.Http;
 using WelbeBex.Xplat.UI;
 
 namespace Pelnetix.Models

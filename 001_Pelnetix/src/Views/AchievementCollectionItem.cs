@@ -11,8 +11,6 @@ using Pelnetix.Models;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using WelbeBex.Xplat.UI.Droid.Effects;
-using WelbeBex.Xplat.XCollectionView.Droid;
 
 namespace Pelnetix.Views
 {

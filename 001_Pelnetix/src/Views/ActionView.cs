@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Android.Widget;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using static WelbeBex.Xplat.UI.Droid.DroidExtensions;
 using Image = WelbeBex.Xplat.UI.Image;
 using Android.Views;
 using Pelnetix.Core.Interfaces;

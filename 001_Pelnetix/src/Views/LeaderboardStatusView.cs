@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Text;
 using Pelnetix.Maps;
 using Pelnetix.Models;
-using WelbeBex.Xplat.Graphics;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static Android.Views.ViewGroup;

@@ -8,10 +8,8 @@ using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Controllers;
 using Pelnetix.Models;
 using Pelnetix.Services;
-using WelbeBex.Xplat.Graphics;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using WelbeBex.Xplat.UI.Interactions;
 using static Pelnetix.Resources.Strings;
 
 namespace Pelnetix.Views

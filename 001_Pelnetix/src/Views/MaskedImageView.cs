@@ -9,7 +9,6 @@ using Android.Views.Animations;
 using AndroidX.Core.Content;
 using Pelnetix.Shared.Graphics.Resize;
 using WelbeBex.Xplat;
-using WelbeBex.Xplat.Graphics;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static Android.Views.ViewGroup;

@@ -16,7 +16,6 @@ using Java.Lang;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static Pelnetix.AppResx;
-using static WelbeBex.Graphics.Icons.IMaterialIcon;
 using static WelbeBex.Xplat.UI.Droid.DroidExtensions;
 
 namespace Pelnetix.Views

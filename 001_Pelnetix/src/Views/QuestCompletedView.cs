@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelbeBex.Xplat.UI;
-using WelbeBex.Xplat.UI.AttributedLabelImage;
 using WelbeBex.Xplat.UI.Droid;
 using Color = Android.Graphics.Color;
 using Button = Google.Android.Material.Button.MaterialButton;

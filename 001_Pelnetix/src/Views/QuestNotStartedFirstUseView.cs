@@ -7,7 +7,6 @@ using Google.Android.Material.Card;
 
 using Pelnetix.Models;
 using WelbeBex.Xplat.UI;
-using WelbeBex.Xplat.UI.AttributedLabelImage;
 using WelbeBex.Xplat.UI.Droid;
 
 using Button = Google.Android.Material.Button.MaterialButton;

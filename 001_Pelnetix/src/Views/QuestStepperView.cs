@@ -6,10 +6,9 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using WelbeBex.Xplat.UI;
-using static WelbeBex.Xplat.UI.DroidExtensions;
+using static WelbeBex.Xplat.UI.Droid.DroidExtensions;
 using Colour = WelbeBex.Xplat.UI.Colour;
 using ConstraintSet = AndroidX.ConstraintLayout.Widget.ConstraintSet;
-using Icon = WelbeBex.Xplat.UI.Icon;
 using WelbeBex.Xplat.UI.Droid;
 using Pelnetix.Models;
 

@@ -8,9 +8,7 @@ using Pelnetix.Models;
 using WelbeBex.Logging;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using WelbeBex.Xplat.XCollectionView;
 using Bootstrapper = WelbeBex.Xplat.Bootstrapper;
-using Button = WelbeBex.Xplat.UI.IButton;
 using R = Pelnetix.Droid.Resource;
 using Pelnetix.Droid;
 

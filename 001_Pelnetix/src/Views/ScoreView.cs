@@ -15,6 +15,7 @@ using Pelnetix.Managers;
 using Pelnetix.Services;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 using System.IO;
 
 namespace Pelnetix.Views

@@ -4,6 +4,7 @@ using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
 using Pelnetix.Shared.Resx;
 using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Views
 {

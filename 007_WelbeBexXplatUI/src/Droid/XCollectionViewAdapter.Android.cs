@@ -440,7 +440,7 @@ public class XCollectionViewAdapter : RecyclerView.Adapter, RecyclerView.IOnItem
 	//Eqivalent to CVCell? UITableViewCells.cellForRowAt(IndexPath)
 	private ICollectionViewItem GetCell(XCollectionView collectionView, Position position)
 	{
-		var holder = collectionView.FindViewHolderForAdapterPosition(position.AdapterPosition) as CollectionViewHolder;
+		var holder = ((RecyclerView)collectionView).FindViewHolderForAdapterPosition(position.AdapterPosition) as CollectionViewHolder;
 		return holder.Item;
 	}
 

@@ -12,7 +12,7 @@ namespace WelbeBex.Xplat.UI.Droid
     /// Base for list cells. Content goes into the inner LinearLayout View, Bind and Unbind read
     /// Data, and DynamicDimension decides which axes wrap content.
     /// </summary>
-    public abstract class XCollectionViewItem : FrameLayout, IContainerView, ICollectionViewItem
+    public abstract class XCollectionViewItem : XContainerView, IContainerView, ICollectionViewItem
     {
         internal bool WasSelected;
 

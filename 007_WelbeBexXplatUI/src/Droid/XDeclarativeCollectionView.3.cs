@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
-using MoreLinqBatch;
 using System.Threading;
 using System.Threading.Tasks;
 using Logger = WelbeBex.Xplat.UI.Logger;
@@ -328,7 +327,7 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
                 var itemOrder = this.GetOrderingOrDefault(itemOrdering);     
                 
                 return
-                    sectionOrder(elements.Batch(batchSize))
+                    sectionOrder(elements.Chunk(batchSize))
                         .Select(itemOrder)
                         .Select((values, index) => (index, values))
                         .ToDictionary(
@@ -418,7 +417,7 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
 
     bool MatchesAllFilters(P1 data)
     {
-        return filters.Values.All(tuple => tuple.filter(data, tuple.source));
+        return filters.Values.All(tuple => ((dynamic)tuple.Item2)(data, (dynamic)tuple.Item1));
     }
 
     void ScheduleDebouncedUpdate(IEnumerable<P1> data)

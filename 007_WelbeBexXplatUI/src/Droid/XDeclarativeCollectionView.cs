@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Android.Content.Res;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
-using MoreLinqBatch;
 
 namespace WelbeBex.Xplat.UI.Droid {
     public class XDeclarativeCollectionView<P1, P2> : XDeclarativeCollectionView, IDeclarativeCollectionView<P1, P2> where P2 : class {
@@ -268,7 +267,7 @@ namespace WelbeBex.Xplat.UI.Droid {
             fullDictionaryTransform = (elements, _p2, itemOrdering, itemTransform) => {
                 var itemOrder = GetOrderingOrDefault(itemOrdering);
 
-                return sectionOrder(elements.Batch(batchSize))
+                return sectionOrder(elements.Chunk(batchSize))
                     .Select(itemOrder)
                     .Select((values, index) => (index, values))
                     .ToDictionary(tuple => GetSectionBindOrDefault(bind, tuple.index)(ItemBinder.With(tuple.values.AsEnumerable())), tuple => tuple.values.SelectMany(el => itemTransform(ItemBinder.With(el, _p2))));
@@ -497,7 +496,7 @@ namespace WelbeBex.Xplat.UI.Droid {
             actionedFunc = (ic, pos) => {
                 // The action throws when the row's data is not the expected tuple. Rows must
                 // therefore be bound with the same shape that was chosen here.
-                if (ic.Data is (P1, P2) tuple) {
+                if (ic.Data is ValueTuple<P1, P2> tuple) {
                     actioned(tuple, pos);
                 } else {
                     throw new TypeLoadException($"The data passed to ItemBinder is not of type ({(typeof(P1)).Name},{(typeof(P2)).Name})");

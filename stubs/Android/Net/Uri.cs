@@ -1,0 +1,45 @@
+// Stand-in for Android.Net.Uri (Mono.Android): keeps the text it was parsed from.
+namespace Android.Net
+{
+    public sealed class Uri : Java.Lang.Object
+    {
+        private readonly string text;
+
+        private Uri(string text) { this.text = text; }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
+
+        public string Scheme => Split(out _, out _);
+
+        public string Host => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? u.Host : null;
+
+        public string Path => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? u.AbsolutePath : text;
+
+        public string GetQueryParameter(string key)
+        {
+            var index = text.IndexOf('?');
+            if (index < 0) return null;
+            foreach (var part in text.Substring(index + 1).Split('&'))
+            {
+                var kv = part.Split('=', 2);
+                if (System.Uri.UnescapeDataString(kv[0]) == key) return kv.Length > 1 ? System.Uri.UnescapeDataString(kv[1]) : string.Empty;
+            }
+            return null;
+        }
+
+        private string Split(out string rest, out int colon)
+        {
+            colon = text?.IndexOf(':') ?? -1;
+            rest = colon >= 0 ? text.Substring(colon + 1) : text;
+            return colon > 0 ? text.Substring(0, colon) : null;
+        }
+
+        public override string ToString() => text;
+
+        public override bool Equals(object obj) => obj is Uri other && other.text == text;
+
+        public override int GetHashCode() => text?.GetHashCode() ?? 0;
+    }
+}
