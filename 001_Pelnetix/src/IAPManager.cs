@@ -539,7 +539,7 @@ namespace Pelnetix
                 case BillingResponseCode.ServiceTimeout:
                     // These codes only hide the progress indicator, and PurchaseFailed is not
                     // raised. Codes not listed leave the indicator as it is.
-                    PurchaseInProgress?.Invoke(this, new IIAPManager.PurchaseProgressEventArgs(false));
+                    PurchaseInProgress?.Invoke(this, new IIAPManager.PurchaseProgressEventArgs(false, null));
                     break;
             }
         }

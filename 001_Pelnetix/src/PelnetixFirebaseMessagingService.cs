@@ -37,7 +37,7 @@ namespace Pelnetix
 
             Log.Info("Firebase Token refreshed.");
 
-            SettingsStore.SetString(nameof(PelnetixAppShBg.Properties.Settings.NativePushToken), newToken);
+            SettingsStore.SetString(nameof(Services.ISettings.NativePushToken), newToken);
         }
 
         public override void OnMessageReceived(RemoteMessage remoteMessage)

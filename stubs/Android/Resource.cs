@@ -8,20 +8,11 @@ namespace Android
             public const int StateFocused = 16842908;
             public const int StatePressed = 16842919;
             public const int StateSelected = 16842913;
-            public const int StateEnabled = 16842910;
-            public const int StateChecked = 16842912;
         }
 
         public sealed class Animation
         {
             public const int LinearInterpolator = 17432587;
-            public const int FadeIn = 17432576;
-            public const int FadeOut = 17432577;
-        }
-
-        public sealed class Id
-        {
-            public const int Content = 16908290;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for AndroidX Core's NotificationCompat (AndroidX.Core.App), and the AndroidX namespaces the code imports but takes no type from.
+// Stand-in for AndroidX Core's NotificationCompat (AndroidX.Core.App).
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -36,15 +36,3 @@ namespace AndroidX.Core.App
         }
     }
 }
-
-namespace AndroidX.Core.Content { }
-
-namespace AndroidX.Core.View { }
-
-namespace AndroidX.AppCompat.App { }
-
-namespace AndroidX.AppCompat.Widget { }
-
-namespace AndroidX.CardView.Widget { }
-
-namespace AndroidX.Browser.CustomTabs { }

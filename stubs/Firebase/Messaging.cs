@@ -50,6 +50,3 @@ namespace Firebase.Messaging
         }
     }
 }
-
-// Play services' task extensions, which come with Firebase; the code imports the namespace and takes nothing from it.
-namespace Android.Gms.Extensions { }

@@ -19,6 +19,9 @@ namespace Com.Airbnb.Lottie
         /// <summary>The JSON of the animation set last.</summary>
         public string AnimationJson { get; private set; }
 
+        /// <summary>The frames of the animation set last; null until one is set.</summary>
+        public LottieComposition Composition { get; private set; }
+
         public float Progress { get; set; }
 
         public float MinProgress { get; private set; }
@@ -31,6 +34,7 @@ namespace Com.Airbnb.Lottie
         {
             AnimationJson = jsonString;
             AnimationName = cacheKey;
+            Composition = LottieComposition.FromJson(jsonString);
         }
 
         public void SetMinAndMaxProgress(float minProgress, float maxProgress)

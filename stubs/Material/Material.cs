@@ -220,10 +220,3 @@ namespace Google.Android.Material.Shape
     {
     }
 }
-
-namespace Google.Android.Material.Card { }
-
-namespace Google.Android.Material.BottomSheet { }
-
-// The older Material binding's namespace, which one file still imports.
-namespace Com.Google.Android.Material.AppBar { }

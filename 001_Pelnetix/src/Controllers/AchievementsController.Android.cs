@@ -8,7 +8,6 @@ using AndroidX.RecyclerView.Widget;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using Pelnetix.Core;
 using Pelnetix.Models;
 using Newtonsoft.Json;
 using Debug = System.Diagnostics.Debug;

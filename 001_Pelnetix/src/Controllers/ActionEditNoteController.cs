@@ -7,9 +7,7 @@ using Android;
 using Android.Text;
 using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
-using Pelnetix.Logic;
 using Pelnetix.Models;
-using Pelnetix.Shared.Resx;
 using Pelnetix.Views;
 using Microsoft.Extensions.Logging;
 using WelbeBex.Xplat;
@@ -17,9 +15,8 @@ using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static AndroidX.ConstraintLayout.Widget.ConstraintSet;
 using static Android.Views.View;
-using static Pelnetix.Views.ActionTopScoreView;
-using static Pelnetix.Views.MaterialMultiLineTextfield;
-using static Pelnetix.Views.MaterialTextFieldOutlined;
+using static Pelnetix.Views.MaterialMultiLineTextFieldOutlined;
+using static Pelnetix.Views.MaterialTextField;
 
 namespace Pelnetix.Controllers
 {

@@ -2,7 +2,6 @@ using System;
 
 
 using Android.Animation;
-using AndroidX.Core.View;
 
 namespace Pelnetix.Controllers
 {

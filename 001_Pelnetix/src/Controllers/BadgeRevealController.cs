@@ -4,8 +4,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Pelnetix.Models;
-using Pelnetix.Shared;
-using Pelnetix.Shared.Resx;
 using Pelnetix.Services;
 using Pelnetix.Views;
 using WelbeBex.Graphics;
@@ -338,7 +336,7 @@ namespace Pelnetix.Controllers
             var parentController = ParentController as CompletionControllerSwitcher;
             parentController.Dismiss(true);
 
-            if (completionType == CompletionType.Exit)
+            if (completionType == CompletionType.Level)
             {
                 // A Level lookup by Number + 1. On the last level nothing matches, and only the
                 // dismissal happens.

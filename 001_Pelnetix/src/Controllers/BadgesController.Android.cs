@@ -6,11 +6,9 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.Widget;
-using Google.Android.Material.BottomSheet;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using Pelnetix.Core;
 using Pelnetix.Models;
 using Newtonsoft.Json;
 using Debug = System.Diagnostics.Debug;
@@ -129,9 +127,8 @@ namespace Pelnetix.Controllers
 
             // Scrolling is delayed by 0.25 seconds so the wrap-content table has been laid out; if
             // it ran straight away, the content might not yet be tall enough to reach the offset.
-            // The Y value is truncated to whole pixels by the int cast.
             if (scrollsToPosition != null)
-                Async.DoAfter(0.25, () => scrollView.SmoothScrollTo(0, (int) scrollsToPosition.Value.Y));
+                Async.DoAfter(0.25, () => scrollView.SmoothScrollTo(0, scrollsToPosition.Value.Row));
         }
 
         private void CreateViews()

@@ -135,7 +135,7 @@ namespace Pelnetix.Controllers
 
             continueButton = CreateView<BigButton>(view => {
                 view.Text = IsFinalScreen ? "SEE WHAT'S NEXT!" : "TAP TO CONTINUE";
-                view.Style = IsFinalScreen ? ButtonStyle.BrightPurple : ButtonStyle.Default;
+                view.Style = IsFinalScreen ? ButtonStyle.FilledPurpleWithShadow : ButtonStyle.TransparentWhite;
                 view.TextColour = Colour.White;
                 view.Alpha = 0;
                 view.IsHidden = true;

@@ -4,18 +4,16 @@ using Android.Content;
 using Android.Widget;
 using Android.Runtime;
 using Android.Views;
-using Android.Gms.Extensions;
 using Android.OS;
 
 using Com.Google.Android.Play.Core.Review;
 using Com.Google.Android.Play.Core.Tasks;
 
-using Pelnetix.Logging;
 using Pelnetix.Services;
 using Pelnetix.Views;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Settings = Pelnetix.Serialization.Settings;
+using Settings = Pelnetix.Services.Settings;
 using System.Threading;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;

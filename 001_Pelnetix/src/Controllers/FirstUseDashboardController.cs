@@ -1,7 +1,6 @@
 using System;
 using WelbeBex.Xplat.UI.Droid;
 using WelbeBex.Xplat.UI;
-using AndroidX.Core.View;
 using AndroidX.ConstraintLayout.Widget;
 using Android.Views;
 using Android.Widget;

@@ -17,6 +17,7 @@ using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static Android.Views.ViewGroup;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

@@ -2,10 +2,8 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Com.Google.Android.Material.AppBar;
 using Pelnetix.Models;
 using Pelnetix.Services;
-using Pelnetix.Shared.Resx;
 using Pelnetix.Views;
 using System;
 using System.Collections.Generic;
@@ -13,6 +11,7 @@ using System.Linq;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

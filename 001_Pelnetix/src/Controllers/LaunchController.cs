@@ -8,6 +8,7 @@ using WelbeBex.Xplat;
 using static WelbeBex.Xplat.Bootstrapper;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

@@ -106,19 +106,24 @@ namespace Pelnetix.Controllers
                 Theme = XTabBar.TabBarTheme.Dark,
                 TabBarItems = new TabBarItem[] { new TabBarItem()
                 {
-                     Title = Strings.TabTitleQuests.ToUpper(),
-                     Icon = Pelnetix.Image.FromBundle("nav_miniquests"),
-                     SelectedIcon = Pelnetix.Image.FromBundle("nav_miniquests_selected")
+                     Title = Strings.TabLabelHome.ToUpper(),
+                     Icon = Image.FromBundle("tab_home"),
+                     SelectedIcon = Image.FromBundle("tab_home").TintedImage(BrandColour.Orange1)
                 }, new TabBarItem()
                 {
-                     Title = Strings.TabTitleSkills.ToUpper(),
-                     Icon = Pelnetix.Image.FromBundle("nav_skillsquest"),
-                     SelectedIcon = Pelnetix.Image.FromBundle("nav_skillsquest_selected")
+                     Title = Strings.TabLabelSkillsQuest.ToUpper(),
+                     Icon = Image.FromBundle("nav_skillsquest"),
+                     SelectedIcon = Image.FromBundle("nav_skillsquest_selected")
                 }, new TabBarItem()
                 {
-                     Title = Strings.TabTitleReflect.ToUpper(),
-                     Icon = Pelnetix.Image.FromBundle("nav_reflections"),
-                     SelectedIcon = Pelnetix.Image.FromBundle("nav_reflections_selected")
+                     Title = Strings.TabLabelMiniQuest.ToUpper(),
+                     Icon = Image.FromBundle("nav_miniquests"),
+                     SelectedIcon = Image.FromBundle("nav_miniquests_selected")
+                }, new TabBarItem()
+                {
+                     Title = Strings.TabLabelReflections.ToUpper(),
+                     Icon = Image.FromBundle("nav_reflections"),
+                     SelectedIcon = Image.FromBundle("nav_reflections_selected")
                 }}
             });
 
@@ -126,13 +131,23 @@ namespace Pelnetix.Controllers
             // its controller.
             Controllers = new IViewController[]
             {
-                new NavigationController(new MiniQuestController()),
+                new NavigationController(new DashboardController()),
                 new NavigationController(new SkillsQuestController()),
+                new NavigationController(new MiniQuestController()),
                 new NavigationController(new ReflectionsController()),
             };
 
+            FlowManager.SwitchToTabBarControllerListeners.Add(SwitchToTab);
             TabBarItemActioned += OnTabBarItemActioned;
         }
+
+        public override void OnViewUnloadedShared()
+        {
+            base.OnViewUnloadedShared();
+            FlowManager.SwitchToTabBarControllerListeners.Remove(SwitchToTab);
+        }
+
+        private void SwitchToTab(int index) => SelectedIndex = index;
 
         private void OnTabBarItemActioned(object sender, TabBarItemActionedEventArgs e)
         {

@@ -12,6 +12,7 @@ using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using static WelbeBex.Xplat.UI.Droid.DroidExtensions;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

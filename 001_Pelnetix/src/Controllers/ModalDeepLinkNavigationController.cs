@@ -1,3 +1,6 @@
+using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
+
 namespace Pelnetix.Controllers;
 
 /// <summary>

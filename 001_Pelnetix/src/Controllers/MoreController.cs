@@ -2,6 +2,7 @@ using AndroidX.ConstraintLayout.Widget;
 
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using Pelnetix.Models;
 
 namespace Pelnetix.Controllers;
 

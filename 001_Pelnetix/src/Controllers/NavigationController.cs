@@ -1,4 +1,7 @@
 using Microsoft.Extensions.Logging;
+using Pelnetix.Services;
+using WelbeBex.Xplat.UI;
+using WelbeBex.Xplat.UI.Droid;
 
 namespace Pelnetix.Controllers;
 

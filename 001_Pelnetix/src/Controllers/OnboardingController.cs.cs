@@ -12,12 +12,10 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.ViewPager.Widget;
 using Com.Airbnb.Lottie;
-using Pelnetix.Shared.Resx;
 using Pelnetix.Views;
 using Java.Lang;
 using Mixpanel;
@@ -32,6 +30,7 @@ using static Android.Widget.LinearLayout;
 using Object = Java.Lang.Object;
 using ProgressBar = Pelnetix.Views.ProgressBar;
 using VideoView = Pelnetix.Views.VideoView;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {
@@ -136,7 +135,7 @@ namespace Pelnetix.Controllers
             animView = new LottieAnimationView(App.Activity);
             animView.Id = View.GenerateViewId();
 
-            var views = new[]
+            var views = new View[]
             {
                 animView,
                 subtitle2.AsNative(),

@@ -16,6 +16,7 @@ using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using WelbeBex.Xplat.UI.AttributedLabel;
 using XDroid = WelbeBex.Xplat.UI.Droid;
+using static Android.Views.ViewGroup;
 
 namespace Pelnetix.Controllers
 {

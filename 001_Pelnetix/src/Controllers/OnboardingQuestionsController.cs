@@ -19,6 +19,9 @@ using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.AttributedLabel;
 using WelbeBex.Xplat.UI.Droid;
 using XDroid = WelbeBex.Xplat.UI.Droid;
+using Microsoft.Extensions.Logging;
+using Android.Widget;
+using static Android.Views.ViewGroup;
 
 namespace Pelnetix.Controllers
 {
@@ -152,7 +155,7 @@ namespace Pelnetix.Controllers
         // When editing, the user's saved answers are passed in so the questions start filled in.
         var answeredQuestions = App.UserData.SignUpQuestions.Select(q => (IQuestion)q).ToList();
 
-        this.questionView = new QuestionsView(AppData.SignUpQuestions.ToList<IQuestion>(), answeredQuestions, editing: false);
+        this.questionView = new QuestionsView(AppData.SignUpQuestions.ToList<IQuestion>(), answeredQuestions, answersOnlyMode: false);
       }
       else
       {

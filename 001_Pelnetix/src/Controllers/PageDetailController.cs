@@ -9,6 +9,7 @@ using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using XDroid = WelbeBex.Xplat.UI.Droid;
+using static Android.Views.ViewGroup;
 
 namespace Pelnetix.Controllers
 {

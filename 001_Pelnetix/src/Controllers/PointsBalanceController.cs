@@ -10,6 +10,7 @@ using Pelnetix.Models;
 using Pelnetix.Views;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using static Android.Views.ViewGroup.LayoutParams;
 
 namespace Pelnetix.Controllers
 {

@@ -10,17 +10,13 @@ using Microsoft.Extensions.Logging;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using AndroidX.Core.Widget;
-using PlayCore;
 using AndroidX.ConstraintLayout.Widget;
 using Com.Airbnb.Lottie;
-using AndroidX.AppCompat.App;
 using Pelnetix.Views;
 using Serilog.Events;
 using Android.Widget;
 using Android.Views;
-using Google.Android.Material.BottomSheet;
 using Microsoft.Extensions.DependencyInjection;
-using Pelnetix.Shared.Resx;
 using WelbeBex.Xplat;
 using Android.OS;
 
@@ -492,8 +488,8 @@ namespace Pelnetix.Controllers
 			{
 				view.BackgroundColour = Colour.Transparent;
 				view.Image = Icon.Image("close",
-					fontSize: 25,
-					tint: Colour.White);
+					size: 25,
+					colour: Colour.White);
 				view.Actioned += (s, e) => this.DismissController();
 			});
 			this.NavigationItem.LeftBarButtonItem = new XBarButtonItem
@@ -648,7 +644,7 @@ namespace Pelnetix.Controllers
 			{
 				InteritemSpacing = 12f,
 				LineSpacing = 12f,
-				Direction = WelbeBex.Xplat.UI.Direction.X,
+				Direction = WelbeBex.Xplat.UI.Direction.Horizontal,
 			};
 
 			this.achievementsCollectionView = this.CreateView<XCollectionView>(cv =>
@@ -705,7 +701,7 @@ namespace Pelnetix.Controllers
 			{
 				InteritemSpacing = 16f,
 				LineSpacing = 16f,
-				Direction = WelbeBex.Xplat.UI.Direction.X,
+				Direction = WelbeBex.Xplat.UI.Direction.Horizontal,
 			};
 
 			this.sidekickCollectionView = this.CreateView<XCollectionView>(cv =>
@@ -754,7 +750,7 @@ namespace Pelnetix.Controllers
 			{
 				InteritemSpacing = 16f,
 				LineSpacing = 16f,
-				Direction = WelbeBex.Xplat.UI.Direction.X
+				Direction = WelbeBex.Xplat.UI.Direction.Horizontal
 			};
 
 			this.miniQuestCollectionView = this.CreateView<XCollectionView>(cv =>
@@ -799,7 +795,7 @@ namespace Pelnetix.Controllers
 			{
 				InteritemSpacing = 12f,
 				LineSpacing = 12f,
-				Direction = WelbeBex.Xplat.UI.Direction.X,
+				Direction = WelbeBex.Xplat.UI.Direction.Horizontal,
 			};
 
 			this.superpowersCollectionView = this.CreateView<XCollectionView>(cv =>

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.Widget;
 using Pelnetix.Models;
-using Pelnetix.UI;
 using Pelnetix.Views;
 using Android.Graphics;
 using WelbeBex.Xplat;

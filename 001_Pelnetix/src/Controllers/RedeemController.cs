@@ -2,7 +2,6 @@ using System;
 using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.Widget;
-using Pelnetix.Shared;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using System.Linq;

@@ -144,7 +144,7 @@ namespace Pelnetix.Controllers
 			});
 
 
-			reflectionsCollectionLayout = new VerticalTableLayout { InteritemSpacing = 12, LineSpacing = 12, SectionInset = new EdgeInsets(16, 0, 16, 0) };
+			reflectionsCollectionLayout = new VerticalTableLayout(Activity) { InteritemSpacing = 12, LineSpacing = 12, SectionInset = new EdgeInsets(16, 0, 16, 0) };
 
 			reflectionsCollectionView = this.CreateView<XCollectionView>(cv =>
 			{
@@ -168,7 +168,7 @@ namespace Pelnetix.Controllers
 			reflectionsBinder.ReloadNeeded += (s, e) =>
 			{
 				var args = e as CollectionViewItemEventArgs;
-				reflectionsCollectionView.ReloadItemAtPosition(args.Position);
+				reflectionsCollectionView.ReloadItemAtPosition(args.Position, true, false);
 			};
 
 			reflectionsCollectionView.Adapter = new XCollectionViewAdapter(reflectionsBinder);

@@ -687,7 +687,7 @@ namespace Pelnetix.Controllers
 					// Starting a level means updating its first step on the server before the flow
 					// opens.
 					var firstLevelStep = args.Level.Steps.First();
-					var updateStepResult = await AppData.UpdateStep(firstLevelStep.ID,
+					var updateStepResult = await AppData.UpdateStep(firstLevelStep.ID, null,
 						cancellationToken: indeterminateProgressTokenSource.Token);
 					if (updateStepResult.Error != null)
 					{

@@ -261,7 +261,7 @@ namespace Pelnetix.Controllers
             foreach (var item in suggestiveViews)
             {
                 var reflection = new UserReflection(Log,
-                                                    microStepId: null,
+                                                    groupId: null,
                                                     parentId: step.Modules[0].Reflections[reflectionIndex].Id.ToString(),
                                                     title: item.Title,
                                                     content: item.Content,
@@ -270,7 +270,7 @@ namespace Pelnetix.Controllers
                 reflectionIndex++;
             }
 
-            var result = await AppData.SumbitReflections(isMandatoty: true, reflections: listOfReflections.ToArray(), cancellationToken: cancellationTokenSource.Token);
+            var result = await AppData.SumbitReflections(isAction: false, userReflections: listOfReflections.ToArray(), cancellationToken: cancellationTokenSource.Token);
 
             // On error the method returns with the button still disabled, leaving the user on this
             // screen.

@@ -16,6 +16,7 @@ using Android.Graphics;
 using AndroidX.Core.Widget;
 using Com.Google.Android.Play.Core.Review;
 using Java.Lang;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

@@ -3,12 +3,11 @@ using Android.Text;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
-using AndroidX.Browser.CustomTabs;
 using AndroidX.ConstraintLayout.Widget;
 using Com.Airbnb.Lottie;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using static Android.Text.Style.SpanTypes;
+using static Android.Text.SpanTypes;
 using static Android.Views.ViewGroup;
 
 namespace Pelnetix.Controllers

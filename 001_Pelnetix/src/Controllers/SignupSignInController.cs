@@ -22,9 +22,9 @@ using View = Android.Views.View;
 using DroidExtensions = WelbeBex.Xplat.UI.Droid.DroidExtensions;
 using Pelnetix.Views;
 using Android.Text;
-using Xamarin.Google.Android.Material.Snackbar;
 using Color = Android.Graphics.Color;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 
 namespace Pelnetix.Controllers

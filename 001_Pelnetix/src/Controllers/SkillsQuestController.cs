@@ -5,16 +5,15 @@ using System.Threading;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.RecyclerView.Widget;
 using Pelnetix.Models;
-using Pelnetix.Shared;
 using Pelnetix.Views;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {
@@ -607,7 +606,7 @@ namespace Pelnetix.Controllers
 			ShowProgress(Strings.ProgressTitle);
 
 			var step = args.Level.Steps.First();
-            var result = await AppData.UpdateStep(step.ID, cancellationToken: cts.Token);
+            var result = await AppData.UpdateStep(step.ID, null, cancellationToken: cts.Token);
 
             if (result.Error != null)
             {
@@ -628,7 +627,7 @@ namespace Pelnetix.Controllers
             var cts = new CancellationTokenSource();
             ShowProgress(Strings.ProgressTitle);
 
-            var result = await AppData.UpdateStep(level.Steps.First().ID, cancellationToken: cts.Token);
+            var result = await AppData.UpdateStep(level.Steps.First().ID, null, cancellationToken: cts.Token);
 
             if (result.Error != null)
             {

@@ -11,6 +11,7 @@ using WelbeBex.Xplat.UI.Droid;
 using Pelnetix.Models;
 using Pelnetix.Views;
 using System.Collections.Generic;
+using ProgressBar = Pelnetix.Views.ProgressBar;
 
 namespace Pelnetix.Controllers
 {
@@ -110,7 +111,7 @@ namespace Pelnetix.Controllers
             levelLabel = CreateView<ILabel>(label =>
             {
                 label.Text = $"LEVEL {level.Number}";
-                label.Font = BrandFont.MuliSemiBold(fontSize: 12);
+                label.Font = BrandFont.MuliSemiBold(size: 12);
                 label.TextColour = BrandColour.Stone2;
                 label.VerticalGravity = VerticalGravity.Center;
                 label.HorizontalGravity = HorizontalGravity.Left;
@@ -122,7 +123,7 @@ namespace Pelnetix.Controllers
             levelDescription = CreateView<ILabel>(label =>
             {
                 label.Text = level.Intro;
-                label.Font = BrandFont.MuliRegular(fontSize: 12);
+                label.Font = BrandFont.MuliRegular(size: 12);
                 label.TextColour = BrandColour.Stone2;
                 label.VerticalGravity = VerticalGravity.Center;
                 label.HorizontalGravity = HorizontalGravity.Left;
@@ -135,7 +136,7 @@ namespace Pelnetix.Controllers
             titleLabel = CreateView<ILabel>(label =>
             {
                 label.Text = level.Title;
-                label.Font = BrandFont.MuliExtraBold(fontSize: 21);
+                label.Font = BrandFont.MuliExtraBold(size: 21);
                 label.TextColour = BrandColour.Stone1;
                 label.VerticalGravity = VerticalGravity.Center;
                 label.HorizontalGravity = HorizontalGravity.Left;
@@ -144,7 +145,7 @@ namespace Pelnetix.Controllers
             
             pointsLabel = CreateView<ILabel>(label =>
             {
-                label.Font = BrandFont.MuliSemiBold(fontSize: 20);
+                label.Font = BrandFont.MuliSemiBold(size: 20);
                 label.TextColour = BrandColour.Stone1;
                 label.VerticalGravity = VerticalGravity.Center;
                 label.HorizontalGravity = HorizontalGravity.Left;
@@ -598,7 +599,7 @@ namespace Pelnetix.Controllers
                 // expected to line up.
                 var stepStatus = App.UserData.QuestSteps.FirstOrDefault(s => s.ID == stepView.Step.ID).Status;
 
-                stepView.ViewState = stepStatus;
+                stepView.ViewState = (ExpandableStepState)stepStatus;
 
                 if (stepView is MissionStepView && stepView.ViewState == ExpandableStepState.InProgress)
                 {
@@ -1028,7 +1029,7 @@ namespace Pelnetix.Controllers
             this.layout.SetClipChildren(false);
             
             // 2. Add subviews
-            var subviews = new[]
+            var subviews = new View[]
             {
                 this.levelLabel.AsNative(),
                 this.titleLabel.AsNative(),

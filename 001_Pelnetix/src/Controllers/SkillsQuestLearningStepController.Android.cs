@@ -146,7 +146,7 @@ namespace Pelnetix.Controllers
         private ISpinner loadingSpinner;
         private View[] views;
 
-        public CustomWebChromeClient(ISpinner dataLoadSpinner, View[] views)
+        public CustomWebChromeClient(ISpinner dataLoadSpinner, params View[] views)
         {
             this.loadingSpinner = dataLoadSpinner;
             this.views = views;

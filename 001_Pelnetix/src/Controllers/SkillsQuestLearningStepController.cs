@@ -5,6 +5,7 @@ namespace Pelnetix.Controllers
 
     using WelbeBex.Xplat;
     using WelbeBex.Xplat.UI;
+    using Pelnetix.Views;
 
     using Microsoft.Extensions.Logging;
 

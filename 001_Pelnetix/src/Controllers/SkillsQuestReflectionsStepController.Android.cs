@@ -12,7 +12,6 @@ namespace Pelnetix.Controllers
 
     using AndroidX.ConstraintLayout.Widget;
 
-    using Mixpanel;
 
     using WelbeBex.Xplat.UI;
     using WelbeBex.Xplat.UI.Droid;

@@ -6,7 +6,6 @@ namespace Pelnetix.Controllers
 
     using AndroidX.ConstraintLayout.Widget;
 
-    using Mixpanel;
 
     using WelbeBex.Xplat;
     using WelbeBex.Xplat.UI;
@@ -170,7 +169,7 @@ namespace Pelnetix.Controllers
             var page = AppData.Pages.FirstOrDefault(p => p.Id == "89");
             if (page != null)
             {
-                var pageDetailController = new PageDetailController(page, isChild: true);
+                var pageDetailController = new PageDetailController(page, presented: true);
                 var navigationController = new NavigationController(pageDetailController);
                 this.NavigationController.PresentController(navigationController);
             }

@@ -260,7 +260,7 @@ namespace Pelnetix.Controllers
                     {
 
                         default:
-                            var rowCount = strengthsReviewBinder.NumberOfItems(0);
+                            var rowCount = strengthsReviewBinder.GetItemCount(0);
 
                             // Clamps the requested row into range. With 5 rows, row 9 becomes 4
                             // and row -2 becomes 0. With 0 rows, maxIndex is 0 and the scroll
@@ -269,7 +269,7 @@ namespace Pelnetix.Controllers
                             var actualIndex = Math.Max(0, Math.Min(scrollsToPosition.Value.Row, maxIndex));
                             var actualPosition = new Position(0, actualIndex);
 
-                            strengthsReviewCollectionView.ScrollToPosition(actualPosition, ScrollPositionType.Middle);
+                            strengthsReviewCollectionView.ScrollToPosition(actualPosition, true);
                             break;
                     }
                 });

@@ -9,6 +9,7 @@ using WelbeBex.Graphics;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

@@ -16,6 +16,7 @@ using Java.Lang;
 using Android.App;
 using Object=Java.Lang.Object;
 using Pelnetix.Models;
+using VideoView = Android.Widget.VideoView;
 
 namespace Pelnetix.Controllers
 {

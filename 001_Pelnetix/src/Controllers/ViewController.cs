@@ -12,10 +12,12 @@ using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 
+using Pelnetix.Models;
 using Pelnetix.Views;
 using Pelnetix.Controllers;
 using Pelnetix.Services;
 using System.Linq;
+using Microsoft.Extensions.Logging;
 
 namespace Pelnetix.Controllers
 {

@@ -21,6 +21,13 @@ namespace Pelnetix.Models
 
         private HttpClient client { get; }
 
+        public AppData(ILogger<CoreLog> log, IAPIClient apiClient)
+        {
+            Log = log;
+            APIClient = apiClient;
+            client = new HttpClient();
+        }
+
         public Quest[] Quests { get; private set; }
 
         public MiniQuestCategory[] MiniQuestCategories { get; private set; }

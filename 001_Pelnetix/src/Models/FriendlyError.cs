@@ -1,5 +1,4 @@
 using System;
-using Microsoft.AppCenter.Crashes;
 
 namespace Pelnetix.Models
 {

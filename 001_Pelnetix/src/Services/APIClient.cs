@@ -31,6 +31,16 @@ namespace Pelnetix.Services
         ILogger Log { get; }
         ISettings Settings { get; }
 
+        /// <summary>
+        /// App data loads itself from the server's appdata.json; its load error, if any, comes back
+        /// with it.
+        /// </summary>
+        public async Task<Result<IAppData>> LoadAppDataAsync(CancellationToken cancellationToken)
+        {
+            var appData = new AppData((ILogger<CoreLog>)Log, this);
+            return new Result<IAppData>(appData, await appData.LoadAsync(cancellationToken));
+        }
+
         public async Task<Result<UserData>> ExecuteSignUpAsync(SignUp signUp, bool simulation, CancellationToken cancellationToken)
         {
             Log.Info("HTTPClient - Start of ExecuteSignUpAsync method.");

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
 using WelbeBex.Xplat;

@@ -8,7 +8,7 @@ using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using Pelnetix;
 using Pelnetix.Models;
-using static Pelnetix.Views.Extensions;
+using static Pelnetix.Extensions;
 
 namespace Pelnetix.Views
 {

@@ -1,7 +1,6 @@
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
-using Pelnetix.ViewModels;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using DP = WelbeBex.Xplat.UI.Droid.DroidExtensions;

@@ -9,11 +9,9 @@ using WelbeBex.Xplat.UI.Droid;
 using static WelbeBex.Xplat.UI.Droid.DroidExtensions;
 using Image = WelbeBex.Xplat.UI.Image;
 using Android.Views;
-using Pelnetix.Core.Interfaces;
 using Color = Android.Graphics.Color;
 using Path = System.IO.Path;
 using Pelnetix.Helpers;
-using static Pelnetix.Helpers.HtmlContentHelper;
 namespace Pelnetix.Views;
 
 public class ActionView : XContainerView

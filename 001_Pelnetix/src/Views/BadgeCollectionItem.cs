@@ -83,7 +83,7 @@ public class BadgeCollectionItem : XCollectionViewItem
     {
         // Wrap sizing lets each cell take the size of its content, and the label's wrap-content
         // height sets the cell's height.
-        DynamicDimension = DimensionType.Wrap;
+        DynamicDimension = DimensionType.HeightAndWidth;
 
         BackgroundColour = Colour.White;
         

@@ -134,7 +134,7 @@ namespace Pelnetix.Views
         private void InitialiseViews()
         {
             // The row is sized by its content in the vertical direction.
-            DynamicDimension = DimensionType.VerticalDimension;
+            DynamicDimension = DimensionType.Height;
 
             strengthIcon = this.CreateView<IImageView>((view) =>
             {

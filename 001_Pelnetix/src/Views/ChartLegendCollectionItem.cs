@@ -59,7 +59,7 @@ namespace Pelnetix.Views
 
 		void InitialiseViews()
 		{
-			this.DynamicDimension = DimensionType.Dynamic;
+			this.DynamicDimension = DimensionType.Height;
 			this.title = this.CreateView<ILabel>((label) =>
 			{
 				label.Font = BrandFont.MuliLight(10f);

@@ -14,7 +14,6 @@ using Java.Lang;
 
 using Serilog;
 using System.IO;
-using AndroidX.AppCompat.Widget;
 using Android.Content.Res;
 using static Android.Icu.Text.ListFormatter;
 using Exception = System.Exception;

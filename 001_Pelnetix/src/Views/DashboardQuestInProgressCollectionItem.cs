@@ -9,8 +9,8 @@ using AndroidX.ConstraintLayout.Widget;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using Pelnetix.Models;
-using static Pelnetix.Views.Extensions;
-using static Pelnetix.Views.FlowManager;
+using static Pelnetix.Extensions;
+using static Pelnetix.FlowManager;
 
 namespace Pelnetix.Views
 {
@@ -191,7 +191,7 @@ namespace Pelnetix.Views
         private void InitialiseViews()
         {
             // The cell's width wraps its content rather than being fixed.
-            DynamicDimension = DimensionType.WidthWrapContent;
+            DynamicDimension = DimensionType.Width;
 
             skillTitle = this.CreateView<ILabel>(label => {
                 label.Font = BrandFont.MuliRegular(12f);
@@ -405,7 +405,7 @@ namespace Pelnetix.Views
                 textButton.TextColour = colour.TextColourForBrandColour();
                 // The border style is chosen by comparing against Colour.White, so only a white
                 // text colour gives the white border.
-                textButton.Style = colour.TextColourForBrandColour() == Colour.White ? ButtonStyle.TransparentWhiteBorder : ButtonStyle.TransparentBlackBorder;
+                textButton.Style = colour.TextColourForBrandColour() == Colour.White ? ButtonStyle.TransparentWhiteBorder : ButtonStyle.TransparentDarkBorder;
 
                 // Runs last so it can override the visibility of the counters for this bind. This
                 // matters because the cells are rebound.

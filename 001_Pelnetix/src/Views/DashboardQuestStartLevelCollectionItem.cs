@@ -2,7 +2,6 @@ using System.Linq;
 using Android.Content;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
-using Pelnetix.Providers;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 
@@ -73,7 +72,7 @@ public class DashboardQuestStartLevelCollectionItem: DashboardQuestCollectionIte
 	
 	private void InitialiseViews()
 	{
-		DynamicDimension = DimensionType.Row;
+		DynamicDimension = DimensionType.Height;
 
 		skillTitle = this.CreateView<ILabel>(view =>
 		{

@@ -2,7 +2,6 @@ using System;
 using Android.Content;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
-using Pelnetix.Providers;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using View = Android.Views.View;

@@ -6,8 +6,6 @@ using WelbeBex.Xplat.UI.Droid;
 using static Android.Views.View;
 using Android.Views.Animations;
 using Android.Graphics.Drawables;
-using Pelnetix.Core;
-using Pelnetix.Shared.Resx.Resources;
 using View = Android.Views.View;
 using Android.Graphics;
 using AndroidX.ConstraintLayout.Widget;

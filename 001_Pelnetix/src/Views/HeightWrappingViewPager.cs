@@ -2,6 +2,7 @@ using Android.Content;
 using static Android.Views.View;
 using AndroidX.ViewPager.Widget;
 using MeasureSpec = Android.Views.View.MeasureSpec;
+using Android.Views;
 
 namespace Pelnetix.Views
 {

@@ -57,7 +57,7 @@ namespace Pelnetix.Views
         private void InitialiseViews()
         {
             // The item sizes dynamically along the W dimension.
-            DynamicDimension = DimensionType.W;
+            DynamicDimension = DimensionType.Width;
 
             infoView = this.CreateView<DashboardInfoView>(view =>
             {

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Text;
-using Pelnetix.Maps;
 using Pelnetix.Models;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;

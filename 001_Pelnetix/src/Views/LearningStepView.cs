@@ -10,7 +10,6 @@ using Pelnetix.Models;
 using Pelnetix.Services;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using static Pelnetix.Resources.Strings;
 
 namespace Pelnetix.Views
 {

@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;

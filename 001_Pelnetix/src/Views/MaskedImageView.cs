@@ -6,8 +6,6 @@ using Android.Content;
 using Android.Database;
 using Android.Graphics.Drawables;
 using Android.Views.Animations;
-using AndroidX.Core.Content;
-using Pelnetix.Shared.Graphics.Resize;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using Google.Android.Material.Tabs;
 using System;
 using System.Collections.Generic;

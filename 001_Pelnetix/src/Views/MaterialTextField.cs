@@ -6,7 +6,6 @@ using Android.Text.Method;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using Google.Android.Material.TextField;
 using WelbeBex.Xplat.UI.Droid;
 using WelbeBex.Xplat.UI;
@@ -74,6 +73,34 @@ namespace Pelnetix.Views
 		}
 
 		public event EventHandler TrailingViewTapped;
+
+		/// <summary>
+		/// Shows the message in place of the helper text until the user types again.
+		/// </summary>
+		public void ShowError(string message)
+		{
+			Layout.HelperTextEnabled = false;
+			Layout.ErrorEnabled = true;
+			Layout.Error = message;
+		}
+
+		/// <summary>
+		/// SecureText masks as the password toggle does, so the toggle sees the field as masked.
+		/// </summary>
+		public void SetKeyboardEntryType(Models.KeyboardEntryType type)
+		{
+			EditText.InputType = type switch
+			{
+				Models.KeyboardEntryType.Default => InputTypes.ClassText | InputTypes.TextFlagCapSentences,
+				Models.KeyboardEntryType.Name => InputTypes.ClassText | InputTypes.TextVariationPersonName | InputTypes.TextFlagCapWords,
+				Models.KeyboardEntryType.Numbers => InputTypes.ClassNumber,
+				Models.KeyboardEntryType.Email => InputTypes.ClassText | InputTypes.TextVariationEmailAddress,
+				Models.KeyboardEntryType.Url => InputTypes.ClassText | InputTypes.TextVariationUri,
+				Models.KeyboardEntryType.SecureText => InputTypes.TextVariationPassword,
+				_ => InputTypes.ClassText,
+			};
+			EditText.TransformationMethod = type == Models.KeyboardEntryType.SecureText ? new PasswordTransformationMethod() : null;
+		}
 
         private TrailingIcon _trailingIcon;
         public TrailingIcon TrailingIcon 

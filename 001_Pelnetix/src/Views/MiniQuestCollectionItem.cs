@@ -11,11 +11,9 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
-using Pelnetix.Resx;
 using Java.Lang;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using static Pelnetix.AppResx;
 using static WelbeBex.Xplat.UI.Droid.DroidExtensions;
 
 namespace Pelnetix.Views
@@ -218,7 +216,7 @@ namespace Pelnetix.Views
 
         private void InitialiseViews()
         {
-            DynamicDimension = DimensionType.ControllerSized;
+            DynamicDimension = DimensionType.None;
             skillTitle = this.CreateView<ILabel>(
                 (label) =>
                 {

@@ -49,7 +49,7 @@ namespace Pelnetix.Views
 
         private void Initialise()
 		{
-			stepsCollectionLayout = new GridLayout()
+			stepsCollectionLayout = new GridLayout(Context, 1)
 			{
 				Direction = Direction.Horizontal
 			};

@@ -6,7 +6,6 @@ using Android.Views;
 using static Pelnetix.Extensions;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Controllers;
-using Pelnetix.Shared.Resx;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using Colour = WelbeBex.Xplat.UI.Colour;

@@ -68,7 +68,7 @@ namespace Pelnetix.Views
 
         private void InitialiseViews()
         {
-            DynamicDimension = DimensionType.WrapContent;
+            DynamicDimension = DimensionType.Height;
             BackgroundColour = Colour.White;
             title = this.CreateView<ILabel>(view =>
             {

@@ -108,7 +108,7 @@ namespace Pelnetix.Views
                 {
                     // The link has the form <scheme>:app/page/<id>; for id 12 this gives
                     // <scheme>:app/page/12.
-                    App.Instance.HtmlLinkActioned($"{Constants.pelnetixSkillsURLScheme}:app/page/{config.LinksToPageID}");
+                    App.Instance.HtmlLinkActioned($"{Models.DeepLink.Scheme}:app/page/{config.LinksToPageID}");
                 };
             }
             else

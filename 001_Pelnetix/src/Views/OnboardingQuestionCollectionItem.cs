@@ -137,7 +137,7 @@ namespace Pelnetix.Views
 
         void InitialiseViews()
         {
-            this.DynamicDimension = DimensionType.Absolute;
+            this.DynamicDimension = DimensionType.None;
 
             answerNumber = this.CreateView<ILabel>(label =>
             {

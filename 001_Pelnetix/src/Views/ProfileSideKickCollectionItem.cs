@@ -182,7 +182,7 @@ namespace Pelnetix.Views
         }
         private void InitialiseViews()
         {
-            DynamicDimension = DimensionType.Wrap;
+            DynamicDimension = DimensionType.Height;
 
             // Sidekick image.
             sideKickIcon = this.CreateView<MaskedImageView>(view =>

@@ -1,6 +1,5 @@
 using Android.Content;
 using AndroidX.ConstraintLayout.Widget;
-using AndroidX.Core.Content;
 using AndroidX.ViewPager.Widget;
 using Pelnetix.Models;
 using WelbeBex.Xplat.UI;

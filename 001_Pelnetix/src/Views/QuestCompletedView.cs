@@ -4,7 +4,6 @@ using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.ViewPager.Widget;
 using Google.Android.Material.Button;
-using Google.Android.Material.Card;
 using Pelnetix.Models;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
 
 using Google.Android.Material.Button;
-using Google.Android.Material.Card;
 
 using Pelnetix.Models;
 using WelbeBex.Xplat.UI;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using AndroidX.ConstraintLayout.Widget;
-using Pelnetix.Components;
 using Pelnetix.Models;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid; 
@@ -210,7 +209,7 @@ namespace Pelnetix.Views
                 view.HorizontalGravity = HorizontalGravity.Center;
                 view.TextColour = BrandColour.FieldTextDark;
             });
-            questionsCollectionLayout = new VerticalTableLayout()
+            questionsCollectionLayout = new VerticalTableLayout(Context)
             {
                 InteritemSpacing = 12f,
                 LineSpacing = 12f,

@@ -76,7 +76,7 @@ namespace Pelnetix.Views
 
         void InitialiseViews()
         {
-            DynamicDimension = DimensionType.Auto;
+            DynamicDimension = DimensionType.Height;
 
             title = this.CreateView<ILabel>(view =>
             {

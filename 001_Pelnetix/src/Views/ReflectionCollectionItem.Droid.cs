@@ -185,7 +185,7 @@ namespace Pelnetix.Views
 
         void InitialiseViews()
         {
-            DynamicDimension = DimensionType.Auto;
+            DynamicDimension = DimensionType.Height;
             BackgroundColour = Colour.White;
 
             lastEditTitle = this.CreateView<ILabel>(view =>

@@ -11,7 +11,7 @@ using WelbeBex.Graphics;
 using WelbeBex.Graphics.Icons.MaterialDesign;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using R = Pelnetix.Android.Resource;
+using R = Pelnetix.Resource;
 
 namespace Pelnetix.Views
 {

@@ -9,8 +9,7 @@ using WelbeBex.Logging;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using Bootstrapper = WelbeBex.Xplat.Bootstrapper;
-using R = Pelnetix.Droid.Resource;
-using Pelnetix.Droid;
+using R = Pelnetix.Resource;
 
 namespace Pelnetix.Views
 {

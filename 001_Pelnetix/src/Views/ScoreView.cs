@@ -10,8 +10,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using Com.Airbnb.Lottie;
-using Pelnetix.Graphics;
-using Pelnetix.Managers;
 using Pelnetix.Services;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;
@@ -28,7 +26,7 @@ namespace Pelnetix.Views
     /// </summary>
     public class ScoreView : XContainerView
     {
-        ProgressBar progressBar;
+        Android.Widget.ProgressBar progressBar;
         Activity Activity;
         ConstraintLayout layout;
         ConstraintLayout container;
@@ -64,7 +62,7 @@ namespace Pelnetix.Views
             // below rather than the XML.
             var inflater = (LayoutInflater)Context.GetSystemService(Context.LayoutInflaterService);
             var view = inflater.Inflate(Resource.Layout.background_ring, null);
-            progressBar = view.FindViewById<ProgressBar>(Resource.Id.progressBar);
+            progressBar = view.FindViewById<Android.Widget.ProgressBar>(Resource.Id.progressBar);
             progressDrawable = Context.GetDrawable(Resource.Drawable.prefs_rounded_solid_bg) ;
             progressBar.Background = Context.GetDrawable(Resource.Drawable.prefs_rounded_3_bg);
             progressBar.ProgressDrawable = progressDrawable;
@@ -142,7 +140,7 @@ namespace Pelnetix.Views
 
             // The reward styles give the value label a background, and this clips it to 5dp
             // rounded corners.
-            if(Style != ScoreViewStyle.Standard)
+            if(Style != ScoreViewStyle.TimeRemaining)
             {
                 valueLabel.AsNative().OutlineProvider = new RoundedCornerOutlineProvider(DroidExtensions.dp(5));
                 valueLabel.AsNative().ClipToOutline = true;
@@ -185,7 +183,7 @@ namespace Pelnetix.Views
             tickViewContainer.AsNative().Visibility = ViewStates.Gone;
 
             containerConstraints = new ConstraintSet();
-            if (Style == ScoreViewStyle.Standard)
+            if (Style == ScoreViewStyle.TimeRemaining)
             {
                 containerConstraints.Connect(unitsLabel.AsNative().Id, ConstraintSet.Top, container.Id, ConstraintSet.Top);
                 containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, -2);
@@ -448,7 +446,7 @@ namespace Pelnetix.Views
         {
             percentLabel.TextColour = BrandColour.Stone2;
             // Restores the units colour that CreateSubviews chose for this style.
-            unitsLabel.TextColour = Style != ScoreViewStyle.Standard ? BrandColour.Stone2 : BrandColour.Stone1;
+            unitsLabel.TextColour = Style != ScoreViewStyle.TimeRemaining ? BrandColour.Stone2 : BrandColour.Stone1;
             completionPercentageLabel.TextColour = BrandColour.Stone2;
             var duration = animated ? 500 : 0;
             percentLabel.AsNative().Animate().Alpha(0).SetDuration(duration).Start();
@@ -528,8 +526,8 @@ namespace Pelnetix.Views
                 view.Text = "";
                 // This font is replaced by UpdateUI the first time Value, Units or PrimaryColour
                 // is set.
-                view.Font = Style != ScoreViewStyle.Standard ? BrandFont.MuliRegular(10) : BrandFont.MuliLight(12);
-                view.TextColour = Style != ScoreViewStyle.Standard ? BrandColour.Stone2 : BrandColour.Stone1;
+                view.Font = Style != ScoreViewStyle.TimeRemaining ? BrandFont.MuliRegular(10) : BrandFont.MuliLight(12);
+                view.TextColour = Style != ScoreViewStyle.TimeRemaining ? BrandColour.Stone2 : BrandColour.Stone1;
                 view.HorizontalGravity = HorizontalGravity.Center;
             });
 
@@ -537,9 +535,9 @@ namespace Pelnetix.Views
             {
                 view.MaximumLines = 0;
                 view.Text = "";
-                view.Font = Style != ScoreViewStyle.Standard ? BrandFont.MuliBold(16) : BrandFont.MuliExtraBold(20);
-                view.TextColour = Style != ScoreViewStyle.Standard ? Colour.White : BrandColour.Orange2;
-                view.BackgroundColour = Style != ScoreViewStyle.Standard ? BrandColour.Electric : Colour.Transparent;
+                view.Font = Style != ScoreViewStyle.TimeRemaining ? BrandFont.MuliBold(16) : BrandFont.MuliExtraBold(20);
+                view.TextColour = Style != ScoreViewStyle.TimeRemaining ? Colour.White : BrandColour.Orange2;
+                view.BackgroundColour = Style != ScoreViewStyle.TimeRemaining ? BrandColour.Electric : Colour.Transparent;
                 view.HorizontalGravity = HorizontalGravity.Center;
             });
 

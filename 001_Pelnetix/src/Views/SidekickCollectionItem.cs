@@ -96,7 +96,7 @@ namespace Pelnetix.Views
 
         void InitialiseViews()
         {
-            DynamicDimension = DimensionType.WrapContent;
+            DynamicDimension = DimensionType.Width;
             BackgroundColour = Color.White;
 
             image = this.CreateView<MaskedImageView>(view =>

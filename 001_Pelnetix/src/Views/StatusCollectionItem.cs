@@ -153,7 +153,7 @@ namespace Pelnetix.Views
         void InitialiseViews()
         {
             // The card keeps a fixed size instead of sizing itself to its content.
-            this.DynamicDimension = DimensionType.FixedSize;
+            this.DynamicDimension = DimensionType.None;
             this.BackgroundColour = Colour.White;
 
             imageView = this.CreateView<IImageView>(view =>

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
-using Pelnetix.Shared.Resx;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 
@@ -33,7 +32,7 @@ namespace Pelnetix.Views
             // Every subview lives in this ConstraintLayout, and its Id is the anchor that
             // SetConstraints connects to.
             this.AddView(constraintLayout, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            var subviews = new [] { title.AsNative(), bigSubtitle.AsNative(), imageView.AsNative() };
+            var subviews = new View[] { title.AsNative(), bigSubtitle.AsNative(), imageView.AsNative() };
             constraintLayout.AddViews(subviews);
             // The corner radius of 15dp matches the rounded clip used by StatusView, so the two
             // cards look alike.

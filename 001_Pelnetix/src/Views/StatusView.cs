@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Views;
 using AndroidX.ConstraintLayout.Widget;
 using Pelnetix.Models;
-using Pelnetix.Shared.Resx;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 
@@ -31,7 +30,7 @@ namespace Pelnetix.Views
 			constraintLayout = new ConstraintLayout(context) { Id = View.GenerateViewId() };
             constraintLayout.Id = View.GenerateViewId();
             this.AddView(constraintLayout, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            var subviews = new [] { TitleLabel.AsNative(), StatusLabel.AsNative(), StatusImage.AsNative(), SeparatorView.AsNative() };
+            var subviews = new View[] { TitleLabel.AsNative(), StatusLabel.AsNative(), StatusImage.AsNative(), SeparatorView.AsNative() };
             constraintLayout.AddViews(subviews);
             // Without ClipToOutline the outline provider only shapes the shadow, and children
             // would still draw past the rounded corners.

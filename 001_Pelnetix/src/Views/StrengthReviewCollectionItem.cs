@@ -1,7 +1,5 @@
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
-using Pelnetix.Core;
-using Pelnetix.Extensions;
 using Pelnetix.Models;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
@@ -153,7 +151,7 @@ namespace Pelnetix.Views
         void InitialiseViews()
         {
             // Neither dimension is fixed here; the content decides the cell's size.
-            DynamicDimension = DimensionType.NoDimension;
+            DynamicDimension = DimensionType.HeightAndWidth;
 
             strengthIcon = this.CreateView<IImageView>(view =>
             {

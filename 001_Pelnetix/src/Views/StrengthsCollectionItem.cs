@@ -1,6 +1,5 @@
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
-using Pelnetix.Core;
 using Pelnetix.Models;
 using WelbeBex.Xplat;
 using WelbeBex.Xplat.UI;

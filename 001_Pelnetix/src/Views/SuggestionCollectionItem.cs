@@ -45,7 +45,7 @@ namespace Pelnetix.Views
         void InitialiseViews()
         {
             // The chip is sized by its content along the horizontal axis.
-            DynamicDimension = DimensionType.Horizontal;
+            DynamicDimension = DimensionType.Width;
             BackgroundColour = Colour.Transparent;
 
             title = this.CreateView<ILabel>((label) =>

@@ -74,7 +74,7 @@ namespace Pelnetix.Views
 
         void InitialiseViews()
         {
-            DynamicDimension = DimensionType.Fixed;
+            DynamicDimension = DimensionType.None;
             BackgroundColour = Colour.White;
 
             image = ((View)this).CreateView<IImageView>(view =>

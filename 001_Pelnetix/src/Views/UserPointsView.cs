@@ -3,7 +3,6 @@ using Android.Animation;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
-using AndroidX.CardView.Widget;
 using Com.Airbnb.Lottie;
 using Pelnetix.Services;
 using WelbeBex.Xplat;

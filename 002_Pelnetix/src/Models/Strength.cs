@@ -7,7 +7,7 @@ namespace Pelnetix.Models
     /// A character strength; the ids are numbers in text, since the strengths a user picks are
     /// sent back as a JSON array of bare ids.
     /// </summary>
-    public class Strength
+    public class Strength : IEquatable<Strength>
     {
         private ILogger Log { get; }
         public string ID { get; private set; }
@@ -27,5 +27,7 @@ namespace Pelnetix.Models
             ImageURL = json.GetProperty("image").GetString();
             ImagePillURL = json.GetProperty("image_pill").GetString();
         }
+
+        public bool Equals(Strength other) => ID == other?.ID;
     }
 }

@@ -90,6 +90,11 @@ namespace WelbeBex.Xplat.UI.Droid
         }
 
         /// <summary>
+        /// A new view id, asked for through any view (the controllers' View, a view's own View).
+        /// </summary>
+        public static int GenerateViewId(this View view) => View.GenerateViewId();
+
+        /// <summary>
         /// Adds the child with new layout params of the parent's kind, set up by configure.
         /// </summary>
         public static void AddView(this FrameLayout parent, View child, int width, int height, Action<FrameLayout.LayoutParams> config) => Add(parent, child, new FrameLayout.LayoutParams(width, height), config);

@@ -1,55 +1,13 @@
-// Stand-in for Android.Animation (Mono.Android): animators jump to their end value, call the update listeners once with it, then post the end listeners.
-using Android.OS;
-
+// Stand-in for Android.Animation (Mono.Android): a value animator jumps to its end value and calls its update handlers once with it.
 namespace Android.Animation
 {
     public abstract class Animator : Java.Lang.Object
     {
-        private readonly List<IAnimatorListener> listeners = new List<IAnimatorListener>();
+        public long Duration { get; protected set; } = 300;
 
-        public virtual long Duration { get; set; } = 300;
-        public bool IsRunning { get; protected set; }
-        public bool IsStarted { get; protected set; }
-
-        public virtual Animator SetDuration(long duration) { Duration = duration; return this; }
-
-        public void AddListener(IAnimatorListener listener) => listeners.Add(listener);
-        public void RemoveListener(IAnimatorListener listener) => listeners.Remove(listener);
-        public void RemoveAllListeners() => listeners.Clear();
-
-        public event EventHandler AnimationEnd;
-        public event EventHandler AnimationStart;
-
-        public virtual void Start()
-        {
-            IsStarted = true;
-            IsRunning = true;
-            foreach (var l in listeners.ToArray()) l.OnAnimationStart(this);
-            AnimationStart?.Invoke(this, EventArgs.Empty);
-            JumpToEnd();
-            Looper.MainLooper.Post(() =>
-            {
-                if (!IsRunning) return;
-                IsRunning = false;
-                IsStarted = false;
-                foreach (var l in listeners.ToArray()) l.OnAnimationEnd(this);
-                AnimationEnd?.Invoke(this, EventArgs.Empty);
-            });
-        }
+        public void Start() => JumpToEnd();
 
         protected virtual void JumpToEnd() { }
-
-        public virtual void Cancel()
-        {
-            if (!IsRunning) return;
-            IsRunning = false;
-            IsStarted = false;
-            foreach (var l in listeners.ToArray()) l.OnAnimationCancel(this);
-            foreach (var l in listeners.ToArray()) l.OnAnimationEnd(this);
-            AnimationEnd?.Invoke(this, EventArgs.Empty);
-        }
-
-        public virtual void End() => Cancel();
 
         public interface IAnimatorListener
         {
@@ -64,8 +22,6 @@ namespace Android.Animation
     {
         private readonly object[] values;
 
-        public ValueAnimator() : this(new object[] { 0f, 1f }) { }
-
         private ValueAnimator(object[] values)
         {
             this.values = values;
@@ -79,23 +35,13 @@ namespace Android.Animation
         /// <summary>The current value, boxed as the animator's value type (int for OfInt, float for OfFloat).</summary>
         public object AnimatedValue { get; private set; }
 
-        public float AnimatedFraction { get; private set; }
-
-        public int RepeatCount { get; set; }
-
-        public new ValueAnimator SetDuration(long duration) { Duration = duration; return this; }
+        public ValueAnimator SetDuration(long duration) { Duration = duration; return this; }
 
         public event EventHandler<AnimatorUpdateEventArgs> Update;
-
-        public void AddUpdateListener(IAnimatorUpdateListener listener) => updateListeners.Add(listener);
-
-        private readonly List<IAnimatorUpdateListener> updateListeners = new List<IAnimatorUpdateListener>();
 
         protected override void JumpToEnd()
         {
             AnimatedValue = values.Length > 0 ? values[values.Length - 1] : null;
-            AnimatedFraction = 1f;
-            foreach (var l in updateListeners.ToArray()) l.OnAnimationUpdate(this);
             Update?.Invoke(this, new AnimatorUpdateEventArgs(this));
         }
 
@@ -103,11 +49,6 @@ namespace Android.Animation
         {
             public AnimatorUpdateEventArgs(ValueAnimator animation) { Animation = animation; }
             public ValueAnimator Animation { get; }
-        }
-
-        public interface IAnimatorUpdateListener
-        {
-            void OnAnimationUpdate(ValueAnimator animation);
         }
     }
 }

@@ -18,13 +18,7 @@ namespace Android.App
         /// <summary>The running application (set when one is made).</summary>
         public static Context Context => current;
 
-        public override Context ApplicationContext => this;
-
         public virtual void OnCreate() { current = this; }
-
-        public virtual void OnTerminate() { }
-
-        public virtual void OnLowMemory() { }
     }
 
     public class Activity : ContextThemeWrapper
@@ -43,8 +37,6 @@ namespace Android.App
         public static void ClearStartedIntents() { lock (startedIntents) startedIntents.Clear(); }
 
         internal static void RecordStartedIntent(Context from, Intent intent) { lock (startedIntents) startedIntents.Add(intent); }
-
-        public override Context ApplicationContext => Application as Context ?? base.ApplicationContext;
 
         public Application Application => App.Application.Context as Application;
 
@@ -96,8 +88,6 @@ namespace Android.App
 
         public virtual void OnBackPressed() => Finish();
 
-        public void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
-
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnResume() { }
@@ -148,13 +138,9 @@ namespace Android.App
 
         public void SetCancelable(bool flag) => Cancelable = flag;
 
-        public void SetCanceledOnTouchOutside(bool cancel) { }
-
         public virtual void SetContentView(View view) => content = view;
 
         public event EventHandler DismissEvent;
-
-        public event EventHandler CancelEvent;
 
         public virtual void Show()
         {
@@ -180,13 +166,6 @@ namespace Android.App
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual void Cancel()
-        {
-            if (!IsShowing) return;
-            CancelEvent?.Invoke(this, EventArgs.Empty);
-            Dismiss();
-        }
-
         public void Hide() => Dismiss();
     }
 
@@ -196,11 +175,14 @@ namespace Android.App
 
         protected Service(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public override Context ApplicationContext => App.Application.Context ?? this;
-
         public virtual void OnCreate() { }
 
         public virtual void OnDestroy() { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationAttribute : Attribute
+    {
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -68,8 +68,6 @@ namespace Android.App
         }
 
         public void Cancel(int id) { lock (posted) posted.RemoveAll(p => p.Id == id); }
-
-        public void CancelAll() { lock (posted) posted.Clear(); }
     }
 
     [Flags]

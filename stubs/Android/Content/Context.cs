@@ -9,10 +9,6 @@ namespace Android.Content
         public const string InputMethodService = "input_method";
         public const string LayoutInflaterService = "layout_inflater";
         public const string NotificationService = "notification";
-        public const string WindowService = "window";
-        public const string AudioService = "audio";
-        public const string ConnectivityService = "connectivity";
-        public const string ClipboardService = "clipboard";
 
         protected Context() { }
 
@@ -22,15 +18,11 @@ namespace Android.Content
 
         public virtual Resources Resources => Resources.Shared;
 
-        public virtual Context ApplicationContext => (Context)App.Application.Context ?? this;
-
         public virtual string PackageName => "com.pelnetix.app";
 
         public virtual Java.IO.File CacheDir => HostPaths.Folder(HostPaths.DataFolder, "cache");
 
         public virtual Java.IO.File ExternalCacheDir => HostPaths.Folder(HostPaths.DataFolder, "external-cache");
-
-        public virtual Java.IO.File FilesDir => HostPaths.Folder(HostPaths.DataFolder, "files");
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
 
@@ -38,12 +30,9 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent) => App.Activity.RecordStartedIntent(this, intent);
 
-        public virtual void StartService(Intent service) => App.Activity.RecordStartedIntent(this, service);
-
         public Drawable GetDrawable(int id) => Resources.GetDrawable(id, null);
 
         public string GetString(int resId) => Resources.GetString(resId);
-
     }
 
     public class ContextWrapper : Context

@@ -9,36 +9,24 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionChooser = "android.intent.action.CHOOSER";
-        public const string ActionMain = "android.intent.action.MAIN";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraTitle = "android.intent.extra.TITLE";
         public const string ExtraIntent = "android.intent.extra.INTENT";
 
         public Intent() { }
 
-        public Intent(string action) { Action = action; }
-
         public Intent(string action, Net.Uri uri) { Action = action; Data = uri; }
 
         public Intent(Context packageContext, Type type) { ComponentType = type; }
-
-        public Intent(Intent other)
-        {
-            Action = other.Action;
-            Type = other.Type;
-            Data = other.Data;
-            Flags = other.Flags;
-            ComponentType = other.ComponentType;
-            Extras = other.Extras == null ? null : new Bundle(other.Extras);
-        }
 
         public string Action { get; set; }
 
         public string Type { get; set; }
 
         public Net.Uri Data { get; set; }
+
+        public string DataString => Data?.ToString();
 
         public ActivityFlags Flags { get; set; }
 
@@ -51,30 +39,18 @@ namespace Android.Content
 
         public Intent SetType(string type) { Type = type; return this; }
 
-        public Intent SetData(Net.Uri data) { Data = data; return this; }
-
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
         private Bundle Bundle => Extras ??= new Bundle();
 
         public Intent PutExtra(string name, string value) { Bundle.PutString(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { Bundle.Put(name, value); return this; }
-        public Intent PutExtra(string name, int value) { Bundle.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Bundle.PutLong(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { Bundle.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, Intent value) { Bundle.Put(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { Bundle.PutAll(extras); return this; }
 
         public string GetStringExtra(string name) => Extras?.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras?.GetBoolean(name, defaultValue) ?? defaultValue;
-        public bool HasExtra(string name) => Extras?.ContainsKey(name) ?? false;
 
         public static Intent CreateChooser(Intent target, string title)
         {
-            var chooser = new Intent(ActionChooser);
+            var chooser = new Intent { Action = ActionChooser };
             chooser.PutExtra(ExtraIntent, target);
             chooser.PutExtra(ExtraTitle, title);
             return chooser;
@@ -89,9 +65,6 @@ namespace Android.Content
         NewTask = 268435456,
         ClearTop = 67108864,
         SingleTop = 536870912,
-        ClearTask = 32768,
-        NoHistory = 1073741824,
-        GrantReadUriPermission = 1,
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -99,8 +72,5 @@ namespace Android.Content
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
     }
 }

@@ -29,13 +29,6 @@ namespace Android.Graphics
 
         public static Color Argb(int alpha, int red, int green, int blue) => new Color(alpha, red, green, blue, true);
 
-        public static Color Rgb(int red, int green, int blue) => new Color(255, red, green, blue, true);
-
-        public static int GetAlphaComponent(int color) => (color >> 24) & 0xff;
-        public static int GetRedComponent(int color) => (color >> 16) & 0xff;
-        public static int GetGreenComponent(int color) => (color >> 8) & 0xff;
-        public static int GetBlueComponent(int color) => color & 0xff;
-
         /// <summary>Parses #RRGGBB or #AARRGGBB (and a few colour names), as Android does; anything else throws.</summary>
         public static Color ParseColor(string colorString)
         {
@@ -53,10 +46,7 @@ namespace Android.Graphics
                     case "black": return Black;
                     case "white": return White;
                     case "red": return Red;
-                    case "green": return Green;
-                    case "blue": return Blue;
                     case "transparent": return Transparent;
-                    case "gray": case "grey": return Gray;
                 }
             }
             throw new IllegalArgumentException("Unknown color");
@@ -66,8 +56,6 @@ namespace Android.Graphics
         public static Color White => new Color(unchecked((int)0xffffffff));
         public static Color Red => new Color(unchecked((int)0xffff0000));
         public static Color Green => new Color(unchecked((int)0xff00ff00));
-        public static Color Blue => new Color(unchecked((int)0xff0000ff));
-        public static Color Gray => new Color(unchecked((int)0xff888888));
         public static Color Transparent => new Color(0);
 
         public static implicit operator int(Color c) => c.argb;
@@ -93,8 +81,6 @@ namespace Android.Graphics
 
         public int Width() => Right - Left;
         public int Height() => Bottom - Top;
-        public int CenterX() => (Left + Right) / 2;
-        public int CenterY() => (Top + Bottom) / 2;
 
         public void Set(int left, int top, int right, int bottom)
         {
@@ -127,8 +113,6 @@ namespace Android.Graphics
 
         public void SetRoundRect(Rect rect, float radius) { Rect.Set(rect.Left, rect.Top, rect.Right, rect.Bottom); Radius = radius; }
         public void SetRoundRect(int left, int top, int right, int bottom, float radius) { Rect.Set(left, top, right, bottom); Radius = radius; }
-        public void SetRect(int left, int top, int right, int bottom) { Rect.Set(left, top, right, bottom); Radius = 0; }
-        public void SetOval(int left, int top, int right, int bottom) { Rect.Set(left, top, right, bottom); Radius = System.Math.Min(right - left, bottom - top) / 2f; }
     }
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
@@ -142,15 +126,7 @@ namespace Android.Graphics
 
         public TypefaceStyle Style { get; }
 
-        public bool IsBold => (Style & TypefaceStyle.Bold) != 0;
-
-        public bool IsItalic => (Style & TypefaceStyle.Italic) != 0;
-
         public static Typeface Default { get; } = new Typeface("sans-serif", TypefaceStyle.Normal);
-        public static Typeface DefaultBold { get; } = new Typeface("sans-serif", TypefaceStyle.Bold);
-        public static Typeface SansSerif { get; } = new Typeface("sans-serif", TypefaceStyle.Normal);
-        public static Typeface Serif { get; } = new Typeface("serif", TypefaceStyle.Normal);
-        public static Typeface Monospace { get; } = new Typeface("monospace", TypefaceStyle.Normal);
 
         /// <summary>A typeface from a font file of the app's assets; a missing file throws, as Android's does.</summary>
         public static Typeface CreateFromAsset(AssetManager mgr, string path)
@@ -166,16 +142,10 @@ namespace Android.Graphics
         public override string ToString() => Name;
     }
 
-    [Flags]
-    public enum PaintFlags { AntiAlias = 1, FilterBitmap = 2, Dither = 4, UnderlineText = 8, StrikeThruText = 16, FakeBoldText = 32 }
-
     public class Paint : Java.Lang.Object
     {
         public Paint() { }
 
-        public Paint(PaintFlags flags) { Flags = flags; }
-
-        public PaintFlags Flags { get; set; }
         public Color Color { get; set; } = Color.Black;
         public float TextSize { get; set; } = 12f;
         public bool AntiAlias { get; set; }
@@ -215,7 +185,6 @@ namespace Android.Graphics
         {
             private Style() { }
             public static readonly Style Fill = new Style();
-            public static readonly Style Stroke = new Style();
             public static readonly Style FillAndStroke = new Style();
         }
     }
@@ -226,7 +195,6 @@ namespace Android.Graphics
         {
             private TileMode() { }
             public static readonly TileMode Clamp = new TileMode();
-            public static readonly TileMode Repeat = new TileMode();
             public static readonly TileMode Mirror = new TileMode();
         }
     }
@@ -253,9 +221,6 @@ namespace Android.Graphics
             private Mode() { }
             public static readonly Mode SrcAtop = new Mode();
             public static readonly Mode SrcIn = new Mode();
-            public static readonly Mode SrcOver = new Mode();
-            public static readonly Mode Multiply = new Mode();
-            public static readonly Mode Clear = new Mode();
         }
     }
 
@@ -285,7 +250,6 @@ namespace Android.Graphics
         {
             private Config() { }
             public static readonly Config Argb8888 = new Config();
-            public static readonly Config Rgb565 = new Config();
         }
     }
 
@@ -308,12 +272,5 @@ namespace Android.Graphics
 
         public void DrawText(string text, float x, float y, Paint paint) { }
         public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { }
-        public void DrawRect(RectF rect, Paint paint) { }
-        public void DrawCircle(float cx, float cy, float radius, Paint paint) { }
-        public void DrawColor(Color color) { }
-        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
-        public int Save() => 1;
-        public void Restore() { }
-        public void Translate(float dx, float dy) { }
     }
 }

@@ -41,30 +41,12 @@ namespace Android.Media
 
         public bool IsPlaying { get; private set; }
 
-        public bool Looping { get; set; }
-
         public event EventHandler Prepared;
-
-        public event EventHandler Completion;
 
         public void SetDataSource(AssetFileDescriptor afd) => DataSource = afd.FilePath;
 
-        public void SetDataSource(string path) => DataSource = path;
-
-        public void SetVolume(float leftVolume, float rightVolume) { }
-
         public void Prepare() => Prepared?.Invoke(this, EventArgs.Empty);
 
-        public void PrepareAsync() => OS.Looper.MainLooper.Post(Prepare);
-
         public void Start() => IsPlaying = true;
-
-        public void Pause() => IsPlaying = false;
-
-        public void Stop() => IsPlaying = false;
-
-        public void Reset() { IsPlaying = false; DataSource = null; }
-
-        public void Release() => IsPlaying = false;
     }
 }

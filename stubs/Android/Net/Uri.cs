@@ -9,25 +9,11 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-
         public string Scheme => Split(out _, out _);
 
         public string Host => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? u.Host : null;
 
         public string Path => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? u.AbsolutePath : text;
-
-        public string GetQueryParameter(string key)
-        {
-            var index = text.IndexOf('?');
-            if (index < 0) return null;
-            foreach (var part in text.Substring(index + 1).Split('&'))
-            {
-                var kv = part.Split('=', 2);
-                if (System.Uri.UnescapeDataString(kv[0]) == key) return kv.Length > 1 ? System.Uri.UnescapeDataString(kv[1]) : string.Empty;
-            }
-            return null;
-        }
 
         private string Split(out string rest, out int colon)
         {

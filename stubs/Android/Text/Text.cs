@@ -1,4 +1,4 @@
-// Stand-in for Android.Text (Mono.Android): spannable strings that keep their spans, text paints, text watchers and a plain text layout (fixed glyph size, lines split at line breaks).
+// Stand-in for Android.Text (Mono.Android): spannable strings that keep their spans, text paints, input types, text-change arguments and a plain text layout (fixed glyph size, lines split at line breaks).
 using System.Collections;
 using Java.Lang;
 
@@ -199,8 +199,6 @@ namespace Android.Text
     {
         public TextPaint() { }
 
-        public TextPaint(Graphics.PaintFlags flags) : base(flags) { }
-
         public bool UnderlineText { get; set; }
         public bool StrikeThruText { get; set; }
         public int BaselineShift { get; set; }
@@ -253,17 +251,6 @@ namespace Android.Text
             var start = lines.Take(line).Sum(l => l.Length + 1);
             return start + System.Math.Clamp((int)(horiz / charWidth), 0, lines[line].Length);
         }
-
-        public int GetLineStart(int line) => lines.Take(line).Sum(l => l.Length + 1);
-
-        public int GetLineEnd(int line) => GetLineStart(line) + lines[line].Length;
-    }
-
-    public interface ITextWatcher
-    {
-        void AfterTextChanged(IEditable s);
-        void BeforeTextChanged(ICharSequence s, int start, int count, int after);
-        void OnTextChanged(ICharSequence s, int start, int before, int count);
     }
 
     public class TextChangedEventArgs : EventArgs
@@ -282,12 +269,6 @@ namespace Android.Text
         public int AfterCount { get; }
     }
 
-    public class AfterTextChangedEventArgs : EventArgs
-    {
-        public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; }
-        public IEditable Editable { get; }
-    }
-
     public static class TextUtils
     {
         public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
@@ -298,7 +279,6 @@ namespace Android.Text
             public static readonly TruncateAt Start = new TruncateAt();
             public static readonly TruncateAt Middle = new TruncateAt();
             public static readonly TruncateAt End = new TruncateAt();
-            public static readonly TruncateAt Marquee = new TruncateAt();
         }
     }
 }

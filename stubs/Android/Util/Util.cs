@@ -1,4 +1,4 @@
-// Stand-in for Android.Util (Mono.Android): fixed display metrics (1080 x 2340 px at density 3), dimension conversion, attribute sets.
+// Stand-in for Android.Util (Mono.Android): fixed display metrics (1080 x 2340 px at density 3) and dimension conversion.
 namespace Android.Util
 {
     public class DisplayMetrics : Java.Lang.Object
@@ -13,8 +13,6 @@ namespace Android.Util
             Density = 3f;
             DensityDpi = DisplayMetricsDensity.Xxhigh;
             ScaledDensity = 3f;
-            Xdpi = 480f;
-            Ydpi = 480f;
         }
 
         public int WidthPixels { get; set; }
@@ -22,8 +20,6 @@ namespace Android.Util
         public float Density { get; set; }
         public DisplayMetricsDensity DensityDpi { get; set; }
         public float ScaledDensity { get; set; }
-        public float Xdpi { get; set; }
-        public float Ydpi { get; set; }
     }
 
     public enum DisplayMetricsDensity { Low = 120, Medium = 160, Tv = 213, High = 240, Xhigh = 320, Xxhigh = 480, Xxxhigh = 640 }
@@ -37,20 +33,7 @@ namespace Android.Util
             ComplexUnitType.Px => value,
             ComplexUnitType.Dip => value * metrics.Density,
             ComplexUnitType.Sp => value * metrics.ScaledDensity,
-            ComplexUnitType.Pt => value * metrics.Xdpi / 72f,
-            ComplexUnitType.In => value * metrics.Xdpi,
-            ComplexUnitType.Mm => value * metrics.Xdpi / 25.4f,
             _ => 0f,
         };
-    }
-
-    public interface IAttributeSet { }
-
-    public static class Log
-    {
-        public static int Debug(string tag, string msg) { Console.Error.WriteLine($"D/{tag}: {msg}"); return 0; }
-        public static int Info(string tag, string msg) { Console.Error.WriteLine($"I/{tag}: {msg}"); return 0; }
-        public static int Warn(string tag, string msg) { Console.Error.WriteLine($"W/{tag}: {msg}"); return 0; }
-        public static int Error(string tag, string msg) { Console.Error.WriteLine($"E/{tag}: {msg}"); return 0; }
     }
 }

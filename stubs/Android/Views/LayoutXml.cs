@@ -19,7 +19,7 @@ namespace Android.Views
 
         internal static View Inflate(Context context, int resource, ViewGroup root, bool attachToRoot)
         {
-            var name = ResourceNames.Name("Layout", resource) ?? throw new Resources.NotFoundException($"Resource ID #0x{resource:x}");
+            var name = ResourceNames.Name("Layout", resource) ?? throw new InflateException($"Resource ID #0x{resource:x} is not a layout");
             var path = Path.Combine(HostPaths.ResourcesFolder, "layout", name + ".xml");
             var element = XDocument.Load(path).Root;
             var view = Create(context, element);

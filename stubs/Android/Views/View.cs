@@ -13,9 +13,7 @@ namespace Android.Views
 
         private ViewPropertyAnimator animator;
         private ViewTreeObserver viewTreeObserver;
-        private IOnClickListener clickListener;
         private IOnTouchListener touchListener;
-        private IOnLongClickListener longClickListener;
         private ViewStates visibility = ViewStates.Visible;
         private bool enabled = true;
         private int measuredWidth = -1, measuredHeight = -1;
@@ -23,15 +21,13 @@ namespace Android.Views
 
         public View(Context context) { Context = context; }
 
-        public View(Context context, Util.IAttributeSet attrs) : this(context) { }
-
-        public View(Context context, Util.IAttributeSet attrs, int defStyleAttr) : this(context) { }
-
         protected View(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Context Context { get; }
 
-        public virtual int Id { get; set; } = -1;
+        public const int NoId = -1;
+
+        public virtual int Id { get; set; } = NoId;
 
         public static int GenerateViewId() => Interlocked.Increment(ref nextGeneratedId);
 
@@ -48,25 +44,10 @@ namespace Android.Views
             }
         }
 
-        public bool IsShown
-        {
-            get
-            {
-                for (View v = this; v != null; v = v.Parent as View)
-                {
-                    if (v.Visibility != ViewStates.Visible) return false;
-                }
-                return true;
-            }
-        }
-
         public virtual bool Enabled { get => enabled; set => enabled = value; }
         public virtual bool Clickable { get; set; }
-        public bool LongClickable { get; set; }
         public virtual bool Focusable { get; set; }
-        public bool FocusableInTouchMode { get; set; }
         public virtual bool Selected { get; set; }
-        public virtual bool Activated { get; set; }
         public bool Pressed { get; set; }
         public string ContentDescription { get; set; }
 
@@ -74,17 +55,11 @@ namespace Android.Views
         public float Elevation { get; set; }
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public float TranslationZ { get; set; }
         public float ScaleX { get; set; } = 1f;
         public float ScaleY { get; set; } = 1f;
-        public float Rotation { get; set; }
-        public float PivotX { get; set; }
-        public float PivotY { get; set; }
         private float z;
         public void SetZ(float value) => z = value;
         public float GetZ() => z;
-        public float GetX() => Left + TranslationX;
-        public void SetX(float value) => TranslationX = value - Left;
         public float GetY() => Top + TranslationY;
         public void SetY(float value) => TranslationY = value - Top;
 
@@ -103,26 +78,17 @@ namespace Android.Views
         public Drawable Background { get; set; }
         public virtual void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public virtual void SetBackgroundResource(int resid) => Background = Context?.GetDrawable(resid);
-        public void SetBackgroundDrawable(Drawable background) => Background = background;
-        public Content.Res.ColorStateList BackgroundTintList { get; set; }
 
         // Padding
         public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
-        public int PaddingStart => PaddingLeft;
-        public int PaddingEnd => PaddingRight;
         public virtual void SetPadding(int left, int top, int right, int bottom)
         {
             PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom;
         }
         public virtual void SetPaddingRelative(int start, int top, int end, int bottom) => SetPadding(start, top, end, bottom);
-
-        public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
-        public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
-        public int MinimumHeight { get; private set; }
-        public int MinimumWidth { get; private set; }
 
         // Tree
         public IViewParent Parent { get; internal set; }
@@ -220,7 +186,7 @@ namespace Android.Views
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            SetMeasuredDimension(GetDefaultSize(MinimumWidth, widthMeasureSpec), GetDefaultSize(MinimumHeight, heightMeasureSpec));
+            SetMeasuredDimension(GetDefaultSize(0, widthMeasureSpec), GetDefaultSize(0, heightMeasureSpec));
         }
 
         protected void SetMeasuredDimension(int measuredWidth, int measuredHeight)
@@ -246,16 +212,10 @@ namespace Android.Views
 
         protected virtual void OnDraw(Canvas canvas) { }
 
-        public virtual void Draw(Canvas canvas) => OnDraw(canvas);
-
         public void Invalidate() { }
-
-        public void PostInvalidate() { }
 
         /// <summary>Schedules a layout pass of the whole tree: it dispatches the global-layout listeners once, on the main looper.</summary>
         public virtual void RequestLayout() => RootView.ScheduleLayoutPass();
-
-        public bool IsLayoutRequested => layoutPassPending;
 
         private bool layoutPassPending;
 
@@ -279,21 +239,9 @@ namespace Android.Views
         public int ScrollY { get => scrollY; set => ScrollTo(scrollX, value); }
         public virtual void ScrollTo(int x, int y)
         {
-            if (x == scrollX && y == scrollY) return;
-            var oldX = scrollX;
-            var oldY = scrollY;
             scrollX = x;
             scrollY = y;
-            OnScrollChanged(x, y, oldX, oldY);
-            ScrollChange?.Invoke(this, new ScrollChangeEventArgs(x, y, oldX, oldY));
         }
-        public void ScrollBy(int x, int y) => ScrollTo(scrollX + x, scrollY + y);
-        protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt) { }
-        public event EventHandler<ScrollChangeEventArgs> ScrollChange;
-        public bool VerticalScrollBarEnabled { get; set; } = true;
-        public bool HorizontalScrollBarEnabled { get; set; } = true;
-        public ScrollbarStyles ScrollBarStyle { get; set; }
-        public OverScrollMode OverScrollMode { get; set; }
 
         // Focus
         public bool IsFocused { get; private set; }
@@ -305,24 +253,14 @@ namespace Android.Views
                 if (activity.CurrentFocus != null && activity.CurrentFocus != this) activity.CurrentFocus.ClearFocus();
                 activity.CurrentFocus = this;
             }
-            if (!IsFocused)
-            {
-                IsFocused = true;
-                FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
-            }
+            IsFocused = true;
             return true;
         }
         public void ClearFocus()
         {
             if (OwnerActivity is App.Activity activity && activity.CurrentFocus == this) activity.CurrentFocus = null;
-            if (IsFocused)
-            {
-                IsFocused = false;
-                FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
-            }
+            IsFocused = false;
         }
-        public event EventHandler<FocusChangeEventArgs> FocusChange;
-
         private App.Activity OwnerActivity => Context.FindActivity() ?? RootView.Context.FindActivity();
 
         // Animation
@@ -358,52 +296,23 @@ namespace Android.Views
             remove { click -= value; }
         }
 
-        public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
-
-        public void SetOnClickListener(IOnClickListener listener)
-        {
-            clickListener = listener;
-            if (listener != null) Clickable = true;
-        }
-
-        public void SetOnLongClickListener(IOnLongClickListener listener) => longClickListener = listener;
 
         public void SetOnTouchListener(IOnTouchListener listener) => touchListener = listener;
 
-        public bool HasOnClickListeners => clickListener != null || click != null;
+        public bool HasOnClickListeners => click != null;
 
         /// <summary>Calls the click listeners as a tap would; true when one ran. Nothing runs while the view is disabled.</summary>
         public virtual bool PerformClick()
         {
             if (!Enabled) return false;
             var handled = false;
-            if (clickListener != null)
-            {
-                clickListener.OnClick(this);
-                handled = true;
-            }
             if (click != null)
             {
                 click(this, EventArgs.Empty);
                 handled = true;
             }
             return handled;
-        }
-
-        public bool CallOnClick() => PerformClick();
-
-        public bool PerformLongClick()
-        {
-            if (!Enabled) return false;
-            if (longClickListener != null && longClickListener.OnLongClick(this)) return true;
-            if (LongClick != null)
-            {
-                var args = new LongClickEventArgs(true);
-                LongClick(this, args);
-                return args.Handled;
-            }
-            return false;
         }
 
         /// <summary>Delivers a touch: the touch listener first, then Touch handlers, then OnTouchEvent (which clicks on Up).</summary>
@@ -433,24 +342,6 @@ namespace Android.Views
             return true;
         }
 
-        public bool HapticFeedbackEnabled { get; set; } = true;
-        public bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => true;
-
-        public ImportantForAccessibility ImportantForAccessibility { get; set; }
-
-        public LayerType LayerType { get; private set; }
-        public void SetLayerType(LayerType layerType, Paint paint) => LayerType = layerType;
-
-        public interface IOnClickListener
-        {
-            void OnClick(View v);
-        }
-
-        public interface IOnLongClickListener
-        {
-            bool OnLongClick(View v);
-        }
-
         public interface IOnTouchListener
         {
             bool OnTouch(View v, MotionEvent e);
@@ -461,30 +352,6 @@ namespace Android.Views
             public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
             public bool Handled { get; set; }
             public MotionEvent Event { get; }
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
-
-        public class FocusChangeEventArgs : EventArgs
-        {
-            public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
-            public bool HasFocus { get; }
-        }
-
-        public class ScrollChangeEventArgs : EventArgs
-        {
-            public ScrollChangeEventArgs(int scrollX, int scrollY, int oldScrollX, int oldScrollY)
-            {
-                ScrollX = scrollX; ScrollY = scrollY; OldScrollX = oldScrollX; OldScrollY = oldScrollY;
-            }
-            public int ScrollX { get; }
-            public int ScrollY { get; }
-            public int OldScrollX { get; }
-            public int OldScrollY { get; }
         }
 
         public static class MeasureSpec
@@ -516,14 +383,4 @@ namespace Android.Views
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
 
     public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
-
-    public enum ScrollbarStyles { InsideOverlay = 0, InsideInset = 16777216, OutsideOverlay = 33554432, OutsideInset = 50331648 }
-
-    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
-
-    public enum ImportantForAccessibility { Auto = 0, Yes = 1, No = 2, NoHideDescendants = 4 }
-
-    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
-
-    public enum FeedbackConstants { LongPress = 0, VirtualKey = 1, KeyboardTap = 3, ContextClick = 6 }
 }

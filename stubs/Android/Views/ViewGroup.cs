@@ -9,8 +9,6 @@ namespace Android.Views
 
         protected ViewGroup(Context context) : base(context) { }
 
-        protected ViewGroup(Context context, Util.IAttributeSet attrs) : base(context) { }
-
         protected ViewGroup(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int ChildCount => children.Count;
@@ -51,12 +49,6 @@ namespace Android.Views
             RequestLayout();
         }
 
-        public void UpdateViewLayout(View view, LayoutParams @params)
-        {
-            view.LayoutParameters = @params;
-            RequestLayout();
-        }
-
         public virtual void RemoveView(View view)
         {
             var index = children.IndexOf(view);
@@ -69,22 +61,15 @@ namespace Android.Views
             children.RemoveAt(index);
             child.Parent = null;
             if (child.IsAttachedToWindow) child.DispatchDetachedFromWindow();
-            OnViewRemoved(child);
             RequestLayout();
         }
-
-        public void RemoveViewInLayout(View view) => RemoveView(view);
 
         public virtual void RemoveAllViews()
         {
             while (children.Count > 0) RemoveViewAt(children.Count - 1);
         }
 
-        public void RemoveAllViewsInLayout() => RemoveAllViews();
-
         public virtual void OnViewAdded(View child) { }
-
-        public virtual void OnViewRemoved(View child) { }
 
         public void BringChildToFront(View child)
         {
@@ -110,15 +95,9 @@ namespace Android.Views
         public bool ClipToPadding { get; private set; } = true;
         public void SetClipToPadding(bool clipToPadding) => ClipToPadding = clipToPadding;
 
-        public DescendantFocusability DescendantFocusability { get; set; }
-
-        public Animations.LayoutAnimationController LayoutAnimation { get; set; }
-
         public void ScheduleLayoutAnimation() { }
 
         protected virtual void AttachLayoutAnimationParameters(View child, LayoutParams @params, int index, int count) { }
-
-        public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 
         internal override View FindViewTraversal(int id)
         {
@@ -165,7 +144,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }
@@ -195,8 +173,6 @@ namespace Android.Views
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
-            public int MarginStart { get => LeftMargin; set => LeftMargin = value; }
-            public int MarginEnd { get => RightMargin; set => RightMargin = value; }
 
             public void SetMargins(int left, int top, int right, int bottom)
             {
@@ -204,6 +180,4 @@ namespace Android.Views
             }
         }
     }
-
-    public enum DescendantFocusability { BeforeDescendants = 131072, AfterDescendants = 262144, BlockDescendants = 393216 }
 }

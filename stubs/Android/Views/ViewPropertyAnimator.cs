@@ -7,8 +7,7 @@ namespace Android.Views
     {
         private readonly View view;
         private readonly List<Action<View>> targets = new List<Action<View>>();
-        private Java.Lang.IRunnable startAction, endAction;
-        private Android.Animation.Animator.IAnimatorListener listener;
+        private Java.Lang.IRunnable endAction;
 
         internal ViewPropertyAnimator(View view) { this.view = view; }
 
@@ -19,22 +18,13 @@ namespace Android.Views
         public ViewPropertyAnimator SetDuration(long duration) { Duration = duration; return this; }
         public ViewPropertyAnimator SetStartDelay(long delay) { StartDelay = delay; return this; }
         public ViewPropertyAnimator SetInterpolator(Animations.IInterpolator interpolator) { Interpolator = interpolator; return this; }
-        public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener listener) { this.listener = listener; return this; }
-        public ViewPropertyAnimator WithStartAction(Java.Lang.IRunnable runnable) { startAction = runnable; return this; }
         public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable runnable) { endAction = runnable; return this; }
 
         public ViewPropertyAnimator Alpha(float value) => Target(v => v.Alpha = value);
-        public ViewPropertyAnimator AlphaBy(float value) => Target(v => v.Alpha += value);
         public ViewPropertyAnimator ScaleX(float value) => Target(v => v.ScaleX = value);
         public ViewPropertyAnimator ScaleY(float value) => Target(v => v.ScaleY = value);
         public ViewPropertyAnimator TranslationX(float value) => Target(v => v.TranslationX = value);
         public ViewPropertyAnimator TranslationY(float value) => Target(v => v.TranslationY = value);
-        public ViewPropertyAnimator TranslationXBy(float value) => Target(v => v.TranslationX += value);
-        public ViewPropertyAnimator TranslationYBy(float value) => Target(v => v.TranslationY += value);
-        public ViewPropertyAnimator Rotation(float value) => Target(v => v.Rotation = value);
-        public ViewPropertyAnimator RotationBy(float value) => Target(v => v.Rotation += value);
-        public ViewPropertyAnimator X(float value) => Target(v => v.SetX(value));
-        public ViewPropertyAnimator Y(float value) => Target(v => v.SetY(value));
 
         private ViewPropertyAnimator Target(Action<View> apply)
         {
@@ -45,28 +35,16 @@ namespace Android.Views
         /// <summary>Jumps to the end: the targets are set now, the end action and listener run from the main looper.</summary>
         public void Start()
         {
-            var start = startAction;
             var end = endAction;
-            var endListener = listener;
-            startAction = null;
             endAction = null;
-            start?.Run();
             foreach (var apply in targets) apply(view);
             targets.Clear();
-            if (end != null || endListener != null)
-            {
-                Looper.MainLooper.Post(() =>
-                {
-                    endListener?.OnAnimationEnd(null);
-                    end?.Run();
-                });
-            }
+            if (end != null) Looper.MainLooper.Post(end.Run);
         }
 
         public void Cancel()
         {
             targets.Clear();
-            startAction = null;
             endAction = null;
         }
     }

@@ -52,12 +52,9 @@ namespace Android.Views
             => new MotionEvent(action, x, y);
 
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action;
         public float RawX => x;
-        public float RawY => y;
         public float GetX() => x;
         public float GetY() => y;
-        public void Recycle() { }
     }
 
     /// <summary>Global-layout listeners; the stand-in's layout pass (scheduled by RequestLayout or tree changes) calls them once per pass.</summary>
@@ -67,8 +64,6 @@ namespace Android.Views
         private readonly View view;
 
         internal ViewTreeObserver(View view) { this.view = view; }
-
-        public bool IsAlive => true;
 
         public event EventHandler GlobalLayout
         {
@@ -83,10 +78,6 @@ namespace Android.Views
             listeners.Add(listener);
             view.RequestLayout();
         }
-
-        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => listeners.Remove(listener);
-
-        public void RemoveGlobalOnLayoutListener(IOnGlobalLayoutListener listener) => listeners.Remove(listener);
 
         internal void DispatchOnGlobalLayout()
         {
@@ -104,7 +95,6 @@ namespace Android.Views
     {
         public static ViewOutlineProvider Background { get; } = new ViewOutlineProvider();
         public static ViewOutlineProvider Bounds { get; } = new ViewOutlineProvider();
-        public static ViewOutlineProvider PaddedBounds { get; } = new ViewOutlineProvider();
 
         public virtual void GetOutline(View view, Outline outline) { }
     }
@@ -136,21 +126,9 @@ namespace Android.Views
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
 
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-
-        public SoftInput SoftInputMode { get; private set; }
-
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-
         public Color StatusBarColor { get; private set; }
 
         public void SetStatusBarColor(Color color) => StatusBarColor = color;
-
-        public Color NavigationBarColor { get; private set; }
-
-        public void SetNavigationBarColor(Color color) => NavigationBarColor = color;
 
         public View CurrentFocus => (Context as App.Activity)?.CurrentFocus;
 
@@ -159,9 +137,6 @@ namespace Android.Views
             public DecorViewLayout(Context context) : base(context) { }
         }
     }
-
-    [Flags]
-    public enum SoftInput { StateUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
 
     /// <summary>Inflates the few layouts the app has, from the XML in the app's Resources/layout folder (see LayoutXml).</summary>
     public class LayoutInflater : Java.Lang.Object

@@ -41,15 +41,6 @@ namespace Android.Webkit
             PageLoaded(Url);
         }
 
-        public void LoadData(string data, string mimeType, string encoding) => LoadDataWithBaseURL(null, data, mimeType, encoding, null);
-
-        /// <summary>Follows a link as a tap on it would (host-facing): the client may take it, else it loads.</summary>
-        public void NavigateTo(string url)
-        {
-            if (client != null && client.ShouldOverrideUrlLoading(this, new WebResourceRequest(url))) return;
-            LoadUrl(url);
-        }
-
         private void PageLoaded(string url)
         {
             Looper.MainLooper.Post(() =>
@@ -59,14 +50,6 @@ namespace Android.Webkit
                 client?.OnPageFinished(this, url);
             });
         }
-
-        public bool CanGoBack() => false;
-
-        public void GoBack() { }
-
-        public void StopLoading() { }
-
-        public void Destroy() { }
 
         private sealed class WebResourceRequest : Java.Lang.Object, IWebResourceRequest
         {
@@ -80,10 +63,6 @@ namespace Android.Webkit
     {
         public bool JavaScriptEnabled { get; set; }
         public bool DomStorageEnabled { get; set; }
-        public bool LoadWithOverviewMode { get; set; }
-        public bool UseWideViewPort { get; set; }
-        public bool BuiltInZoomControls { get; set; }
-        public bool DisplayZoomControls { get; set; } = true;
     }
 
     public interface IWebResourceRequest

@@ -8,13 +8,7 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
 
-        public FrameLayout(Context context, Util.IAttributeSet attrs) : base(context) { }
-
         protected FrameLayout(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-        public GravityFlags ForegroundGravity { get; set; }
-
-        public bool MeasureAllChildren { get; set; }
 
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
 
@@ -46,8 +40,6 @@ namespace Android.Widget
 
         public LinearLayout(Context context) : base(context) { }
 
-        public LinearLayout(Context context, Util.IAttributeSet attrs) : base(context) { }
-
         protected LinearLayout(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Orientation Orientation { get; set; }
@@ -55,10 +47,6 @@ namespace Android.Widget
         public GravityFlags Gravity { get; private set; } = GravityFlags.Start | GravityFlags.Top;
 
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
-
-        public float WeightSum { get; set; }
-
-        public bool BaselineAligned { get; set; } = true;
 
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
             => Orientation == Orientation.Horizontal
@@ -106,8 +94,6 @@ namespace Android.Widget
     {
         public RelativeLayout(Context context) : base(context) { }
 
-        public RelativeLayout(Context context, Util.IAttributeSet attrs) : base(context) { }
-
         protected RelativeLayout(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public GravityFlags Gravity { get; private set; }
@@ -142,8 +128,6 @@ namespace Android.Widget
             public void AddRule(LayoutRules verb, int subject) => rules[verb] = subject;
 
             public void RemoveRule(LayoutRules verb) => rules.Remove(verb);
-
-            public int GetRule(LayoutRules verb) => rules.TryGetValue(verb, out var subject) ? subject : 0;
         }
     }
 
@@ -152,30 +136,13 @@ namespace Android.Widget
     {
         public ScrollView(Context context) : base(context) { }
 
-        public ScrollView(Context context, Util.IAttributeSet attrs) : base(context) { }
-
         public bool FillViewport { get; set; }
 
-        public bool SmoothScrollingEnabled { get; set; } = true;
-
         public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
-
-        public void SmoothScrollBy(int dx, int dy) => ScrollBy(dx, dy);
-
-        public bool FullScroll(FocusSearchDirection direction)
-        {
-            ScrollTo(ScrollX, direction == FocusSearchDirection.Up ? 0 : int.MaxValue / 2);
-            return true;
-        }
     }
 
     public class Space : View
     {
         public Space(Context context) : base(context) { }
     }
-}
-
-namespace Android.Views
-{
-    public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
 }

@@ -12,8 +12,6 @@ namespace Android.Widget
 
         public ImageView(Context context) : base(context) { }
 
-        public ImageView(Context context, Util.IAttributeSet attrs) : base(context) { }
-
         protected ImageView(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         /// <summary>The image shown (a drawable keeps its name; a host prints it).</summary>
@@ -21,17 +19,9 @@ namespace Android.Widget
 
         public virtual void SetImageDrawable(Drawable drawable) => Drawable = drawable;
 
-        public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Context?.Resources, bm);
-
-        public virtual void SetImageResource(int resId) => Drawable = Context?.GetDrawable(resId);
-
         public void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
 
         public ScaleType GetScaleType() => scaleType;
-
-        public bool AdjustViewBounds { get; set; }
-
-        public Android.Content.Res.ColorStateList ImageTintList { get; set; }
 
         public ColorFilter ColorFilter { get; private set; }
 
@@ -39,20 +29,15 @@ namespace Android.Widget
 
         public void SetColorFilter(ColorFilter cf) => ColorFilter = cf;
 
-        public void ClearColorFilter() => ColorFilter = null;
-
         public sealed class ScaleType : Java.Lang.Object
         {
             private readonly string name;
             private ScaleType(string name) { this.name = name; }
             public static readonly ScaleType Matrix = new ScaleType("MATRIX");
             public static readonly ScaleType FitXy = new ScaleType("FIT_XY");
-            public static readonly ScaleType FitStart = new ScaleType("FIT_START");
             public static readonly ScaleType FitCenter = new ScaleType("FIT_CENTER");
-            public static readonly ScaleType FitEnd = new ScaleType("FIT_END");
             public static readonly ScaleType Center = new ScaleType("CENTER");
             public static readonly ScaleType CenterCrop = new ScaleType("CENTER_CROP");
-            public static readonly ScaleType CenterInside = new ScaleType("CENTER_INSIDE");
             public override string ToString() => name;
         }
     }
@@ -60,8 +45,6 @@ namespace Android.Widget
     public class ImageButton : ImageView
     {
         public ImageButton(Context context) : base(context) { Clickable = true; Focusable = true; }
-
-        public ImageButton(Context context, Util.IAttributeSet attrs) : this(context) { }
 
         protected ImageButton(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { Clickable = true; }
     }
@@ -71,10 +54,6 @@ namespace Android.Widget
         private int progress;
 
         public ProgressBar(Context context) : base(context) { }
-
-        public ProgressBar(Context context, Util.IAttributeSet attrs) : base(context) { }
-
-        public ProgressBar(Context context, Util.IAttributeSet attrs, int defStyleAttr) : base(context) { }
 
         protected ProgressBar(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
@@ -88,17 +67,9 @@ namespace Android.Widget
             set => progress = System.Math.Clamp(value, Min, Max);
         }
 
-        public void SetProgress(int progress, bool animate) => Progress = progress;
-
-        public int SecondaryProgress { get; set; }
-
         public bool Indeterminate { get; set; }
 
         public Drawable ProgressDrawable { get; set; }
-
-        public Drawable IndeterminateDrawable { get; set; }
-
-        public Android.Content.Res.ColorStateList ProgressTintList { get; set; }
 
         public Android.Content.Res.ColorStateList IndeterminateTintList { get; set; }
     }
@@ -122,8 +93,6 @@ namespace Android.Widget
 
         public void SetVideoURI(Net.Uri uri) { VideoUri = uri; position = 0; }
 
-        public void SetVideoPath(string path) => SetVideoURI(Net.Uri.Parse(path));
-
         public void SetMediaController(MediaController controller) => MediaController = controller;
 
         public void SetZOrderOnTop(bool onTop) { }
@@ -135,12 +104,6 @@ namespace Android.Widget
         public void StopPlayback() { IsPlaying = false; position = 0; }
 
         public void SeekTo(int msec) => position = System.Math.Max(0, msec);
-
-        public void Resume() { }
-
-        public event EventHandler Prepared;
-
-        public event EventHandler Completion;
     }
 
     public class MediaController : FrameLayout
@@ -154,8 +117,6 @@ namespace Android.Widget
         public void SetAnchorView(View view) => AnchorView = view;
 
         public virtual void Show() => IsShowing = true;
-
-        public virtual void Show(int timeout) => Show();
 
         public virtual void Hide() => IsShowing = false;
     }

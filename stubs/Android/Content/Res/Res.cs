@@ -38,11 +38,7 @@ namespace Android.Content.Res
         /// <summary>The host path of the asset (the stand-in's MediaPlayer reads it).</summary>
         public string FilePath { get; }
 
-        public long StartOffset => 0;
-
         public long Length { get; }
-
-        public long DeclaredLength => Length;
 
         public void Close() { }
 
@@ -55,8 +51,6 @@ namespace Android.Content.Res
 
         protected Resources() { }
 
-        public static Resources System => Shared;
-
         public DisplayMetrics DisplayMetrics => DisplayMetrics.Default;
 
         /// <summary>A drawable resource: a plain drawable that keeps its resource name (from the app's Resource.Drawable ids).</summary>
@@ -66,16 +60,7 @@ namespace Android.Content.Res
 
         public string GetString(int id) => ResourceNames.Name("String", id) ?? string.Empty;
 
-        public string GetResourceEntryName(int resid) => ResourceNames.AnyName(resid) ?? throw new NotFoundException($"Resource ID #0x{resid:x}");
-
-        public int GetIdentifier(string name, string defType, string defPackage) => ResourceNames.Id(defType, name);
-
         public sealed class Theme : Java.Lang.Object { }
-
-        public class NotFoundException : Java.Lang.Throwable
-        {
-            public NotFoundException(string message) : base(message) { }
-        }
     }
 
     public class ColorStateList : Java.Lang.Object
@@ -93,15 +78,6 @@ namespace Android.Content.Res
         public int DefaultColor => Colors.Length > 0 ? Colors[Colors.Length - 1] : 0;
 
         public static ColorStateList ValueOf(Color color) => new ColorStateList(new[] { Array.Empty<int>() }, new[] { color.ToArgb() });
-
-        public int GetColorForState(int[] stateSet, int defaultColor)
-        {
-            for (var i = 0; i < States.Length; i++)
-            {
-                if (States[i].All(s => s > 0 ? stateSet.Contains(s) : !stateSet.Contains(-s))) return Colors[i];
-            }
-            return defaultColor;
-        }
     }
 
     /// <summary>
@@ -137,16 +113,6 @@ namespace Android.Content.Res
         }
 
         internal static string Name(string kind, int id) => Table(kind).TryGetValue(id, out var name) ? name : null;
-
-        internal static string AnyName(int id)
-        {
-            foreach (var kind in new[] { "Id", "Drawable", "Layout", "String", "Mipmap", "Color", "Raw", "Font" })
-            {
-                var name = Name(kind, id);
-                if (name != null) return name;
-            }
-            return null;
-        }
 
         internal static int Id(string kind, string name)
         {

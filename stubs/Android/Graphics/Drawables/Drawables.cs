@@ -14,8 +14,6 @@ namespace Android.Graphics.Drawables
 
         public virtual int IntrinsicHeight => -1;
 
-        public int Alpha { get; set; } = 255;
-
         public ColorFilter ColorFilter { get; private set; }
 
         public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
@@ -24,15 +22,7 @@ namespace Android.Graphics.Drawables
 
         public void SetColorFilter(ColorFilter colorFilter) => ColorFilter = colorFilter;
 
-        public void ClearColorFilter() => ColorFilter = null;
-
         public void SetTint(int tintColor) => ColorFilter = new PorterDuffColorFilter(new Color(tintColor), PorterDuff.Mode.SrcIn);
-
-        public void SetTintList(ColorStateList tint) => TintList = tint;
-
-        public ColorStateList TintList { get; private set; }
-
-        public virtual Drawable Mutate() => this;
 
         public override string ToString() => Name ?? GetType().Name;
     }
@@ -75,17 +65,13 @@ namespace Android.Graphics.Drawables
         public int[] Colors { get; set; }
         public Color Color { get; private set; }
         public float CornerRadius { get; private set; }
-        public float[] CornerRadii { get; private set; }
         public int StrokeWidth { get; private set; }
         public Color StrokeColor { get; private set; }
-        public ShapeType Shape { get; private set; }
 
         public void SetColor(int argb) => Color = new Color(argb);
         public void SetColor(Color color) => Color = color;
         public void SetCornerRadius(float radius) => CornerRadius = radius;
-        public void SetCornerRadii(float[] radii) => CornerRadii = radii;
         public void SetStroke(int width, Color color) { StrokeWidth = width; StrokeColor = color; }
-        public void SetShape(ShapeType shape) => Shape = shape;
 
         public sealed class Orientation : Java.Lang.Object
         {
@@ -96,6 +82,4 @@ namespace Android.Graphics.Drawables
             public static readonly Orientation RightLeft = new Orientation();
         }
     }
-
-    public enum ShapeType { Rectangle = 0, Oval = 1, Line = 2, Ring = 3 }
 }

@@ -8,23 +8,18 @@ namespace Android.Views.Animations
 
     public class LinearInterpolator : Java.Lang.Object, IInterpolator { }
 
-    public class AccelerateDecelerateInterpolator : Java.Lang.Object, IInterpolator { }
-
     public enum Dimension { Absolute = 0, RelativeToSelf = 1, RelativeToParent = 2 }
 
     public abstract class Animation : Java.Lang.Object
     {
         public long Duration { get; set; }
         public int RepeatCount { get; set; }
-        public bool FillAfter { get; set; }
         public IInterpolator Interpolator { get; private set; }
         public bool HasStarted { get; private set; }
         public bool HasEnded { get; private set; }
 
         public void SetInterpolator(Context context, int resID) => Interpolator = new LinearInterpolator();
         public void SetInterpolator(IInterpolator interpolator) => Interpolator = interpolator;
-
-        public event EventHandler AnimationEnd;
 
         internal void Begin(View view)
         {
@@ -35,7 +30,6 @@ namespace Android.Views.Animations
             {
                 if (HasEnded) return;
                 HasEnded = true;
-                AnimationEnd?.Invoke(this, EventArgs.Empty);
             });
         }
 

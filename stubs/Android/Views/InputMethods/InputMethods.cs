@@ -16,8 +16,6 @@ namespace Android.Views.InputMethods
         /// <summary>Whether the keyboard was last asked to show.</summary>
         public bool IsKeyboardShown { get; private set; }
 
-        public bool ShowSoftInput(View view, ShowFlags flags) { IsKeyboardShown = true; return true; }
-
         public void ShowSoftInputFromInputMethod(IBinder token, ShowFlags flags) => IsKeyboardShown = true;
 
         public void HideSoftInputFromInputMethod(IBinder token, HideSoftInputFlags flags) => IsKeyboardShown = false;
@@ -28,7 +26,5 @@ namespace Android.Views.InputMethods
             IsKeyboardShown = false;
             return wasShown;
         }
-
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) => IsKeyboardShown = !IsKeyboardShown;
     }
 }
