@@ -28,7 +28,7 @@ namespace Pelnetix
         /// The size is in density-independent units. At density 2.75, a size of 24 becomes a
         /// 66-pixel bitmap, and AtScale sets it back to 24 units on screen.
         /// </summary>
-        public static Image Image(string iconName, int size, Colour colour)
+        public static Image Image(string iconName, float size, Colour colour)
         {
             var screenDensity = HostInfo.ScreenDensity;
             // Rounding, not truncation, keeps the icon size closest to the requested one.

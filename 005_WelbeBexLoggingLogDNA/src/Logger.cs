@@ -51,7 +51,7 @@ namespace WelbeBex.Logging.LogDNA
       public Exception Exception { get; }
     }
 
-    private const string IngestionURL = "https://logs.logdna.com/logs/ingest";
+    private static readonly string IngestionURL = Environment.GetEnvironmentVariable("LOGDNA_INGESTION_URL") ?? "https://logs.logdna.com/logs/ingest";
     private readonly LogDNAOptions options;
     private readonly HttpClient apiClient;
     private readonly string categoryName;

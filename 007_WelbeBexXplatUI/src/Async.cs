@@ -27,6 +27,8 @@ namespace WelbeBex.Xplat
         /// </summary>
         public static void DoAfter(double seconds, Action action) => Looper.MainLooper.Post(action, (long)Math.Round(seconds * 1000));
 
+        public static void DoAfter(TimeSpan delay, Action action) => DoAfter(delay.TotalSeconds, action);
+
         public static Task DoInBackground(Action action) => Task.Run(action);
 
         public static Task DoInBackground(Func<Task> action) => Task.Run(action);

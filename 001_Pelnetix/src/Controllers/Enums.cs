@@ -10,7 +10,15 @@ namespace Pelnetix.Controllers
         Status,
     }
 
-    public enum MiniQuestsMode { InProgress, All }
+    /// <summary>
+    /// The value order must match the order of modeTabBar.Items, because indices and modes are
+    /// converted into each other.
+    /// </summary>
+    public enum MiniQuestsMode
+    {
+        InProgress = 0,
+        All
+    }
 
     /// <summary>
     /// None means no quest view mode applies.

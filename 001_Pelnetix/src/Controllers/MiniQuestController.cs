@@ -708,13 +708,3 @@ namespace Pelnetix.Controllers
 
     }
 }
-
-/// <summary>
-/// The value order must match the order of modeTabBar.Items, because indices and modes are
-/// converted into each other.
-/// </summary>
-public enum MiniQuestsMode
-{
-    InProgress = 0,
-    All
-}

@@ -11,6 +11,7 @@ using Pelnetix.Controllers;
 using AndroidX.ConstraintLayout.Widget;
 using Com.Airbnb.Lottie;
 using Pelnetix.Models;
+using WelbeBex.Xplat;
 using P = Android.Graphics.Color; // Prevent conflict between Android.Graphics.Color and WelbeBex.Xplat.UI.Colour
 
 namespace Pelnetix.Views
@@ -405,7 +406,7 @@ namespace Pelnetix.Views
                 panelsRef = new WeakReference<Panel[]>(panels);
             }
 
-            Panel[] Panels => panelsRef?.GetTarget();
+            Panel[] Panels => panelsRef?.Get();
 
             public override int Count
             {

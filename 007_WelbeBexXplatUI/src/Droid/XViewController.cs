@@ -346,8 +346,9 @@ namespace WelbeBex.Xplat.UI.Droid
         #region The activity's root
 
         /// <summary>
-        /// Makes the controller the activity's content (replacing, hiding and unloading the one
-        /// before, with whatever it presented) and shows it.
+        /// Makes the controller the activity's content (replacing and hiding the one before, and
+        /// dismissing whatever it presented) and shows it. The one before keeps its view: the app
+        /// unloads it when it is done with it.
         /// </summary>
         public static void SetRootController(Activity activity, XViewController controller)
         {
@@ -362,7 +363,6 @@ namespace WelbeBex.Xplat.UI.Droid
             activity.SetContentView(controller.View);
             old?.EndAppearance(false, false);
             controller.EndAppearance(true, false);
-            old?.UnloadView();
         }
 
         public static XViewController GetRootController(Activity activity) => roots.TryGetValue(activity, out var root) ? root : null;

@@ -8,11 +8,11 @@ namespace Android.OS
         public Bundle() { }
 
         internal void Put(string key, object value) => values[key] = value;
-        internal object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
+        public Java.Lang.Object Get(string key) => values.TryGetValue(key, out var v) ? v as Java.Lang.Object : null;
 
         public void PutString(string key, string value) => values[key] = value;
 
-        public string GetString(string key) => Get(key) as string;
+        public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
     }
 
     public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33, UpsideDownCake = 34 }

@@ -18,7 +18,8 @@ namespace Android.Text
         public static ISpanned FromHtml(string source, FromHtmlOptions flags)
         {
             var text = new SpannableStringBuilder();
-            var links = new Stack<(string Url, int Start)>();
+            var open = new Stack<(string Url, int Start)>();
+            var links = new List<(string Url, int Start, int End)>();
             var position = 0;
             foreach (Match match in Tag.Matches(source))
             {
@@ -41,15 +42,19 @@ namespace Android.Text
                         text.Append(closing ? "\n" : "• ");
                         break;
                     case "a" when !closing:
-                        links.Push((Href.Match(match.Groups[3].Value).Groups[1].Value, text.Length()));
+                        open.Push((Href.Match(match.Groups[3].Value).Groups[1].Value, text.Length()));
                         break;
-                    case "a" when links.Count > 0:
-                        var link = links.Pop();
-                        text.SetSpan(new URLSpan(WebUtility.HtmlDecode(link.Url)), link.Start, text.Length(), SpanTypes.ExclusiveExclusive);
+                    case "a" when open.Count > 0:
+                        var link = open.Pop();
+                        links.Add((link.Url, link.Start, text.Length()));
                         break;
                 }
             }
             text.Append(WebUtility.HtmlDecode(source.Substring(position)));
+            foreach (var link in links)
+            {
+                text.SetSpan(new URLSpan(WebUtility.HtmlDecode(link.Url)), link.Start, link.End, SpanTypes.ExclusiveExclusive);
+            }
             return text;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Android.Views.ViewPropertyAnimator (Mono.Android): Start() applies the target values at once and posts the end action to the main looper.
+// Stand-in for Android.Views.ViewPropertyAnimator (Mono.Android): Start() applies the target values at once and posts the end action to the main looper; as on Android, an animation not started explicitly starts by itself on the next pass of the looper.
 using Android.OS;
 
 namespace Android.Views
@@ -8,6 +8,7 @@ namespace Android.Views
         private readonly View view;
         private readonly List<Action<View>> targets = new List<Action<View>>();
         private Java.Lang.IRunnable endAction;
+        private bool startPending;
 
         internal ViewPropertyAnimator(View view) { this.view = view; }
 
@@ -29,12 +30,18 @@ namespace Android.Views
         private ViewPropertyAnimator Target(Action<View> apply)
         {
             targets.Add(apply);
+            if (!startPending)
+            {
+                startPending = true;
+                Looper.MainLooper.Post(() => { if (startPending) Start(); });
+            }
             return this;
         }
 
         /// <summary>Jumps to the end: the targets are set now, the end action and listener run from the main looper.</summary>
         public void Start()
         {
+            startPending = false;
             var end = endAction;
             endAction = null;
             foreach (var apply in targets) apply(view);
@@ -44,6 +51,7 @@ namespace Android.Views
 
         public void Cancel()
         {
+            startPending = false;
             targets.Clear();
             endAction = null;
         }

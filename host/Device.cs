@@ -1,0 +1,305 @@
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Text;
+using Android.Text.Style;
+using Android.Views;
+using Android.Webkit;
+using Android.Widget;
+using Firebase.Messaging;
+
+namespace Pelnetix.Host
+{
+    /// <summary>
+    /// Plays Android's part for the app: creates the Application and its activities, runs their
+    /// lifecycle, pumps the main looper, shows the screen as text and passes the user's taps and
+    /// typing on.
+    /// </summary>
+    public sealed class Device
+    {
+        private readonly List<Activity> activities = new List<Activity>();
+
+        /// <summary>What the app asked the system to open outside itself (browser, e-mail, share).</summary>
+        public List<string> Outside { get; } = new List<string>();
+
+        public Device()
+        {
+            Looper.PrepareMainLooper();
+            Activity.ClearStartedIntents();
+            Activity.Finished += (sender, e) => Close((Activity)sender);
+        }
+
+        public App App { get; private set; }
+
+        public Activity Activity => activities.LastOrDefault();
+
+        /// <summary>Starts the app as the launcher would, and runs it until it is idle.</summary>
+        public void Start()
+        {
+            App = new App();
+            App.OnCreate();
+            Open(new App.AppActivity(), new Intent());
+            Settle();
+        }
+
+        /// <summary>Runs the main looper until nothing is due, then handles what the app asked the system for.</summary>
+        public void Settle()
+        {
+            do
+            {
+                Looper.MainLooper.RunUntilIdle();
+            }
+            while (HandleStartedIntents());
+        }
+
+        public void Wait(double seconds)
+        {
+            Looper.MainLooper.RunFor(TimeSpan.FromSeconds(seconds));
+            Settle();
+        }
+
+        /// <summary>Runs the app until the condition holds; false if it did not within the timeout.</summary>
+        public bool WaitFor(Func<bool> condition, double seconds = 20)
+        {
+            var done = Looper.MainLooper.RunUntil(condition, TimeSpan.FromSeconds(seconds));
+            Settle();
+            return done;
+        }
+
+        public bool WaitForText(string text, double seconds = 20) => WaitFor(() => Screen().Contains(text, StringComparison.OrdinalIgnoreCase), seconds);
+
+        public void Back()
+        {
+            Activity?.OnBackPressed();
+            Settle();
+        }
+
+        /// <summary>A push message from the messaging service, with the text as its body.</summary>
+        public void Push(string body)
+        {
+            FirebaseMessagingService.Deliver(new Dictionary<string, string> { ["body"] = body }, "host");
+            Settle();
+        }
+
+        /// <summary>Taps the view showing the text (a notification, a link in a text, or the view and its nearest clickable parent).</summary>
+        public bool Tap(string text)
+        {
+            var notification = NotificationManager.Posted.LastOrDefault(n => Matches(n.Notification.Text, text) || Matches(n.Notification.Title, text));
+            if (notification.Notification != null)
+            {
+                notification.Notification.ContentIntent?.Send();
+                Settle();
+                return true;
+            }
+
+            var view = Find(text, v => true);
+            if (view == null)
+            {
+                return false;
+            }
+
+            if (view is TextView label && label.TextFormatted is ISpanned spanned && !Matches(label.Text, text))
+            {
+                var span = spanned.GetSpans(0, spanned.Length(), null).OfType<ClickableSpan>()
+                    .FirstOrDefault(s => Matches(label.Text.Substring(spanned.GetSpanStart(s), spanned.GetSpanEnd(s) - spanned.GetSpanStart(s)), text));
+                if (span != null)
+                {
+                    span.OnClick(label);
+                    Settle();
+                    return true;
+                }
+            }
+
+            for (var target = view; target != null; target = target.Parent as View)
+            {
+                if (target.HasOnClickListeners && target.PerformClick())
+                {
+                    Settle();
+                    return true;
+                }
+            }
+
+            Touch(view);
+            Settle();
+            return true;
+        }
+
+        /// <summary>Types the text into the field whose hint (or shown text) is the given one.</summary>
+        public bool Type(string field, string text)
+        {
+            var view = Find(field, v => v is EditText) as EditText;
+            if (view == null)
+            {
+                return false;
+            }
+
+            view.RequestFocus();
+            view.Text = text;
+            Settle();
+            return true;
+        }
+
+        /// <summary>The screen as text: notifications, then every visible view that shows something, top to bottom.</summary>
+        public string Screen()
+        {
+            var text = new StringBuilder();
+            foreach (var (_, notification) in NotificationManager.Posted)
+            {
+                text.AppendLine($"(notification) {notification.Title}: {notification.Text}");
+            }
+            foreach (var item in Outside)
+            {
+                text.AppendLine($"(opened outside the app) {item}");
+            }
+            if (Activity != null)
+            {
+                foreach (var view in Visible(Activity.Window.DecorView))
+                {
+                    var line = Describe(view);
+                    if (line != null)
+                    {
+                        text.AppendLine(line);
+                    }
+                }
+            }
+            return text.ToString();
+        }
+
+        private static string Describe(View view)
+        {
+            switch (view)
+            {
+                case EditText field:
+                    var value = field.TransformationMethod is Android.Text.Method.PasswordTransformationMethod ? new string('*', field.Text?.Length ?? 0) : field.Text;
+                    return $"[{field.Hint}: {value}]";
+                case TextView label when !string.IsNullOrWhiteSpace(label.Text):
+                    return label.HasOnClickListeners || label is Button ? $"[{label.Text.Trim()}]" : label.Text.Trim();
+                case ImageView image when image.Drawable != null:
+                    return image.HasOnClickListeners ? $"[image {image.Drawable}]" : $"(image {image.Drawable})";
+                case WebView web when web.Url != null || web.Data != null:
+                    return $"(web page {web.Url ?? Shorten(web.Data)})";
+                default:
+                    return view.HasOnClickListeners && view.ContentDescription != null ? $"[{view.ContentDescription}]" : null;
+            }
+        }
+
+        private static string Shorten(string html)
+        {
+            var text = System.Text.RegularExpressions.Regex.Replace(html, "<[^>]+>", " ");
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\s+", " ").Trim();
+            return text.Length > 200 ? text.Substring(0, 200) + "..." : text;
+        }
+
+        private static IEnumerable<View> Visible(View view)
+        {
+            if (view.Visibility != ViewStates.Visible || view.Alpha <= 0)
+            {
+                yield break;
+            }
+
+            yield return view;
+
+            if (view is ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    foreach (var child in Visible(group.GetChildAt(i)))
+                    {
+                        yield return child;
+                    }
+                }
+            }
+        }
+
+        /// <summary>The topmost visible view whose shown text is the given one; failing that, the topmost that contains it.</summary>
+        private View Find(string text, Func<View, bool> filter)
+        {
+            if (Activity == null)
+            {
+                return null;
+            }
+
+            var views = Visible(Activity.Window.DecorView).Where(filter).Reverse().ToList();
+            return views.FirstOrDefault(v => Shown(v).Any(s => Matches(s, text)))
+                ?? views.FirstOrDefault(v => Shown(v).Any(s => s?.Contains(text, StringComparison.OrdinalIgnoreCase) == true));
+        }
+
+        private static IEnumerable<string> Shown(View view)
+        {
+            yield return view.ContentDescription;
+            if (view is TextView label)
+            {
+                yield return label.Text;
+                yield return label.Hint;
+            }
+            if (view is ImageView image)
+            {
+                yield return image.Drawable?.ToString();
+            }
+        }
+
+        private static bool Matches(string shown, string text) => string.Equals(shown?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase);
+
+        private static void Touch(View view)
+        {
+            view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
+            view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+        }
+
+        private void Open(Activity activity, Intent intent)
+        {
+            Activity?.PerformPause();
+            activity.Intent = intent;
+            activities.Add(activity);
+            activity.PerformCreate();
+            activity.PerformStart();
+            activity.PerformResume();
+        }
+
+        private void Close(Activity activity)
+        {
+            if (activities.Remove(activity))
+            {
+                activity.PerformPause();
+                activity.PerformStop();
+                activity.PerformDestroy();
+                Activity?.PerformResume();
+            }
+        }
+
+        /// <summary>Opens the activities the app started; what would leave the app is noted. True when anything was started.</summary>
+        private bool HandleStartedIntents()
+        {
+            var intents = Activity.StartedIntents;
+            if (intents.Count == 0)
+            {
+                return false;
+            }
+            Activity.ClearStartedIntents();
+
+            foreach (var intent in intents)
+            {
+                var target = intent.Action == Intent.ActionChooser ? intent.Extras?.Get(Intent.ExtraIntent) as Intent ?? intent : intent;
+                if (target.ComponentType != null && typeof(Activity).IsAssignableFrom(target.ComponentType))
+                {
+                    var running = activities.FirstOrDefault(a => a.GetType() == target.ComponentType);
+                    if (running != null)
+                    {
+                        running.PerformNewIntent(target);
+                    }
+                    else
+                    {
+                        Open((Activity)Activator.CreateInstance(target.ComponentType), target);
+                    }
+                }
+                else
+                {
+                    var extras = target.Extras;
+                    Outside.Add($"{target.Action} {target.DataString} {extras?.GetString(Intent.ExtraSubject)} {extras?.GetString(Intent.ExtraText)}".Trim());
+                }
+            }
+            return true;
+        }
+    }
+}
