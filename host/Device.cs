@@ -16,7 +16,7 @@ namespace Pelnetix.Host
     /// lifecycle, pumps the main looper, shows the screen as text and passes the user's taps and
     /// typing on.
     /// </summary>
-    public sealed class Device
+    public sealed class Device : IDisposable
     {
         private readonly List<Activity> activities = new List<Activity>();
 
@@ -37,10 +37,31 @@ namespace Pelnetix.Host
         /// <summary>Starts the app as the launcher would, and runs it until it is idle.</summary>
         public void Start()
         {
+            CreateApplication();
+            Launch();
+        }
+
+        public void CreateApplication()
+        {
             App = new App();
             App.OnCreate();
+        }
+
+        /// <summary>Opens the launcher activity, as a tap on the app's icon does.</summary>
+        public void Launch()
+        {
             Open(new App.AppActivity(), new Intent());
             Settle();
+        }
+
+        /// <summary>Closes the app's activities, as the system does when the app's task ends.</summary>
+        public void Dispose()
+        {
+            while (Activity != null)
+            {
+                Close(Activity);
+            }
+            Activity.ClearStartedIntents();
         }
 
         /// <summary>Runs the main looper until nothing is due, then handles what the app asked the system for.</summary>

@@ -1,0 +1,66 @@
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Pelnetix.Host;
+using Pelnetix.Server;
+using Pelnetix.Services;
+
+namespace Pelnetix.Tests
+{
+    /// <summary>
+    /// Runs the app as the start does: the web API stand-in in this process, and the app on a
+    /// Device that plays Android's part.
+    /// </summary>
+    public static class AppHarness
+    {
+        public const string DemoEmail = "sam@example.com";
+        public const string Password = "password";
+
+        private static readonly WebApplication server;
+        private static int users;
+
+        static AppHarness()
+        {
+            server = ServerHost.Start("http://127.0.0.1:0");
+            var url = server.Urls.First();
+            Environment.SetEnvironmentVariable("PELNETIX_API_BASE_URL", url + "/");
+            Environment.SetEnvironmentVariable("LOGDNA_INGESTION_URL", url + "/logs/ingest");
+            Environment.SetEnvironmentVariable("PELNETIX_DATA", Directory.CreateTempSubdirectory("pelnetix").FullName);
+        }
+
+        public static ServerStore Store => server.Store();
+
+        /// <summary>A new account on the server with the demo user's data, so a test changes no other test's user.</summary>
+        public static ServerUser NewDemoUser()
+        {
+            var data = Store.FindByEmail(DemoEmail).Data.DeepClone().AsObject();
+            data["user"]["email"] = $"user{Interlocked.Increment(ref users)}@example.com";
+            var user = new ServerUser { Data = data };
+            lock (Store)
+            {
+                Store.Users.Add(user);
+            }
+            return user;
+        }
+
+        /// <summary>
+        /// Starts the app with the settings a returning user has (onboarding done, and the given stored
+        /// credentials), and runs it until the launch has finished.
+        /// </summary>
+        public static Device Launch(string email = null, string password = Password, bool onboarded = true)
+        {
+            var device = new Device();
+            device.CreateApplication();
+            _ = new Settings { OnboardingCompleted = onboarded, Email = email, Password = email == null ? null : password };
+            device.Launch();
+            device.WaitFor(() => !(device.Activity is { } activity && ((WelbeBex.Xplat.UI.Droid.BaseActivity)activity).ContentController is Controllers.LaunchController));
+            return device;
+        }
+
+        /// <summary>Starts the app signed in as a new copy of the demo user, on the main tabs.</summary>
+        public static Device SignedIn(out ServerUser user)
+        {
+            user = NewDemoUser();
+            return Launch(user.Email);
+        }
+    }
+}
