@@ -45,6 +45,8 @@ namespace Pelnetix.Host
         {
             App = new App();
             App.OnCreate();
+            // Firebase hands the app this installation's registration token as it starts.
+            FirebaseMessagingService.DeliverNewToken("fcm-" + WelbeBex.Xplat.Bootstrapper.HostInfo.DeviceIdentifier);
         }
 
         /// <summary>Opens the launcher activity, as a tap on the app's icon does.</summary>
@@ -198,6 +200,8 @@ namespace Pelnetix.Host
                     return label.HasOnClickListeners || label is Button ? $"[{label.Text.Trim()}]" : label.Text.Trim();
                 case ImageView image when image.Drawable != null:
                     return image.HasOnClickListeners ? $"[image {image.Drawable}]" : $"(image {image.Drawable})";
+                case VideoView video when video.VideoUri != null:
+                    return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 case WebView web when web.Url != null || web.Data != null:
                     return $"(web page {web.Url ?? Shorten(web.Data)})";
                 default:

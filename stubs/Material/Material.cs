@@ -46,13 +46,30 @@ namespace Google.Android.Material.TextField
 
         public Typeface Typeface { get; set; }
 
-        public bool ErrorEnabled { get; set; }
+        private bool errorEnabled, helperTextEnabled;
+        private string error, helperText;
+        private TextView indicator;
 
-        public string Error { get; set; }
+        /// <summary>Turning the error off clears it; setting a non-empty error or helper text turns it on.</summary>
+        public bool ErrorEnabled { get => errorEnabled; set { errorEnabled = value; error = value ? error : null; ShowIndicator(); } }
 
-        public bool HelperTextEnabled { get; set; }
+        public string Error { get => error; set { error = value; errorEnabled |= !string.IsNullOrEmpty(value); ShowIndicator(); } }
 
-        public string HelperText { get; set; }
+        public bool HelperTextEnabled { get => helperTextEnabled; set { helperTextEnabled = value; ShowIndicator(); } }
+
+        public string HelperText { get => helperText; set { helperText = value; helperTextEnabled |= !string.IsNullOrEmpty(value); ShowIndicator(); } }
+
+        /// <summary>The line under the field: the error while it is on, else the helper text.</summary>
+        private void ShowIndicator()
+        {
+            if (indicator == null)
+            {
+                return;
+            }
+            var text = errorEnabled && !string.IsNullOrEmpty(error) ? error : helperTextEnabled ? helperText : null;
+            indicator.Text = text;
+            indicator.Visibility = string.IsNullOrEmpty(text) ? ViewStates.Gone : ViewStates.Visible;
+        }
 
         public void SetBoxCornerRadii(float boxCornerRadiusTopStart, float boxCornerRadiusTopEnd, float boxCornerRadiusBottomStart, float boxCornerRadiusBottomEnd)
             => BoxCornerRadii = new[] { boxCornerRadiusTopStart, boxCornerRadiusTopEnd, boxCornerRadiusBottomStart, boxCornerRadiusBottomEnd };
@@ -67,6 +84,9 @@ namespace Google.Android.Material.TextField
                 {
                     editText.Hint = hint;
                 }
+                indicator = new TextView(Context);
+                AddView(indicator);
+                ShowIndicator();
             }
         }
     }
