@@ -259,7 +259,7 @@ namespace Pelnetix.Host
             }
         }
 
-        /// <summary>The topmost visible view whose shown text is the given one; failing that, the topmost that contains it.</summary>
+        /// <summary>The topmost visible view whose shown text is the given one (in the same case first); failing that, the topmost that contains it.</summary>
         private View Find(string text, Func<View, bool> filter)
         {
             if (Activity == null)
@@ -268,7 +268,8 @@ namespace Pelnetix.Host
             }
 
             var views = Visible(Activity.Window.DecorView).Where(filter).Reverse().ToList();
-            return views.FirstOrDefault(v => Shown(v).Any(s => Matches(s, text)))
+            return views.FirstOrDefault(v => Shown(v).Any(s => s?.Trim() == text.Trim()))
+                ?? views.FirstOrDefault(v => Shown(v).Any(s => Matches(s, text)))
                 ?? views.FirstOrDefault(v => Shown(v).Any(s => s?.Contains(text, StringComparison.OrdinalIgnoreCase) == true));
         }
 

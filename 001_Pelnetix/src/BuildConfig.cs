@@ -8,8 +8,8 @@ namespace Pelnetix
     /// </summary>
     public static class BuildConfig
     {
-        public static readonly string APIBaseURL = Environment.GetEnvironmentVariable("PELNETIX_API_BASE_URL") ?? "http://127.0.0.1:5080/";
+        public static string APIBaseURL => Environment.GetEnvironmentVariable("PELNETIX_API_BASE_URL") ?? "http://127.0.0.1:5080/";
 
-        public static readonly string APIVersion = Environment.GetEnvironmentVariable("PELNETIX_API_VERSION") ?? "v1";
+        public static string APIVersion => Environment.GetEnvironmentVariable("PELNETIX_API_VERSION") ?? "v1";
     }
 }
