@@ -45,6 +45,7 @@ namespace Pelnetix.Host
         {
             App = new App();
             App.OnCreate();
+            FirebaseMessagingService.Start(App);
         }
 
         /// <summary>Opens the launcher activity, as a tap on the app's icon does.</summary>
@@ -109,6 +110,10 @@ namespace Pelnetix.Host
             var notification = NotificationManager.Posted.LastOrDefault(n => Matches(n.Notification.Text, text) || Matches(n.Notification.Title, text));
             if (notification.Notification != null)
             {
+                if (notification.Notification.AutoCancel)
+                {
+                    ((NotificationManager)App.GetSystemService(Context.NotificationService)).Cancel(notification.Id);
+                }
                 notification.Notification.ContentIntent?.Send();
                 Settle();
                 return true;
@@ -199,11 +204,16 @@ namespace Pelnetix.Host
                 case ImageView image when image.Drawable != null:
                     return image.HasOnClickListeners ? $"[image {image.Drawable}]" : $"(image {image.Drawable})";
                 case WebView web when web.Url != null || web.Data != null:
-                    return $"(web page {web.Url ?? Shorten(web.Data)})";
+                    return $"(web page {(web.Data != null ? Shorten(web.Data) : web.Url)})";
+                case VideoView video when video.VideoUri != null:
+                    return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 default:
-                    return view.HasOnClickListeners && view.ContentDescription != null ? $"[{view.ContentDescription}]" : null;
+                    return view.HasOnClickListeners && Unlabelled(view) is var name && name != null ? $"[{name}]" : null;
             }
         }
+
+        /// <summary>What names a tappable view that shows nothing: its description, else (with no children) its type.</summary>
+        private static string Unlabelled(View view) => view.ContentDescription ?? (view is ViewGroup { ChildCount: > 0 } ? null : view.GetType().Name);
 
         private static string Shorten(string html)
         {
@@ -248,7 +258,7 @@ namespace Pelnetix.Host
 
         private static IEnumerable<string> Shown(View view)
         {
-            yield return view.ContentDescription;
+            yield return view.HasOnClickListeners ? Unlabelled(view) : view.ContentDescription;
             if (view is TextView label)
             {
                 yield return label.Text;
