@@ -37,9 +37,9 @@ namespace Pelnetix.Controllers
 		public int CurrentPosition => videoView?.CurrentPosition ?? 0;
 
 		/// <summary>
-		/// The activity argument is not used; Activity from the base class is used instead.
+		/// Shown in the given activity, the player's own.
 		/// </summary>
-		public VideoViewController(Activity activity, string url)
+		public VideoViewController(Activity activity, string url) : base(activity)
 		{
 			this.url = url;
 		}
@@ -49,8 +49,7 @@ namespace Pelnetix.Controllers
 			base.OnViewLoadedNative ();
 
 			View.BackgroundColour = Colour.Black;
-			// The fullscreen flag is added to the shared activity window; nothing shown here
-			// clears it.
+			// The fullscreen flag is added to the player activity's own window.
 			Activity.Window.AddFlags (WindowManagerFlags.Fullscreen);
 
 			videoView = new VideoView (Activity);

@@ -32,6 +32,11 @@ namespace Pelnetix.Controllers
 			Initialise ();
 		}
 
+		protected ViewController (Android.App.Activity activity) : base (activity)
+		{
+			Initialise ();
+		}
+
 		/// <summary>
 		/// Subclasses override these to recolour the navigation bar; they are applied each time the
 		/// screen appears, not once at load.
