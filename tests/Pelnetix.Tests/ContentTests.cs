@@ -61,6 +61,9 @@ public class ContentTests
         App.Instance.HtmlLinkActioned("https://example.com/quests/3");
         device.Settle();
         Assert.Equal(new[] { "android.intent.action.VIEW https://example.com/quests/3" }, device.Outside);
+        App.Instance.HtmlLinkActioned("hodieskills:app/profile");
+        Assert.True(device.WaitForText("Hello Sam!"), device.Screen());
+        device.Tap("close");
         App.Instance.HtmlLinkActioned("hodieskills:pages/5");
         Assert.True(device.WaitForText("About Self-Awareness text."), device.Screen());
     }
