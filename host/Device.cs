@@ -45,7 +45,8 @@ namespace Pelnetix.Host
         {
             App = new App();
             App.OnCreate();
-            FirebaseMessagingService.Start(App);
+            // Firebase hands the app this installation's registration token as it starts.
+            FirebaseMessagingService.DeliverNewToken("fcm-" + WelbeBex.Xplat.Bootstrapper.HostInfo.DeviceIdentifier);
         }
 
         /// <summary>Opens the launcher activity, as a tap on the app's icon does.</summary>
@@ -182,7 +183,7 @@ namespace Pelnetix.Host
             {
                 foreach (var view in Visible(Activity.Window.DecorView))
                 {
-                    var line = Describe(view);
+                    var line = Describe(view) ?? (Unlabelled(view) is string name ? $"[{name}]" : null);
                     if (line != null)
                     {
                         text.AppendLine(line);
@@ -208,12 +209,12 @@ namespace Pelnetix.Host
                 case VideoView video when video.VideoUri != null:
                     return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 default:
-                    return view.HasOnClickListeners && Unlabelled(view) is var name && name != null ? $"[{name}]" : null;
+                    return view.HasOnClickListeners && view.ContentDescription != null ? $"[{view.ContentDescription}]" : null;
             }
         }
 
-        /// <summary>What names a tappable view that shows nothing: its description, else (with no children) its type.</summary>
-        private static string Unlabelled(View view) => view.ContentDescription ?? (view is ViewGroup { ChildCount: > 0 } ? null : view.GetType().Name);
+        /// <summary>A tap area: a tappable view that shows and holds nothing (e.g. the play button over a picture), named by its type.</summary>
+        private static string Unlabelled(View view) => view.HasOnClickListeners && !(view is ViewGroup { ChildCount: > 0 }) && Describe(view) == null ? view.GetType().Name : null;
 
         private static string Shorten(string html)
         {
@@ -258,7 +259,8 @@ namespace Pelnetix.Host
 
         private static IEnumerable<string> Shown(View view)
         {
-            yield return view.HasOnClickListeners ? Unlabelled(view) : view.ContentDescription;
+            yield return view.ContentDescription;
+            yield return Unlabelled(view);
             if (view is TextView label)
             {
                 yield return label.Text;

@@ -31,18 +31,6 @@ namespace Firebase.Messaging
         /// <summary>Host/test helper: tells the app's messaging service about a new registration token.</summary>
         public static void DeliverNewToken(string token) => Service.OnNewToken(token);
 
-        /// <summary>Host helper, at the app's start: as Firebase does for a new install, makes the install's registration token once (kept in its own preferences) and tells the app's service.</summary>
-        public static void Start(Android.Content.Context context)
-        {
-            var preferences = context.GetSharedPreferences("firebase_messaging", Android.Content.FileCreationMode.Private);
-            if (preferences.GetString("token", null) == null)
-            {
-                var token = Guid.NewGuid().ToString("N");
-                preferences.Edit().PutString("token", token).Commit();
-                DeliverNewToken(token);
-            }
-        }
-
         /// <summary>The app's service: the one concrete subclass in the loaded assemblies, made and created on first use.</summary>
         private static FirebaseMessagingService Service
         {
