@@ -111,6 +111,10 @@ namespace Pelnetix.Host
             var notification = NotificationManager.Posted.LastOrDefault(n => Matches(n.Notification.Text, text) || Matches(n.Notification.Title, text));
             if (notification.Notification != null)
             {
+                if (notification.Notification.AutoCancel)
+                {
+                    ((NotificationManager)App.GetSystemService(Context.NotificationService)).Cancel(notification.Id);
+                }
                 notification.Notification.ContentIntent?.Send();
                 Settle();
                 return true;
@@ -201,7 +205,7 @@ namespace Pelnetix.Host
             {
                 foreach (var view in Visible(Activity.Window.DecorView))
                 {
-                    var line = Describe(view);
+                    var line = Describe(view) ?? (Unlabelled(view) is string name ? $"[{name}]" : null);
                     if (line != null)
                     {
                         text.AppendLine(line);
@@ -225,11 +229,16 @@ namespace Pelnetix.Host
                 case VideoView video when video.VideoUri != null:
                     return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 case WebView web when web.Url != null || web.Data != null:
-                    return $"(web page {web.Url ?? Shorten(web.Data)})";
+                    return $"(web page {(web.Data != null ? Shorten(web.Data) : web.Url)})";
+                case VideoView video when video.VideoUri != null:
+                    return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 default:
                     return view.HasOnClickListeners && view.ContentDescription != null ? $"[{view.ContentDescription}]" : null;
             }
         }
+
+        /// <summary>A tap area: a tappable view that shows and holds nothing (e.g. the play button over a picture), named by its type.</summary>
+        private static string Unlabelled(View view) => view.HasOnClickListeners && !(view is ViewGroup { ChildCount: > 0 }) && Describe(view) == null ? view.GetType().Name : null;
 
         private static string Shorten(string html)
         {
@@ -276,6 +285,7 @@ namespace Pelnetix.Host
         private static IEnumerable<string> Shown(View view)
         {
             yield return view.ContentDescription;
+            yield return Unlabelled(view);
             if (view is TextView label)
             {
                 yield return label.Text;
