@@ -90,6 +90,24 @@ namespace Pelnetix.Host
 
         public bool WaitForText(string text, double seconds = 20) => WaitFor(() => Screen().Contains(text, StringComparison.OrdinalIgnoreCase), seconds);
 
+        /// <summary>Taps the link showing the text in a web page on the screen.</summary>
+        private bool TapWebLink(string text)
+        {
+            foreach (var web in Visible(Activity.Window.DecorView).OfType<WebView>())
+            {
+                foreach (System.Text.RegularExpressions.Match link in System.Text.RegularExpressions.Regex.Matches(web.Data ?? "", "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>"))
+                {
+                    if (Matches(System.Text.RegularExpressions.Regex.Replace(link.Groups[2].Value, "<[^>]+>", ""), text))
+                    {
+                        web.FollowLink(System.Net.WebUtility.HtmlDecode(link.Groups[1].Value));
+                        Settle();
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
         public void Back()
         {
             Activity?.OnBackPressed();
@@ -103,7 +121,7 @@ namespace Pelnetix.Host
             Settle();
         }
 
-        /// <summary>Taps the view showing the text (a notification, a link in a text, or the view and its nearest clickable parent).</summary>
+        /// <summary>Taps the view showing the text (a notification, a link in a text or a web page, or the view and its nearest clickable parent).</summary>
         public bool Tap(string text)
         {
             var notification = NotificationManager.Posted.LastOrDefault(n => Matches(n.Notification.Text, text) || Matches(n.Notification.Title, text));
@@ -117,7 +135,7 @@ namespace Pelnetix.Host
             var view = Find(text, v => true);
             if (view == null)
             {
-                return false;
+                return Activity != null && TapWebLink(text);
             }
 
             if (view is TextView label && label.TextFormatted is ISpanned spanned && !Matches(label.Text, text))

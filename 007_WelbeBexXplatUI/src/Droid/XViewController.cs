@@ -40,7 +40,12 @@ namespace WelbeBex.Xplat.UI.Droid
 
         public Activity Activity { get; }
 
-        public string Title { get; set; }
+        string title;
+
+        /// <summary>
+        /// The controller's title; setting it sets the navigation item's title too, so a shown bar follows it.
+        /// </summary>
+        public string Title { get => title; set { title = value; NavigationItem.Title = value; } }
 
         public NavigationItem NavigationItem { get; } = new NavigationItem();
 

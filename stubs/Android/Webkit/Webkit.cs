@@ -41,6 +41,15 @@ namespace Android.Webkit
             PageLoaded(Url);
         }
 
+        /// <summary>A tap on a link in the page: the client may take the address; otherwise the page goes there.</summary>
+        public void FollowLink(string url)
+        {
+            if (client?.ShouldOverrideUrlLoading(this, new WebResourceRequest(url)) != true)
+            {
+                LoadUrl(url);
+            }
+        }
+
         private void PageLoaded(string url)
         {
             Looper.MainLooper.Post(() =>
