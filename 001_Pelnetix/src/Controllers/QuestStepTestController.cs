@@ -186,21 +186,18 @@ namespace Pelnetix.Controllers
 		{
 			base.OnViewLoadedShared();
 			// A stored reattempt count for this step picks which retry set to take from each
-			// module.
-			if (Settings.QuestStepsReattempts.TryGetValue(step.ID, out var reattemptGroups))
+			// module. Retry questions are used only when every module has a retry set at that
+			// index.
+			if (Settings.QuestStepsReattempts.TryGetValue(step.ID, out var reattemptGroups) &&
+				step.Modules.All(m => m.ReattemptQuestions != null && m.ReattemptQuestions.Count() > reattemptGroups))
 			{
-				// Retry questions are used only when every module has enough retry sets for that
-				// count.
-				if (step.Modules.All(m => m.ReattemptQuestions != null && m.ReattemptQuestions.Count() >= reattemptGroups))
-				{
-					var questions = step.Modules.Select(m => m.ReattemptQuestions[reattemptGroups])
-						.ToList();
-					questionsView = new QuestionsView(questions, AnsweredQuestions, answersMode);
-				}
+				var questions = step.Modules.Select(m => m.ReattemptQuestions[reattemptGroups])
+					.ToList();
+				questionsView = new QuestionsView(questions, AnsweredQuestions, answersMode);
 			}
 			else
 			{
-				// With no reattempt entry, the modules themselves serve as the questions.
+				// Otherwise the modules themselves serve as the questions.
 				questionsView = new QuestionsView(step.Modules.Select(m => m as IQuestion).ToList(), AnsweredQuestions, answersMode);
 			}
 			questionsView.QuestionAnswered += QuestionAnswered;

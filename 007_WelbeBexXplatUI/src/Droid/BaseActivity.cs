@@ -12,6 +12,12 @@ namespace WelbeBex.Xplat.UI.Droid
 
         public void SetContentController(XViewController controller) => XViewController.SetRootController(this, controller);
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            XViewController.UnloadRootController(this);
+        }
+
         public override void OnBackPressed()
         {
             if (!XViewController.HandleBackPressed(this))

@@ -373,6 +373,23 @@ namespace WelbeBex.Xplat.UI.Droid
         public static XViewController GetRootController(Activity activity) => roots.TryGetValue(activity, out var root) ? root : null;
 
         /// <summary>
+        /// As the activity goes: dismisses what its content controller presented and unloads it, so none of its
+        /// controllers goes on taking the app's events.
+        /// </summary>
+        public static void UnloadRootController(Activity activity)
+        {
+            if (roots.TryGetValue(activity, out var root))
+            {
+                while (root.presentedController != null)
+                {
+                    root.presentedController.DismissScreen(false);
+                }
+                root.UnloadView();
+                roots.Remove(activity);
+            }
+        }
+
+        /// <summary>
         /// What Back does: closes a cancellable alert (an alert that is not cancellable keeps
         /// Back from doing anything else), else goes back in the navigation controller shown,
         /// else dismisses the presented screen. False when none of these applies.

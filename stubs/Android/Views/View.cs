@@ -214,7 +214,7 @@ namespace Android.Views
 
         public void Invalidate() { }
 
-        /// <summary>Schedules a layout pass of the whole tree: it dispatches the global-layout listeners once, on the main looper.</summary>
+        /// <summary>Schedules a layout pass of the whole tree: it dispatches the global-layout listeners once, on the main looper, if the tree is then in a window.</summary>
         public virtual void RequestLayout() => RootView.ScheduleLayoutPass();
 
         private bool layoutPassPending;
@@ -226,7 +226,7 @@ namespace Android.Views
             Looper.MainLooper.Post(() =>
             {
                 layoutPassPending = false;
-                if (Parent == null) DispatchGlobalLayout();
+                if (Parent == null && IsAttachedToWindow) DispatchGlobalLayout();
             });
         }
 
