@@ -40,7 +40,12 @@ namespace WelbeBex.Xplat.UI.Droid
 
         public Activity Activity { get; }
 
-        public string Title { get; set; }
+        string title;
+
+        /// <summary>
+        /// The controller's title; setting it sets the navigation item's title too, so a shown bar follows it.
+        /// </summary>
+        public string Title { get => title; set { title = value; NavigationItem.Title = value; } }
 
         public NavigationItem NavigationItem { get; } = new NavigationItem();
 
@@ -366,6 +371,23 @@ namespace WelbeBex.Xplat.UI.Droid
         }
 
         public static XViewController GetRootController(Activity activity) => roots.TryGetValue(activity, out var root) ? root : null;
+
+        /// <summary>
+        /// As the activity goes: dismisses what its content controller presented and unloads it, so none of its
+        /// controllers goes on taking the app's events.
+        /// </summary>
+        public static void UnloadRootController(Activity activity)
+        {
+            if (roots.TryGetValue(activity, out var root))
+            {
+                while (root.presentedController != null)
+                {
+                    root.presentedController.DismissScreen(false);
+                }
+                root.UnloadView();
+                roots.Remove(activity);
+            }
+        }
 
         /// <summary>
         /// What Back does: closes a cancellable alert (an alert that is not cancellable keeps
