@@ -524,6 +524,7 @@ namespace Pelnetix
                     break;
 
                 case BillingResponseCode.UserCancelled:
+                    PurchaseInProgress?.Invoke(this, new IIAPManager.PurchaseProgressEventArgs(false, null));
                     PurchaseCancelled?.Invoke(this, EventArgs.Empty);
                     break;
 

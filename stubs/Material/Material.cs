@@ -46,13 +46,33 @@ namespace Google.Android.Material.TextField
 
         public Typeface Typeface { get; set; }
 
-        public bool ErrorEnabled { get; set; }
+        private bool errorEnabled, helperTextEnabled;
+        private string error, helperText;
+        private TextView indicator;
 
-        public string Error { get; set; }
+        public bool ErrorEnabled { get => errorEnabled; set { errorEnabled = value; ShowIndicator(); } }
 
-        public bool HelperTextEnabled { get; set; }
+        public string Error { get => error; set { error = value; ShowIndicator(); } }
 
-        public string HelperText { get; set; }
+        public bool HelperTextEnabled { get => helperTextEnabled; set { helperTextEnabled = value; ShowIndicator(); } }
+
+        public string HelperText { get => helperText; set { helperText = value; ShowIndicator(); } }
+
+        /// <summary>Under the field: the error while errors are enabled, else the helper text while that is enabled.</summary>
+        private void ShowIndicator()
+        {
+            var text = errorEnabled && !string.IsNullOrEmpty(error) ? error : helperTextEnabled ? helperText : null;
+            if (indicator == null && !string.IsNullOrEmpty(text))
+            {
+                indicator = new TextView(Context);
+                AddView(indicator);
+            }
+            if (indicator != null)
+            {
+                indicator.Text = text;
+                indicator.Visibility = string.IsNullOrEmpty(text) ? ViewStates.Gone : ViewStates.Visible;
+            }
+        }
 
         public void SetBoxCornerRadii(float boxCornerRadiusTopStart, float boxCornerRadiusTopEnd, float boxCornerRadiusBottomStart, float boxCornerRadiusBottomEnd)
             => BoxCornerRadii = new[] { boxCornerRadiusTopStart, boxCornerRadiusTopEnd, boxCornerRadiusBottomStart, boxCornerRadiusBottomEnd };

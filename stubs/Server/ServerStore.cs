@@ -107,7 +107,7 @@ namespace Pelnetix.Server
                 ["quests"] = questsData, ["levels"] = levelsData, ["steps"] = stepsData,
                 ["strengths"] = new JsonArray(), ["sidekicks"] = AppData["Sidekicks"].DeepClone(),
                 ["badges"] = new JsonArray(), ["achievements"] = new JsonArray(),
-                ["leaderboard"] = new JsonObject { ["leader"] = Users.Select(u => Int(u.Data["leaderboard"]["points"])).DefaultIfEmpty(0).Max(), ["points"] = 0, ["pos"] = Users.Count + 1, ["percentile"] = 0, ["message"] = null },
+                ["leaderboard"] = new JsonObject { ["leader"] = Users.Select(u => Int(u.Data["leaderboard"]["points"])).DefaultIfEmpty(0).Max(), ["points"] = 0, ["pos"] = Users.Count + 1, ["percentile"] = 0, ["message"] = "" },
                 ["points"] = 0, ["history"] = new JsonArray(), ["notes"] = new JsonArray(), ["reflections"] = new JsonArray(), ["actions"] = new JsonArray(),
                 ["status"] = AppData["Statuses"][0].DeepClone(),
                 ["partner"] = new JsonObject { ["enabled"] = false, ["expires"] = null, ["taster_plate"] = false, ["title"] = null, ["image"] = null, ["description"] = null, ["leaderboard_url"] = null, ["schedule_rtf"] = null },
