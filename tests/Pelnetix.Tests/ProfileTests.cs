@@ -8,8 +8,8 @@ namespace Pelnetix.Tests
     /// <summary>Jobs J24-J36: reflections, the profile and its screens, the account, purchases and the partner's schedule.</summary>
     public class ProfileTests
     {
-        /// <summary>Signs in as a new copy of the demo user, changed first as given, and opens the profile from the main tabs.</summary>
-        static Device Profile(out ServerUser user, Action<JsonObject> change = null)
+        /// <summary>Signs in as a new copy of the demo user, changed first as given; Profile then opens the profile from the main tabs.</summary>
+        static Device SignedIn(out ServerUser user, Action<JsonObject> change = null)
         {
             user = AppHarness.NewDemoUser();
             lock (AppHarness.Store)
@@ -18,8 +18,14 @@ namespace Pelnetix.Tests
             }
             var device = AppHarness.Launch(user.Email);
             Assert.True(device.WaitForText("HOME"), device.Screen());
-            device.Tap(user.Data["user"]["username"].ToString()[..1]);
-            Assert.True(device.WaitForText("Hello "), device.Screen());
+            return device;
+        }
+
+        static Device Profile(out ServerUser user, Action<JsonObject> change = null)
+        {
+            var device = SignedIn(out user, change);
+            device.Tap("S");
+            Assert.True(device.WaitForText("Hello Sam!"), device.Screen());
             return device;
         }
 
@@ -34,7 +40,7 @@ namespace Pelnetix.Tests
         [Fact]
         public void J24_AddReflectionPostsItAndListsIt()
         {
-            using var device = AppHarness.SignedIn(out var user);
+            using var device = SignedIn(out var user);
             device.Tap("REFLECTIONS");
             device.Tap("ADD A REFLECTION");
             device.Type("What are you grateful for today?", "A sunny walk");
@@ -48,12 +54,10 @@ namespace Pelnetix.Tests
         [Fact]
         public void J25_EditAQuestReflectionAndDeleteAGeneralOne()
         {
-            using var device = AppHarness.SignedIn(out var user);
-            lock (AppHarness.Store)
-            {
-                AppHarness.Store.AddReflections(user, false, JsonNode.Parse("""[{"title":"Something I'm grateful for","content":"Sunny day","tags":[],"parent_id":"9016","group_id":"g1"}]""").AsArray());
-            }
+            using var device = SignedIn(out var user, data => data["reflections"].AsArray().Add(JsonNode.Parse(
+                """{"id":"g","title":"Something I'm grateful for","content":"Sunny day","tags":[],"is_action":false,"is_reflection":true,"parent_id":"9016","group_id":"g","user_id":"1","created":"2024-06-01 10:00:00"}""")));
             device.Tap("REFLECTIONS");
+            Assert.Contains("Sunny day", device.Screen());
             device.Tap("It went well. It went better than I expected.");
             Assert.True(device.WaitForText("Reflect step of Self-Awareness."), device.Screen());
             device.Type("Write your reflection", "Even better now");
@@ -74,12 +78,10 @@ namespace Pelnetix.Tests
         public void J26_ProfileShowsPointsLeaderboardPartnerAndCollections()
         {
             using var device = Profile(out _);
-            var screen = device.Screen();
-
-            foreach (var text in new[] { "Hello Sam!", "460", "320", "You're in the top 25% this month!", "Current leader: 2450", "Adventurer",
-                "Self-Awareness Master", "2 levels to go until sidekick reveal!", "Better Sleep", "You're a Example Co program participant", "[SCHEDULE]", "[LEADERBOARD]" })
+            foreach (var text in new[] { "460\n320\nYou're in the top 25% this month!\nCurrent leader: 2450", "CURRENT CHAPTER\nAdventurer", "Self-Awareness Master",
+                "2 levels to go until sidekick reveal!", "Better Sleep", "You're a Example Co program participant\n[SCHEDULE]\n[LEADERBOARD]" })
             {
-                Assert.Contains(text, screen);
+                Assert.Contains(text, device.Screen());
             }
         }
 
@@ -103,8 +105,8 @@ namespace Pelnetix.Tests
             device.Tap("Skills Quest chapter");
 
             var screen = device.Screen();
-            Assert.Contains("Current status\nAdventurer\nAdventurer status.", screen.Replace("\r", ""));
-            Assert.Contains("Complete 8 more levels\nTrailblazer", screen.Replace("\r", ""));
+            Assert.Contains("Current status\nAdventurer\nAdventurer status.", screen);
+            Assert.Contains("Complete 8 more levels\nTrailblazer", screen);
         }
 
         [Fact]
@@ -125,7 +127,7 @@ namespace Pelnetix.Tests
 
             var screen = device.Screen();
             Assert.Contains("Sidekick 2", screen);
-            Assert.Contains("\nYour companion for Communicating with Impact.\n", screen.Replace("\r", ""));
+            Assert.Contains("\nYour companion for Communicating with Impact.\n", screen);
             Assert.Contains("Complete all levels in the Self-Awareness quest to reveal this sidekick.", screen);
         }
 
@@ -170,7 +172,7 @@ namespace Pelnetix.Tests
             device.Tap("Relationships");
 
             Assert.True(device.WaitForText("My situation"), device.Screen());
-            Assert.Contains("No\nWhat would you most like to improve?\nRelationships", device.Screen().Replace("\r", ""));
+            Assert.Contains("No\nWhat would you most like to improve?\nRelationships", device.Screen());
             Assert.Contains("Relationships", Server(user, "quiz").ToJsonString());
         }
 
@@ -197,7 +199,7 @@ namespace Pelnetix.Tests
             Assert.True(device.WaitForText("Your details have been changed."), device.Screen());
             device.Tap("OK");
 
-            Assert.Contains("Samuel\nrenamed-", device.Screen().Replace("\r", ""));
+            Assert.Contains("Samuel\nrenamed-", device.Screen());
             var details = Server(user, "user");
             Assert.Equal(("renamed-" + email, "Samuel"), ((string)details["email"], (string)details["username"]));
         }
@@ -238,7 +240,7 @@ namespace Pelnetix.Tests
             Assert.True(device.WaitForText("Hello Pat!"), device.Screen());
             device.Tap("gear");
             device.Tap("Account settings");
-            Assert.Contains("Type of account\nFreemium", device.Screen().Replace("\r", ""));
+            Assert.Contains("Type of account\nFreemium", device.Screen());
             device.Tap("UPGRADE TO SUBSCRIBER");
             Assert.True(device.WaitForText("RESTORE PURCHASES"), device.Screen());
 
@@ -272,7 +274,7 @@ namespace Pelnetix.Tests
             device.Tap("Account settings");
 
             var screen = device.Screen();
-            Assert.Contains("Type of account\n" + type, screen.Replace("\r", ""));
+            Assert.Contains("Type of account\n" + type, screen);
             Assert.Contains(note, screen, StringComparison.OrdinalIgnoreCase);
         }
 
