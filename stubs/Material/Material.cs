@@ -56,7 +56,8 @@ namespace Google.Android.Material.TextField
 
         public bool HelperTextEnabled { get => helperTextEnabled; set { helperTextEnabled = value; ShowIndicator(); } }
 
-        public string HelperText { get => helperText; set { helperText = value; ShowIndicator(); } }
+        /// <summary>Setting a text enables the helper text, and setting none disables it.</summary>
+        public string HelperText { get => helperText; set { helperText = value; helperTextEnabled = !string.IsNullOrEmpty(value); ShowIndicator(); } }
 
         /// <summary>Under the field: the error while errors are enabled, else the helper text while that is enabled.</summary>
         private void ShowIndicator()
