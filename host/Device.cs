@@ -248,8 +248,6 @@ namespace Pelnetix.Host
                     return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 case WebView web when web.Url != null || web.Data != null:
                     return $"(web page {(web.Data != null ? Shorten(web.Data) : web.Url)})";
-                case VideoView video when video.VideoUri != null:
-                    return $"(video {video.VideoUri}{(video.IsPlaying ? ", playing" : "")})";
                 default:
                     return view.HasOnClickListeners && view.ContentDescription != null ? $"[{view.ContentDescription}]" : null;
             }
