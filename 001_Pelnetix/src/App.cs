@@ -52,6 +52,21 @@ namespace Pelnetix
         /// </summary>
         private string pendingLink;
 
+        /// <summary>
+        /// Screens that send the user to another tab do it through FlowManager; the main tabs on
+        /// show then switch.
+        /// </summary>
+        static App()
+        {
+            FlowManager.SwitchToTabBarControllerListeners.Add(index =>
+            {
+                if ((Activity as BaseActivity)?.ContentController is MainController main)
+                {
+                    main.SelectedIndex = index;
+                }
+            });
+        }
+
         public App() { }
 
         public App(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }

@@ -137,17 +137,8 @@ namespace Pelnetix.Controllers
                 new NavigationController(new ReflectionsController()),
             };
 
-            FlowManager.SwitchToTabBarControllerListeners.Add(SwitchToTab);
             TabBarItemActioned += OnTabBarItemActioned;
         }
-
-        public override void OnViewUnloadedShared()
-        {
-            base.OnViewUnloadedShared();
-            FlowManager.SwitchToTabBarControllerListeners.Remove(SwitchToTab);
-        }
-
-        private void SwitchToTab(int index) => SelectedIndex = index;
 
         private void OnTabBarItemActioned(object sender, TabBarItemActionedEventArgs e)
         {
