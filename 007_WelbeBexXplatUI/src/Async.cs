@@ -8,19 +8,9 @@ namespace WelbeBex.Xplat
     public static class Async
     {
         /// <summary>
-        /// Runs at once when called on the main thread, else posts to it.
+        /// Posts to the main thread, so the work runs after the caller's (XCollectionView.Layout relies on the deferral).
         /// </summary>
-        public static void DoOnMain(Action action)
-        {
-            if (Looper.MainLooper.IsCurrentThread)
-            {
-                action();
-            }
-            else
-            {
-                Looper.MainLooper.Post(action);
-            }
-        }
+        public static void DoOnMain(Action action) => Looper.MainLooper.Post(action);
 
         /// <summary>
         /// Runs on the main thread once the delay has passed.
