@@ -141,9 +141,31 @@ namespace Pelnetix.Host
                 }
             }
 
-            Touch(view);
+            if (!Touch(view))
+            {
+                Overlay(view)?.PerformClick();
+            }
             Settle();
             return true;
+        }
+
+        /// <summary>
+        /// The tap area laid over a view that takes no tap itself: a clickable view showing nothing, added after it
+        /// (so drawn above it) in the nearest enclosing layout that has one.
+        /// </summary>
+        private static View Overlay(View view)
+        {
+            for (var child = view; child.Parent is ViewGroup group; child = group)
+            {
+                var overlay = Enumerable.Range(group.IndexOfChild(child) + 1, group.ChildCount - group.IndexOfChild(child) - 1)
+                    .Select(group.GetChildAt)
+                    .FirstOrDefault(v => v.HasOnClickListeners && v.Visibility == ViewStates.Visible && Describe(v) == null && !(v is ViewGroup g && g.ChildCount > 0));
+                if (overlay != null)
+                {
+                    return overlay;
+                }
+            }
+            return null;
         }
 
         /// <summary>Types the text into the field whose hint (or shown text) is the given one.</summary>
@@ -262,10 +284,10 @@ namespace Pelnetix.Host
 
         private static bool Matches(string shown, string text) => string.Equals(shown?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase);
 
-        private static void Touch(View view)
+        private static bool Touch(View view)
         {
-            view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
-            view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+            var down = view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
+            return view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0)) || down;
         }
 
         private void Open(Activity activity, Intent intent)
