@@ -221,7 +221,7 @@ namespace Pelnetix.Host
                 case ImageView image when image.Drawable != null:
                     return image.HasOnClickListeners ? $"[image {image.Drawable}]" : $"(image {image.Drawable})";
                 case WebView web when web.Url != null || web.Data != null:
-                    return $"(web page {web.Url ?? Shorten(web.Data)})";
+                    return $"(web page {(web.Data != null ? Shorten(web.Data) : web.Url)})";
                 default:
                     return view.HasOnClickListeners && view.ContentDescription != null ? $"[{view.ContentDescription}]" : null;
             }

@@ -811,6 +811,8 @@ namespace Pelnetix.Controllers
                     ShowError("An error has occured, could not complete step.");
                     return;
                 }
+                // The row was drawn before the save; drawn again, it shows the points just saved.
+                viewToBeUpdated.ViewState = args.State;
 
                 Mixpanel.Instance.Track(
                     "Quest Level Step Completed",
