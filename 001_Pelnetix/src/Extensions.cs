@@ -13,6 +13,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Widget;
 using Com.Airbnb.Lottie;
+using Microsoft.Extensions.DependencyInjection;
 using Pelnetix.Controllers;
 using Pelnetix.Models;
 using Pelnetix.Views;
@@ -395,19 +396,21 @@ namespace Pelnetix
         }
 
         /// <summary>
-        /// Presents the VIA character strengths survey of the app's server for the signed-in user.
-        /// Closing it calls completion with whether the survey reached its end page, where the
-        /// server has taken the results into the user's data.
+        /// Presents the VIA character strengths survey: the content of the quests' VIA module (the
+        /// Self-Awareness mission's). Closing it calls completion with whether the survey went on
+        /// to its end page (an address ending in "integrated"), where the results have been taken
+        /// into the user's data.
         /// </summary>
         public static void OpenVIASurveyWebViewController(this XViewController controller, Action<bool> completion)
         {
-            var surveyURL = $"{BuildConfig.APIBaseURL}{BuildConfig.APIVersion}/via_survey/{App.UserData.User.Uuid}";
-            var survey = new WebViewController(new Uri(surveyURL)) { Title = "VIA Survey" };
+            var module = App.Instance.ServiceProvider.GetRequiredService<IAppData>().Quests.SelectMany(q => q.Levels)
+                .SelectMany(l => l.Steps).SelectMany(s => s.Modules).First(m => m.Type == ModuleType.VIASurvey);
+            var survey = new WebViewController(module.ContentHTML) { Title = "VIA Survey" };
 
             var closeItem = new XBarButtonItem { Title = Strings.AlertButtonLabelClose };
             closeItem.Actioned += (sender, e) =>
             {
-                survey.DismissController(true, () => completion(survey.CurrentUrl == surveyURL + "/integrated"));
+                survey.DismissController(true, () => completion(survey.CurrentUrl?.EndsWith("/integrated") == true));
             };
             survey.NavigationItem.RightBarButtonItem = closeItem;
 

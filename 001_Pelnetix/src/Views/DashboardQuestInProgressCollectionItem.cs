@@ -352,8 +352,8 @@ namespace Pelnetix.Views
                 else if (userSteps.Count() >= 3 && userSteps[2].Status == Models.Status.InProgress)
                 {
                     // reflection
-                    var modules = Level.Steps[2].Modules;
-                    // The count starts at the number of modules and drops by one for each module
+                    var modules = Level.Steps[2].Modules.Where(m => m.Type == ModuleType.Action);
+                    // The count starts at the number of action modules and drops by one for each module
                     // with at least one reflection the user has an action for. Example: with 4
                     // modules and actions under 3 of them, it shows 1. It never goes below zero.
                     var remainingActions = modules.Count();
