@@ -525,6 +525,8 @@ namespace Pelnetix
 
                 case BillingResponseCode.UserCancelled:
                     PurchaseCancelled?.Invoke(this, EventArgs.Empty);
+                    // As for the failures below, the progress shown since "Preparing..." ends.
+                    PurchaseInProgress?.Invoke(this, new IIAPManager.PurchaseProgressEventArgs(false, null));
                     break;
 
                 case BillingResponseCode.FeatureNotSupported:

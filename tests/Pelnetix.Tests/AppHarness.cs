@@ -43,24 +43,27 @@ namespace Pelnetix.Tests
         }
 
         /// <summary>
-        /// Starts the app with the settings a returning user has (onboarding done, and the given stored
-        /// credentials), and runs it until the launch has finished.
+        /// Starts the app with the settings a returning user has (onboarding done, the given stored
+        /// credentials, Self-Awareness started or not), and runs it until the launch has finished.
         /// </summary>
-        public static Device Launch(string email = null, string password = Password, bool onboarded = true)
+        public static Device Launch(string email = null, string password = Password, bool onboarded = true, bool startedSelfAwareness = false)
         {
             var device = new Device();
+            // A launch is a new process: the app's static listener lists start empty.
+            foreach (var field in typeof(FlowManager).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                (field.GetValue(null) as System.Collections.IList)?.Clear();
             device.CreateApplication();
-            _ = new Settings { OnboardingCompleted = onboarded, Email = email, Password = email == null ? null : password };
+            _ = new Settings { OnboardingCompleted = onboarded, StartedSelfAwareness = startedSelfAwareness, Email = email, Password = email == null ? null : password };
             device.Launch();
             device.WaitFor(() => !(device.Activity is { } activity && ((WelbeBex.Xplat.UI.Droid.BaseActivity)activity).ContentController is Controllers.LaunchController));
             return device;
         }
 
         /// <summary>Starts the app signed in as a new copy of the demo user, on the main tabs.</summary>
-        public static Device SignedIn(out ServerUser user)
+        public static Device SignedIn(out ServerUser user, bool startedSelfAwareness = false)
         {
             user = NewDemoUser();
-            return Launch(user.Email);
+            return Launch(user.Email, startedSelfAwareness: startedSelfAwareness);
         }
     }
 }

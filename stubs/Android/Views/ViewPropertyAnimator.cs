@@ -1,4 +1,4 @@
-// Stand-in for Android.Views.ViewPropertyAnimator (Mono.Android): Start() applies the target values at once and posts the end action to the main looper; as on Android, an animation not started explicitly starts by itself on the next pass of the looper.
+// Stand-in for Android.Views.ViewPropertyAnimator (Mono.Android): Start() applies the target values at once and posts the end action to the main looper for when the animation would end; as on Android, an animation not started explicitly starts by itself on the next pass of the looper.
 using Android.OS;
 
 namespace Android.Views
@@ -38,7 +38,7 @@ namespace Android.Views
             return this;
         }
 
-        /// <summary>Jumps to the end: the targets are set now, the end action and listener run from the main looper.</summary>
+        /// <summary>Jumps to the end: the targets are set now; the end action runs from the main looper once the start delay and duration have passed.</summary>
         public void Start()
         {
             startPending = false;
@@ -46,7 +46,7 @@ namespace Android.Views
             endAction = null;
             foreach (var apply in targets) apply(view);
             targets.Clear();
-            if (end != null) Looper.MainLooper.Post(end.Run);
+            if (end != null) Looper.MainLooper.Post(end.Run, StartDelay + Duration);
         }
 
         public void Cancel()
