@@ -207,6 +207,11 @@ namespace Pelnetix.Tests
             Assert.Equal(cells.Select(c => c.Strength.Title), saved);
             device.Tap("NEXT");
             Assert.True(device.WaitForText("STEP 3 OUT OF 3"), device.Screen());
+            device.Type("Describe what you did", "My top five fit me");
+            device.Tap("NEXT");
+            Assert.True(device.WaitForText("START REFLECTION"), device.Screen());
+            Assert.Contains(Entries(user, "reflections"), r => (string)r["content"] == "My top five fit me" && (string)r["parent_id"] == "9001");
+            Assert.Equal(2, ServerStore.Int(user.Data["steps"]["1003"]["status"]));
         }
 
         [Fact]
