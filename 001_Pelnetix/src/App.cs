@@ -52,21 +52,6 @@ namespace Pelnetix
         /// </summary>
         private string pendingLink;
 
-        /// <summary>
-        /// Screens that send the user to another tab do it through FlowManager; the main tabs on
-        /// show then switch.
-        /// </summary>
-        static App()
-        {
-            FlowManager.SwitchToTabBarControllerListeners.Add(index =>
-            {
-                if ((Activity as BaseActivity)?.ContentController is MainController main)
-                {
-                    main.SelectedIndex = index;
-                }
-            });
-        }
-
         public App() { }
 
         public App(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -91,6 +76,16 @@ namespace Pelnetix
             services.AddSingleton<XIconService>();
             ServiceProvider = services.BuildServiceProvider();
             Bootstrapper.ServiceProvider = ServiceProvider;
+
+            // Screens that send the user to another tab do it through FlowManager; the main tabs on
+            // show then switch.
+            FlowManager.SwitchToTabBarControllerListeners.Add(index =>
+            {
+                if ((Activity as BaseActivity)?.ContentController is MainController main)
+                {
+                    main.SelectedIndex = index;
+                }
+            });
         }
 
         public void SwitchToState(State state)

@@ -524,7 +524,6 @@ namespace Pelnetix
                     break;
 
                 case BillingResponseCode.UserCancelled:
-                    PurchaseInProgress?.Invoke(this, new IIAPManager.PurchaseProgressEventArgs(false, null));
                     PurchaseCancelled?.Invoke(this, EventArgs.Empty);
                     // As for the failures below, the progress shown since "Preparing..." ends.
                     PurchaseInProgress?.Invoke(this, new IIAPManager.PurchaseProgressEventArgs(false, null));

@@ -110,7 +110,7 @@ namespace Pelnetix.Tests
             {
                 demo.Data["levels"][level]["status"] = 2;
             }
-            using var again = AppHarness.Launch(demo.Email);
+            using var again = AppHarness.Launch(demo.Email, startedSelfAwareness: true);
             again.Tap("SKILLS QUEST");
             again.Tap("COMING UP");
             again.Tap("START HERE!");

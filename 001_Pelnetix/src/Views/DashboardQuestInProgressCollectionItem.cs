@@ -360,9 +360,8 @@ namespace Pelnetix.Views
                     foreach (var module in modules)
                     {
                         // UserActions link to reflections by ParentId, which holds the reflection
-                        // Id as a string. A module other than an action (Self-Awareness's VIA
-                        // survey) has no reflections.
-                        if (module.Reflections?.Any(r => App.UserData.UserActions.Any(ur=> ur.ParentId == r.Id.ToString())) == true)
+                        // Id as a string.
+                        if (module.Reflections.Any(r => App.UserData.UserActions.Any(ur=> ur.ParentId == r.Id.ToString())))
                             remainingActions--;
                     }
 
