@@ -59,11 +59,19 @@ namespace Pelnetix.Tests
             return device;
         }
 
-        /// <summary>Starts the app signed in as a new copy of the demo user, on the main tabs.</summary>
-        public static Device SignedIn(out ServerUser user, bool startedSelfAwareness = false)
+        /// <summary>Starts the app signed in as a new copy of the demo user, changed first as given, on the main tabs.</summary>
+        public static Device SignedIn(out ServerUser user, bool startedSelfAwareness = false, Action<JsonObject> change = null)
         {
             user = NewDemoUser();
+            lock (Store)
+            {
+                change?.Invoke(user.Data);
+            }
             return Launch(user.Email, startedSelfAwareness: startedSelfAwareness);
         }
+
+        /// <summary>The view and every view below it.</summary>
+        public static IEnumerable<Android.Views.View> Views(Android.Views.View view) =>
+            view is Android.Views.ViewGroup group ? new[] { view }.Concat(Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i)))) : new[] { view };
     }
 }

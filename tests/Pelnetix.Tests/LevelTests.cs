@@ -34,12 +34,7 @@ namespace Pelnetix.Tests
         static JsonArray Entries(ServerUser user, string key) => user.Data[key].AsArray();
 
         /// <summary>A copy of the demo user with the given levels' and steps' statuses, started from the dashboard.</summary>
-        static Device SignedInAt(out ServerUser user, Action<JsonObject> progress)
-        {
-            user = AppHarness.NewDemoUser();
-            progress(user.Data);
-            return AppHarness.Launch(user.Email, startedSelfAwareness: true);
-        }
+        static Device SignedInAt(out ServerUser user, Action<JsonObject> progress) => AppHarness.SignedIn(out user, true, progress);
 
         static void Set(JsonObject data, string key, string id, int status, int? points = null)
         {
@@ -57,9 +52,6 @@ namespace Pelnetix.Tests
             Set(data, "steps", "1004", 0, 0);
             data["steps"]["1003"]["finishes"] = DateTime.Now.AddDays(3).ToString("yyyy-MM-dd HH:mm:ss");
         }
-
-        static IEnumerable<Android.Views.View> Views(Android.Views.View view) =>
-            view is Android.Views.ViewGroup group ? new[] { view }.Concat(Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i)))) : new[] { view };
 
         static void Reflect(Device device, string button, string text)
         {
@@ -193,7 +185,7 @@ namespace Pelnetix.Tests
             device.Tap("Already have a VIA Character Profile?");
             Assert.True(device.WaitForText("STEP 1 OUT OF 3"), device.Screen());
 
-            var cells = Views(device.Activity.Window.DecorView).OfType<Views.StrengthsCollectionItem>().ToList();
+            var cells = AppHarness.Views(device.Activity.Window.DecorView).OfType<Views.StrengthsCollectionItem>().ToList();
             Assert.Equal(24, cells.Count);
             foreach (var cell in cells)
             {

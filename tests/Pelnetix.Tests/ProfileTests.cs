@@ -11,12 +11,7 @@ namespace Pelnetix.Tests
         /// <summary>Signs in as a new copy of the demo user, changed first as given; Profile then opens the profile from the main tabs.</summary>
         static Device SignedIn(out ServerUser user, Action<JsonObject> change = null)
         {
-            user = AppHarness.NewDemoUser();
-            lock (AppHarness.Store)
-            {
-                change?.Invoke(user.Data);
-            }
-            var device = AppHarness.Launch(user.Email);
+            var device = AppHarness.SignedIn(out user, change: change);
             Assert.True(device.WaitForText("HOME"), device.Screen());
             return device;
         }

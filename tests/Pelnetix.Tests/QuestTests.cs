@@ -25,8 +25,6 @@ namespace Pelnetix.Tests
             return device;
         }
 
-        static IEnumerable<View> Views(View view) => new[] { view }.Concat(view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i))) : Enumerable.Empty<View>());
-
         [Fact]
         public void J10_MiniQuestsAreLockedUntilSelfAwarenessLevel1IsCompleteThenListed()
         {
@@ -124,7 +122,7 @@ namespace Pelnetix.Tests
             using var device = StartSelfAwarenessLevel1(out _);
             device.Tap("What is self-awareness?");
             Assert.True(device.WaitForText("NEXT ARTICLE"), device.Screen());
-            var web = Views(device.Activity.Window.DecorView).OfType<WebView>().Last();
+            var web = AppHarness.Views(device.Activity.Window.DecorView).OfType<WebView>().Last();
             Assert.Contains("class=\"content-html\"><h1>Self-Awareness</h1>", web.Data);
 
             Assert.True(device.Tap("about Self-Awareness"));

@@ -115,13 +115,7 @@ namespace WelbeBex.Xplat.UI.Droid
 
         void Show(XViewController controller)
         {
-            var controllerView = controller.View;
-            if (controllerView.Parent != content)
-            {
-                (controllerView.Parent as ViewGroup)?.RemoveView(controllerView);
-                content.AddView(controllerView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            }
-            controllerView.Visibility = ViewStates.Visible;
+            ShowIn(content, controller);
             UpdateNavigationBar();
         }
 

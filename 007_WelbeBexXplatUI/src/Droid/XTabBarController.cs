@@ -121,15 +121,6 @@ namespace WelbeBex.Xplat.UI.Droid
             });
         }
 
-        void Show(XViewController controller)
-        {
-            var controllerView = controller.View;
-            if (controllerView.Parent != content)
-            {
-                (controllerView.Parent as ViewGroup)?.RemoveView(controllerView);
-                content.AddView(controllerView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            }
-            controllerView.Visibility = ViewStates.Visible;
-        }
+        void Show(XViewController controller) => ShowIn(content, controller);
     }
 }

@@ -188,6 +188,20 @@ namespace WelbeBex.Xplat.UI.Droid
             }
         }
 
+        /// <summary>
+        /// Puts the controller's view in the container (taking it from where it was) and shows it.
+        /// </summary>
+        private protected static void ShowIn(ViewGroup content, XViewController controller)
+        {
+            var controllerView = controller.View;
+            if (controllerView.Parent != content)
+            {
+                (controllerView.Parent as ViewGroup)?.RemoveView(controllerView);
+                content.AddView(controllerView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+            }
+            controllerView.Visibility = ViewStates.Visible;
+        }
+
         internal virtual void UnloadView()
         {
             if (view == null)
