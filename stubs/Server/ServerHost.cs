@@ -15,6 +15,8 @@ namespace Pelnetix.Server
     {
         public const string DefaultUrl = "http://127.0.0.1:5080";
         const string SessionCookie = "pelnetix_session";
+        /// <summary>Where the data files' pictures stand; this server serves each of them, at its own address, as a blank picture.</summary>
+        const string PictureAddress = "https://example.com/images/";
 
         public static void Main(string[] args) => Build(args).Run();
 
@@ -40,7 +42,7 @@ namespace Pelnetix.Server
             var app = builder.Build();
 
             // Without a user.
-            app.MapGet("/{v}/appdata.json", (HttpContext c, string v) => Keyed(c, () => Results.Text(store.AppDataJson, "application/json")));
+            app.MapGet("/{v}/appdata.json", (HttpContext c, string v) => Keyed(c, () => Results.Text(Pictures(c, store.AppDataJson), "application/json")));
             app.MapPost("/{v}/users/add", (HttpContext c, string v) => WithBody(c, store, body =>
             {
                 string email = (string)body["email"], password = (string)body["password"], username = (string)body["username"];
@@ -98,23 +100,25 @@ namespace Pelnetix.Server
             app.MapPost("/{v}/verify_partner_code", (HttpContext c, string v) => WithBody(c, store, body =>
                 store.CheckPartnerCode((string)body["code"]) is string error ? Message(404, error) : Message(200, "This code is valid.")));
             app.MapGet("/developer/healthCheck/transaction", () => Results.Text("1"));
+            var picture = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "placeholder.png"));
+            app.MapGet("/images/{**path}", () => Results.File(picture, "image/png"));
 
             // With a user (token=); each answers with the user's whole data, or a message when it fails.
-            app.MapGet("/user/{v}/data", (HttpContext c, string v) => ForUser(c, store, (user, _) => Done(user, null)));
+            app.MapGet("/user/{v}/data", (HttpContext c, string v) => ForUser(c, store, (user, _) => Done(c, user, null)));
             app.MapGet("/user/{v}/complete_step/{stepId}/{points?}", (HttpContext c, string v, string stepId, int? points) =>
-                ForUser(c, store, (user, _) => Done(user, store.UpdateStep(user, stepId, points))));
-            app.MapGet("/user/{v}/restart_timer/{stepId}", (HttpContext c, string v, string stepId) => ForUser(c, store, (user, _) => Done(user, store.RestartTimer(user, stepId))));
-            app.MapPost("/user/{v}/action", (HttpContext c, string v) => ForUser(c, store, (user, body) => { store.AddReflections(user, true, body.AsArray()); return Done(user, null); }, true));
-            app.MapPost("/user/{v}/reflection", (HttpContext c, string v) => ForUser(c, store, (user, body) => { store.AddReflections(user, false, body.AsArray()); return Done(user, null); }, true));
+                ForUser(c, store, (user, _) => Done(c, user, store.UpdateStep(user, stepId, points))));
+            app.MapGet("/user/{v}/restart_timer/{stepId}", (HttpContext c, string v, string stepId) => ForUser(c, store, (user, _) => Done(c, user, store.RestartTimer(user, stepId))));
+            app.MapPost("/user/{v}/action", (HttpContext c, string v) => ForUser(c, store, (user, body) => { store.AddReflections(user, true, body.AsArray()); return Done(c, user, null); }, true));
+            app.MapPost("/user/{v}/reflection", (HttpContext c, string v) => ForUser(c, store, (user, body) => { store.AddReflections(user, false, body.AsArray()); return Done(c, user, null); }, true));
             app.MapPost("/user/{v}/action_reflection/delete/{ids?}", (HttpContext c, string v, string? ids) => ForUser(c, store, (user, _) =>
             {
                 var gone = (ids ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
                 foreach (var key in new[] { "actions", "reflections" })
                     foreach (var entry in user.Data[key].AsArray().Where(e => gone.Contains((string)e["id"])).ToList())
                         user.Data[key].AsArray().Remove(entry);
-                return Done(user, null);
+                return Done(c, user, null);
             }));
-            app.MapPost("/user/{v}/note", (HttpContext c, string v) => ForUser(c, store, (user, body) => { store.SaveNote(user, body.AsObject()); return Done(user, null); }, true));
+            app.MapPost("/user/{v}/note", (HttpContext c, string v) => ForUser(c, store, (user, body) => { store.SaveNote(user, body.AsObject()); return Done(c, user, null); }, true));
             app.MapPost("/user/{v}/note_delete/{id}", (HttpContext c, string v, string id) => ForUser(c, store, (user, _) =>
             {
                 var notes = user.Data["notes"].AsArray();
@@ -122,7 +126,7 @@ namespace Pelnetix.Server
                 if (note == null)
                     return Message(404, "No such note.");
                 notes.Remove(note);
-                return Done(user, null);
+                return Done(c, user, null);
             }));
             app.MapPost("/user/{v}/save/quiz", (HttpContext c, string v) => ForUser(c, store, (user, body) =>
             {
@@ -130,7 +134,7 @@ namespace Pelnetix.Server
                 if (body.AsObject().Any(q => q.Value is not JsonObject title || title.Count != 1 || title.First().Value is not JsonObject))
                     return Message(400, "The answers are not in the expected form.");
                 user.Data["quiz"] = body;
-                return Done(user, null);
+                return Done(c, user, null);
             }, true));
             app.MapPost("/user/{v}/save/strengths", (HttpContext c, string v) => ForUser(c, store, (user, body) =>
             {
@@ -139,12 +143,12 @@ namespace Pelnetix.Server
                 if (chosen.Contains(null))
                     return Message(400, "Unknown strength.");
                 user.Data["strengths"] = new JsonArray(chosen.Select(s => s.DeepClone()).ToArray());
-                return Done(user, null);
+                return Done(c, user, null);
             }, true));
             app.MapPost("/user/{v}/save/notification_token", (HttpContext c, string v) => ForUser(c, store, (user, body) =>
             {
                 user.DeviceTokens[(string)body["deviceId"] ?? ""] = body.AsObject();
-                return Done(user, null);
+                return Done(c, user, null);
             }, true));
             app.MapGet("/user/{v}/resend_validation", (HttpContext c, string v) => ForUser(c, store, (user, _) =>
             {
@@ -214,9 +218,12 @@ namespace Pelnetix.Server
                 : handle(user, body)));
         }
 
-        static IResult Done(ServerUser user, string error) => error == null ? UserData(user) : Message(400, error);
+        static IResult Done(HttpContext c, ServerUser user, string error) => error == null ? UserData(c, user) : Message(400, error);
 
-        static IResult UserData(ServerUser user) => Results.Text(user.Data.ToJsonString(), "application/json");
+        static IResult UserData(HttpContext c, ServerUser user) => Results.Text(Pictures(c, user.Data.ToJsonString()), "application/json");
+
+        /// <summary>The JSON with each picture address pointed at this server, as the request reached it.</summary>
+        static string Pictures(HttpContext c, string json) => json.Replace(PictureAddress, $"{c.Request.Scheme}://{c.Request.Host}/images/");
 
         static IResult Locked(ServerStore store, Func<IResult> handle)
         {

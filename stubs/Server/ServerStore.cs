@@ -120,7 +120,7 @@ namespace Pelnetix.Server
 
         /// <summary>
         /// complete_step: with points the step is complete (a redo keeps the higher points) and what it gained is added to
-        /// the user's, level's and quest's points, the leaderboard and the history; the next step of the level opens; the
+        /// the user's, level's and quest's points, the leaderboard and the history (newest first); the next step of the level opens; the
         /// level, then the quest, is complete when all of theirs are. Without points the step (and its level and quest) is
         /// in progress, and a mission's timer starts. Returns an error message, or null.
         /// </summary>
@@ -164,7 +164,7 @@ namespace Pelnetix.Server
                 var board = data["leaderboard"];
                 board["points"] = Int(board["points"]) + gained;
                 board["leader"] = Math.Max(Int(board["leader"]), Int(board["points"]));
-                data["history"].AsArray().Add(new JsonObject { ["title"] = (string)step["title"], ["value"] = gained, ["date"] = Today, ["modified"] = wasComplete });
+                data["history"].AsArray().Insert(0, new JsonObject { ["title"] = (string)step["title"], ["value"] = gained, ["date"] = Today, ["modified"] = wasComplete });
             }
             userLevel["points_percent"] = Percent(Int(userLevel["points"]), Int(userLevel["points_total"]));
             userQuest["points_percent"] = Percent(Int(userQuest["points"]), Int(userQuest["points_total"]));
