@@ -148,9 +148,9 @@ namespace Pelnetix.Host
             {
                 var span = spanned.GetSpans(0, spanned.Length(), null).OfType<ClickableSpan>()
                     .FirstOrDefault(s => Matches(label.Text.Substring(spanned.GetSpanStart(s), spanned.GetSpanEnd(s) - spanned.GetSpanStart(s)), text));
-                if (span != null)
+                // As on Android, the touch at the link's first character goes to the label, whose movement method handles it.
+                if (span != null && Touch(label, LinkPoint(label, spanned.GetSpanStart(span))))
                 {
-                    span.OnClick(label);
                     Settle();
                     return true;
                 }
@@ -315,10 +315,19 @@ namespace Pelnetix.Host
 
         private static bool Matches(string shown, string text) => string.Equals(shown?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase);
 
-        private static bool Touch(View view)
+        private static bool Touch(View view, (float X, float Y) at = default)
         {
-            var down = view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
-            return view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0)) || down;
+            var down = view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, at.X, at.Y, 0));
+            return view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, at.X, at.Y, 0)) || down;
+        }
+
+        /// <summary>The middle of the character at the offset, in the label's own coordinates.</summary>
+        private static (float X, float Y) LinkPoint(TextView label, int offset)
+        {
+            var layout = label.Layout;
+            var line = layout.GetLineForOffset(offset);
+            return (label.TotalPaddingLeft - label.ScrollX + (layout.GetPrimaryHorizontal(offset) + layout.GetPrimaryHorizontal(offset + 1)) / 2,
+                label.TotalPaddingTop - label.ScrollY + (layout.GetLineTop(line) + layout.GetLineBottom(line)) / 2f);
         }
 
         private void Open(Activity activity, Intent intent)

@@ -133,6 +133,11 @@ namespace Pelnetix.Tests
             Assert.StartsWith("Self-Awareness in practice", device.Screen());
             device.Tap("CLOSE");
             Assert.Contains("[COMPLETE]", device.Screen());
+
+            // A link in an article's intro goes through the label's movement method to the app.
+            device.Tap("what self-awareness means");
+            Assert.Contains("About Self-Awareness", device.Screen());
+            Assert.Empty(device.Outside);
         }
 
         [Fact]

@@ -251,6 +251,24 @@ namespace Android.Text
             var start = lines.Take(line).Sum(l => l.Length + 1);
             return start + System.Math.Clamp((int)(horiz / charWidth), 0, lines[line].Length);
         }
+
+        public int GetLineForOffset(int offset)
+        {
+            var line = 0;
+            for (var start = lines[0].Length + 1; line < lines.Length - 1 && offset >= start; start += lines[line].Length + 1)
+                line++;
+            return line;
+        }
+
+        public float GetPrimaryHorizontal(int offset)
+        {
+            var line = GetLineForOffset(offset);
+            return (offset - lines.Take(line).Sum(l => l.Length + 1)) * charWidth;
+        }
+
+        public int GetLineTop(int line) => (int)(line * lineHeight);
+
+        public int GetLineBottom(int line) => (int)((line + 1) * lineHeight);
     }
 
     public class TextChangedEventArgs : EventArgs
