@@ -248,8 +248,7 @@ namespace Android.Text
         public int GetOffsetForHorizontal(int line, float horiz)
         {
             line = System.Math.Clamp(line, 0, lines.Length - 1);
-            var start = lines.Take(line).Sum(l => l.Length + 1);
-            return start + System.Math.Clamp((int)(horiz / charWidth), 0, lines[line].Length);
+            return LineStart(line) + System.Math.Clamp((int)(horiz / charWidth), 0, lines[line].Length);
         }
 
         public int GetLineForOffset(int offset)
@@ -263,12 +262,14 @@ namespace Android.Text
         public float GetPrimaryHorizontal(int offset)
         {
             var line = GetLineForOffset(offset);
-            return (offset - lines.Take(line).Sum(l => l.Length + 1)) * charWidth;
+            return (offset - LineStart(line)) * charWidth;
         }
 
         public int GetLineTop(int line) => (int)(line * lineHeight);
 
         public int GetLineBottom(int line) => (int)((line + 1) * lineHeight);
+
+        private int LineStart(int line) => lines.Take(line).Sum(l => l.Length + 1);
     }
 
     public class TextChangedEventArgs : EventArgs
