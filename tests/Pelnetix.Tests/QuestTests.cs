@@ -119,7 +119,7 @@ namespace Pelnetix.Tests
         [Fact]
         public void J14_TheLearningStepShowsItsArticlesAndFollowsALinkInOne()
         {
-            using var device = StartSelfAwarenessLevel1(out _);
+            using var device = StartSelfAwarenessLevel1(out var user);
             device.Tap("What is self-awareness?");
             Assert.True(device.WaitForText("NEXT ARTICLE"), device.Screen());
             var web = AppHarness.Views(device.Activity.Window.DecorView).OfType<WebView>().Last();
@@ -138,6 +138,12 @@ namespace Pelnetix.Tests
             device.Tap("what self-awareness means");
             Assert.Contains("About Self-Awareness", device.Screen());
             Assert.Empty(device.Outside);
+
+            // The page presented over the level leaves it listening: COMPLETE still finishes the step.
+            device.Tap("close");
+            device.Tap("COMPLETE");
+            Assert.True(device.WaitForText("START TESTING"), device.Screen());
+            Assert.Equal(10, (int)user.Data["points"]);
         }
 
         [Fact]

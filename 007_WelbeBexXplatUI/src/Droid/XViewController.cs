@@ -293,8 +293,8 @@ namespace WelbeBex.Xplat.UI.Droid
         #region Presenting
 
         /// <summary>
-        /// Shows the controller over the whole screen, hiding the screen below until it is
-        /// dismissed.
+        /// Shows the controller over the whole screen. The screen below is only hidden until it is
+        /// dismissed: none of its appearance hooks run, either way.
         /// </summary>
         public void PresentController(XViewController controller, bool animated = true, Action completion = null)
         {
@@ -308,11 +308,9 @@ namespace WelbeBex.Xplat.UI.Droid
             controller.presentedOver = below;
             below.presentedController = controller;
 
-            below.BeginAppearance(false, animated);
             controller.BeginAppearance(true, animated);
             frame.AddView(controller.View, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             below.View.Visibility = ViewStates.Gone;
-            below.EndAppearance(false, animated);
             controller.EndAppearance(true, animated);
             completion?.Invoke();
         }
@@ -350,11 +348,9 @@ namespace WelbeBex.Xplat.UI.Droid
             presentedController?.DismissScreen(false);
             var below = presentedOver;
             BeginAppearance(false, animated);
-            below.BeginAppearance(true, animated);
             (view?.Parent as ViewGroup)?.RemoveView(view);
             below.View.Visibility = ViewStates.Visible;
             EndAppearance(false, animated);
-            below.EndAppearance(true, animated);
             below.presentedController = null;
             presentedOver = null;
             UnloadView();
