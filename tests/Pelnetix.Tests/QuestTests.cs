@@ -1,4 +1,3 @@
-using Android.Views;
 using Android.Webkit;
 using Pelnetix.Host;
 using Pelnetix.Server;
