@@ -52,6 +52,7 @@ public partial class AboutMeController
 
 		this.codeStack = new Android.Widget.LinearLayout(this.Activity);
 		codeStack.Orientation = Android.Widget.Orientation.Horizontal;
+		codeStack.Id = Android.Views.View.GenerateViewId();
 		codeStack.SetGravity(Android.Views.GravityFlags.CenterHorizontal);
 		// -2 is WRAP_CONTENT: label and share button sit side by side at natural size, 8dp apart,
 		// centred as a pair.
