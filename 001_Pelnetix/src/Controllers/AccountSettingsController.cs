@@ -68,6 +68,7 @@ namespace Pelnetix.Controllers
 			scrollView.Id = Android.Views.View.GenerateViewId();
 
 			helpLabel = new TextView(Activity);
+			helpLabel.Id = Android.Views.View.GenerateViewId();
 			helpLabel.Typeface = BrandFont.MuliRegular(16);
 			helpLabel.TextAlignment = TextAlignment.Center;
 			SpannableString supportString = new SpannableString("Need help with your account?\nContact us at\nsupport@helpdesk.example");
