@@ -204,7 +204,7 @@ namespace Pelnetix.Controllers
             
             // Refreshes only when the changed note is the one shown here. Changes to notes for
             // other modules pass through untouched.
-            if (UserNote.ID == updatedNote.ID)
+            if (UserNote != null && UserNote.ID == updatedNote.ID)
             {
 				descriptionLabel.Text = updatedNote.Content;
 				updatedAtLabel.Text = $"Updated: {updatedNote.UpdatedDate.ToShortDateString()}";
@@ -215,13 +215,20 @@ namespace Pelnetix.Controllers
         {
             // Both buttons are disabled before the await, so a second delete or an edit cannot
             // start while the request is pending.
+            if (UserNote == null)
+                return;
             deleteButton.IsEnabled = false;
             editButton.IsEnabled = false;
             cancellationTokenSource = new CancellationTokenSource();
             var result = await AppData.DeleteNote(UserNote.ID, cancellationTokenSource.Token);
-            // On error the screen stays open and listeners are not told of any change.
+            // On error the screen stays open, the buttons are enabled again and listeners are
+            // not told of any change.
             if (result.Error != null)
+            {
+                deleteButton.IsEnabled = true;
+                editButton.IsEnabled = true;
                 return;
+            }
             
             // Notifies all note listeners, this screen's UpdateNote included, before the pop,
             // while the note's ID is still readable.
