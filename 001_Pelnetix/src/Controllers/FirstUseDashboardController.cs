@@ -52,6 +52,7 @@ namespace Pelnetix.Controllers
             scrollView.SetBackgroundColor(BrandColour.Blank);
 
             centeringView = new FrameLayout(Activity);
+            centeringView.Id = global::Android.Views.View.GenerateViewId();
             layout.AddViews(centeringView,
                 section1Title.AsNative(),
                 infoView2.AsNative(),
