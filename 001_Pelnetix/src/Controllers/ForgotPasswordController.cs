@@ -55,7 +55,7 @@ namespace Pelnetix.Controllers
         {
             // The Lottie view is created here, before CreateViewsShared calls SetAnimation, which
             // loads the animation into it.
-            animationView = new LottieAnimationView(Activity); conditionsLabel = this.CreateView<ILabel>(view =>
+            animationView = new LottieAnimationView(Activity) { Id = View.GenerateViewId() }; conditionsLabel = this.CreateView<ILabel>(view =>
             {
                 view.Font = BrandFont.MuliRegular(13);
                 // Zero lifts the line limit so the conditions text can wrap.
