@@ -246,15 +246,7 @@ namespace Pelnetix.Controllers
                 cv.BackgroundColour = Colour.Transparent;
                 cv.Layout = badgesCollectionviewLayout;
             });
-            // The binder receives every mini quest from all categories together with a copy of the
-            // user's current badges, taken when the view is created.
-            badgesBinder = new BadgesBinder(AppData.MiniQuestCategories.SelectMany(m => m.Quests).ToList(), App.UserData.Badges.ToList(), false);
-            badgesBinder.RowActioned += (sender, e) => {
-                // The tapped position is passed on so the badges screen opens at that badge.
-                var badgeController = new BadgesController(((CollectionViewItemEventArgs)e).Position);
-                NavigationController.PushController(badgeController, true);
-            };
-            badgesCollectionView.Adapter = new XCollectionViewAdapter(badgesBinder);
+            BindBadges();
 
             howThisWorks = this.CreateView<XTextButton>(view =>
             {
@@ -264,6 +256,19 @@ namespace Pelnetix.Controllers
                 view.SetUnderlinedAttributedButtonText("How this works", BrandColour.Orange1, (Color)BrandColour.Orange1);
                 view.Actioned += HowThisWorksActioned;
             });
+        }
+
+        void BindBadges()
+        {
+            // The binder receives every mini quest from all categories together with a copy of the
+            // user's current badges, taken each time the binder is built.
+            badgesBinder = new BadgesBinder(AppData.MiniQuestCategories.SelectMany(m => m.Quests).ToList(), App.UserData.Badges.ToList(), false);
+            badgesBinder.RowActioned += (sender, e) => {
+                // The tapped position is passed on so the badges screen opens at that badge.
+                var badgeController = new BadgesController(((CollectionViewItemEventArgs)e).Position);
+                NavigationController.PushController(badgeController, true);
+            };
+            badgesCollectionView.Adapter = new XCollectionViewAdapter(badgesBinder);
         }
 
         void AddSubviewsNative()
@@ -667,6 +672,7 @@ namespace Pelnetix.Controllers
         {
             SwitchToMode(currentMode);
             UpdateViewsVisibility();
+            BindBadges();
             badgesCollectionView.Reload();
         }
 
