@@ -40,6 +40,7 @@ namespace AndroidX.ConstraintLayout.Widget
         public const int ParentId = 0;
         public const int MatchParent = -1;
         public const int WrapContent = -2;
+        public const int MatchConstraint = 0;
         public const int ConstraintWrapContent = -2;
         public const int Left = 1;
         public const int Right = 2;

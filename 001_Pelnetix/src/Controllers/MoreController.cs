@@ -45,9 +45,9 @@ public class MoreController: ViewController {
         constraints.Connect(moreCollectionView.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
         constraints.Connect(moreCollectionView.AsNative().Id, (int)ConstraintSet.Bottom, layout.Id, (int)ConstraintSet.Bottom);
 
-        // Height wraps the content while also pinned top and bottom, so the list sizes to its rows
-        // within the screen.
-        constraints.ConstrainHeight(moreCollectionView.AsNative().Id, ConstraintSet.WrapContent);
+        // Height matches the constraints pinned top and bottom, so the list fills the screen
+        // and scrolls within it.
+        constraints.ConstrainHeight(moreCollectionView.AsNative().Id, ConstraintSet.MatchConstraint);
 
         constraints.ApplyTo(layout);
     }
