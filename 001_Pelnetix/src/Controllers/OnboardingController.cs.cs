@@ -370,8 +370,8 @@ namespace Pelnetix.Controllers
 
         /// <summary>
         /// This is async void, so callers cannot await it. Load errors are caught here and only
-        /// logged. In that case completion is never called, and the intro text and next button stay
-        /// at alpha 0.
+        /// logged. In that case completion is never called, and the subtitles and next button are
+        /// shown directly.
         /// </summary>
         public async void PlayWaveAnimation(Action completion)
         {
@@ -401,6 +401,9 @@ namespace Pelnetix.Controllers
             catch (System.Exception e)
             {
                 Log.Debug($"Failed to load Lottie animation '{animationName}'.", e);
+                subtitle1.AsNative().Alpha = 1;
+                subtitle2.AsNative().Alpha = 1;
+                nextButton.Alpha = 1;
             }
         }
 
