@@ -145,6 +145,7 @@ namespace Pelnetix.Controllers
             scrollView.Id = Android.Views.View.GenerateViewId();
 
             historyStack = new LinearLayout(Activity);
+            historyStack.Id = Android.Views.View.GenerateViewId();
             historyStack.Orientation = Orientation.Vertical;
             layout.AddViews(
                 title.AsNative(),
