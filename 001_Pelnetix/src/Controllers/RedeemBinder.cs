@@ -26,10 +26,9 @@ namespace Pelnetix.Controllers
             (item as RedeemPointsCollectionItem).offer = offers[position.Row];
             var collectionItem = item as RedeemPointsCollectionItem;
             collectionItem.Bind();
-            // A handler is added on every bind and never removed, so a recycled cell collects one
-            // handler per bind and each redeem tap fires all of them, with the positions captured
-            // at those binds.
-            collectionItem.RedeemActioned += () => OnItemActioned(position);
+            // Each bind replaces the cell's handler, so a recycled cell raises only the position
+            // of its latest bind.
+            collectionItem.RedeemActioned = () => OnItemActioned(position);
         }
 
         public void BindSectionHeader(ICollectionViewItem item, int section)
