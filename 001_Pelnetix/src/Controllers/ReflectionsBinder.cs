@@ -56,9 +56,9 @@ namespace Pelnetix.Controllers
 			
 			listview.Quests = Quests;
 
-			// Handlers are added with += on every bind, so a reused item keeps the handlers from
-			// earlier binds.
-			listview.DeleteButtonActioned += DeleteButtonActioned;
+			// The forwarding handler is removed before it is added, so a reused item holds it once.
+			listview.DeleteButtonActioned -= OnItemDeleteButtonActioned;
+			listview.DeleteButtonActioned += OnItemDeleteButtonActioned;
 			listview.ShowMoreInfoActioned = () =>
 			{
 				// Toggles the flag for this row, then asks only that row to reload.
@@ -69,6 +69,11 @@ namespace Pelnetix.Controllers
 			listview.ShouldShowAllReflections = isCollapsedList[position.Row];
 
 			listview.Bind ();
+		}
+
+		void OnItemDeleteButtonActioned (object sender, ActionLoggedEventArgs e)
+		{
+			DeleteButtonActioned?.Invoke (sender, e);
 		}
 
 		public void BindSectionHeader (ICollectionViewItem item, int section)
