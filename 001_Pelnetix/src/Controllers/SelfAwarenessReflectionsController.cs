@@ -272,10 +272,14 @@ namespace Pelnetix.Controllers
 
             var result = await AppData.SumbitReflections(isAction: false, userReflections: listOfReflections.ToArray(), cancellationToken: cancellationTokenSource.Token);
 
-            // On error the method returns with the button still disabled, leaving the user on this
-            // screen.
+            // On error the method re-enables the button and shows a message, leaving the user on
+            // this screen to retry.
             if (result.Error != null)
+            {
+                nextButton.Enabled = true;
+                ShowError("Could not save reflections, please try again");
                 return;
+            }
 
             // The step is marked complete only after a successful submit.
             FlowManager.Shared.ExpandableStateChanged(this.StepType, ExpandableStepState.CompleteExpanded);
