@@ -277,10 +277,7 @@ namespace Pelnetix.Controllers
 				{
 					focussedView.RequestFocus ();
 					InputMethodManager keyboardService = (InputMethodManager)Activity.GetSystemService (Android.Content.Context.InputMethodService);
-					// CurrentFocus is read after RequestFocus, so it is expected to be the
-					// requested view.
-					var windowToken = Activity.CurrentFocus.WindowToken;
-					keyboardService.ShowSoftInputFromInputMethod (windowToken, Android.Views.InputMethods.ShowFlags.Forced);
+					keyboardService.ShowSoftInput (focussedView, Android.Views.InputMethods.ShowFlags.Forced);
 				}
 			});
 		}

@@ -18,6 +18,8 @@ namespace Android.Views.InputMethods
 
         public void ShowSoftInputFromInputMethod(IBinder token, ShowFlags flags) => IsKeyboardShown = true;
 
+        public bool ShowSoftInput(View view, ShowFlags flags) => IsKeyboardShown = true;
+
         public void HideSoftInputFromInputMethod(IBinder token, HideSoftInputFlags flags) => IsKeyboardShown = false;
 
         public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
