@@ -50,6 +50,11 @@ namespace Pelnetix.Controllers
 
 		public void InitialiseWebView ()
 		{
+			if (webView != null)
+			{
+				((FrameLayout)View).RemoveView (webView);
+				webView.Destroy ();
+			}
 			webView = new WebView (Activity);
 			var client = new WebViewClient (new WeakReference<WebViewController> (this));
 

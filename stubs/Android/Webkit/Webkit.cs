@@ -27,6 +27,13 @@ namespace Android.Webkit
 
         public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
 
+        /// <summary>Lets go of the clients; the view is not used again.</summary>
+        public void Destroy()
+        {
+            client = null;
+            WebChromeClient = null;
+        }
+
         public void LoadUrl(string url)
         {
             Url = url;
