@@ -312,7 +312,9 @@ namespace Pelnetix.Controllers
 
             try
             {
-                await AppData.LoadAsync(cancellationTokenSource.Token);
+                var loadError = await AppData.LoadAsync(cancellationTokenSource.Token);
+                if (loadError != null)
+                    throw loadError;
                 this.Log.Info("Loaded app data.");
 
                 spinnerView.PauseAnimation();

@@ -200,10 +200,10 @@ namespace Pelnetix.Models
                 // JsonException, which ends up in the catch below.
                 return null;
             }
-            catch
+            catch (Exception ex)
             {
                 // Problem with JSON
-                return null;
+                return ex;
             }
         }
 
