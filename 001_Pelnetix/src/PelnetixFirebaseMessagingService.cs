@@ -46,7 +46,7 @@ namespace Pelnetix
 
             // Only the data payload's "body" key is shown, and the title is always the fixed app
             // name.
-            string message = remoteMessage.Data["body"];
+            remoteMessage.Data.TryGetValue("body", out string message);
 
             Log.Debug($"From:    {remoteMessage.From}");
             Log.Debug($"Message: {message}");
@@ -60,7 +60,7 @@ namespace Pelnetix
             intent.AddFlags(ActivityFlags.SingleTop);
 
             // OneShot lets the pending intent fire only once.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
             notificationManager = (NotificationManager)GetSystemService(NotificationService);
 
