@@ -210,7 +210,7 @@ namespace Pelnetix.Tests
                 device.Tap("pencil");
                 device.Tap("Change your password");
                 device.Type("Old password", "wrong");
-                device.Type("New password", "new-secret");
+                device.Type("New password", "new#secret");
                 device.Tap("SAVE");
                 Assert.True(device.WaitForText("Your old password is incorrect"), device.Screen());
                 device.Type("Old password", AppHarness.Password);
@@ -218,8 +218,19 @@ namespace Pelnetix.Tests
                 Assert.True(device.WaitForText("Your password has been changed."), device.Screen());
             }
 
-            using var next = AppHarness.Launch(user.Email, "new-secret");
+            using var next = AppHarness.Launch(user.Email, "new#secret");
             Assert.True(next.WaitForText("HOME"), next.Screen());
+
+            // A '#' in the old password is checked whole.
+            next.Tap("S");
+            next.Tap("gear");
+            next.Tap("About Me");
+            next.Tap("pencil");
+            next.Tap("Change your password");
+            next.Type("Old password", "new#secret");
+            next.Type("New password", "newer-secret");
+            next.Tap("SAVE");
+            Assert.True(next.WaitForText("Your password has been changed."), next.Screen());
         }
 
         [Fact]

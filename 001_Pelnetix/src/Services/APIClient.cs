@@ -501,8 +501,8 @@ namespace Pelnetix.Services
         {
             Log.Info("HTTPClient - Start of GetHashForString method.");
 
-            var url = $"{BuildConfig.APIBaseURL}{BuildConfig.APIVersion}/passwordhash/{str}?key={APIKey}";
-            Log.Info($"HTTPClient - GetHashForString method. Posting {url}");
+            var url = $"{BuildConfig.APIBaseURL}{BuildConfig.APIVersion}/passwordhash/{Uri.EscapeDataString(str).Replace("%2F", "/")}?key={APIKey}";
+            Log.Info($"HTTPClient - GetHashForString method. Posting {BuildConfig.APIBaseURL}{BuildConfig.APIVersion}/passwordhash");
             var httpRequestMessage = new HttpRequestMessage
             {
                 Method = HttpMethod.Get,
