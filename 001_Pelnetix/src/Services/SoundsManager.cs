@@ -32,6 +32,7 @@ namespace Pelnetix.Services
                 {
                     // Playback starts from the Prepared handler, attached before Prepare runs.
                     mediaPlayer.Prepared += (s, e) => mediaPlayer.Start();
+                    mediaPlayer.Completion += (s, e) => mediaPlayer.Release();
                     mediaPlayer.SetDataSource(afd);
                     mediaPlayer.Prepare();
                 }
@@ -40,6 +41,7 @@ namespace Pelnetix.Services
             {
                 // Failures are logged and never rethrown, so callers never see them.
                 Log.Debug($"Failed to play sound '{soundName}'.", e);
+                mediaPlayer.Release();
             }
         }
 

@@ -43,10 +43,14 @@ namespace Android.Media
 
         public event EventHandler Prepared;
 
+        public event EventHandler Completion;
+
         public void SetDataSource(AssetFileDescriptor afd) => DataSource = afd.FilePath;
 
         public void Prepare() => Prepared?.Invoke(this, EventArgs.Empty);
 
         public void Start() => IsPlaying = true;
+
+        public void Release() => IsPlaying = false;
     }
 }
