@@ -35,12 +35,7 @@ namespace Pelnetix
             App.Instance.AppEnteredBackground += InstanceOnAppEnteredBackground;
         }
 
-        /// <summary>
-        /// Nothing in this class writes lastKnownBackgroundServiceVideoPosition, so it stays 0
-        /// unless set elsewhere.
-        /// </summary>
         int activityPausedVideoPosition;
-        int lastKnownBackgroundServiceVideoPosition;
 
         protected override void OnPause()
         {
@@ -82,7 +77,7 @@ namespace Pelnetix
                 if (activityDidPauseWhileVideoWasPlaying)
                 {
                     // we need to resume video playback using the position we last saw it
-                    videoViewController.StartPlayback(lastKnownBackgroundServiceVideoPosition);
+                    videoViewController.StartPlayback(activityPausedVideoPosition);
                 }
                 else
                 {
