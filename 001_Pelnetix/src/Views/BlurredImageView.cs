@@ -60,6 +60,8 @@ namespace Pelnetix.Views
         public void LoadImage(string url, Colour colour)
         {
             this.currentImageUrl = url;
+            // A load still running for an earlier URL must not show its picture over this one.
+            this.imageView.CancelCurrentImageLoad();
 
             this.imageView.BackgroundColour = colour;
             // A null or empty URL clears the blurred image but still reaches the original-image
