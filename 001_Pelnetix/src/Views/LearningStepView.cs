@@ -43,7 +43,8 @@ namespace Pelnetix.Views
             base.AddSubviews();
             articleViewsContainer = new LinearLayout(this.Context)
             {
-                Orientation = Orientation.Vertical
+                Orientation = Orientation.Vertical,
+                Id = Android.Views.View.GenerateViewId()
             };
             // Clipping is turned off at every level from the article container up to this view. A
             // single ancestor that still clips would cut off anything a child draws outside its
