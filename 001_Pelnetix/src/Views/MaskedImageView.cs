@@ -73,8 +73,8 @@ namespace Pelnetix.Views {
 		}
 
 		void AddMask(Mask mask) {
-			// Each row takes rowHeight at the time it is added, so rows already present keep their
-			// earlier height.
+			// Each row takes rowHeight at the time it is added; HeightDidChange resizes rows
+			// already present.
 			maskContainer.AddView(mask.ImageView1, -1, (int)rowHeight, layout => {
 			});
 			maskContainer.AddView(mask.ImageView2, -1, (int)rowHeight, layout => {
@@ -173,10 +173,15 @@ namespace Pelnetix.Views {
 		}
 
 		public void StopAnimating() {
-			// Clearing the flag makes the next end callback return at once, which ends the cycle.
+			// Clearing the flag and cancelling the animators ends the cycle; both copies go back to
+			// 0, so the next start lays the rows out afresh.
 			isAnimating = false;
 			maskContainer.ClearAnimation();
 			foreach (var mask in masks) {
+				mask.ImageView1.Animate().Cancel();
+				mask.ImageView2.Animate().Cancel();
+				mask.ImageView1.TranslationX = 0;
+				mask.ImageView2.TranslationX = 0;
 				mask.ImageView1.ClearAnimation();
 				mask.ImageView2.ClearAnimation();
 			}
@@ -228,6 +233,14 @@ namespace Pelnetix.Views {
 
 		void HeightDidChange() {
 			var required = RequiredMaskRows();
+			foreach (var existing in masks) {
+				var lp1 = existing.ImageView1.LayoutParameters;
+				lp1.Height = (int)rowHeight;
+				existing.ImageView1.LayoutParameters = lp1;
+				var lp2 = existing.ImageView2.LayoutParameters;
+				lp2.Height = (int)rowHeight;
+				existing.ImageView2.LayoutParameters = lp2;
+			}
 			if (masks.Count > required) {
 				for (var i = masks.Count - 1; i >= required; i--) {
 					var mask = masks[i];
