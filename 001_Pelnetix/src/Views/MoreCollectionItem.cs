@@ -50,11 +50,13 @@ namespace Pelnetix.Views
         {
             var constraints = new AndroidX.ConstraintLayout.Widget.ConstraintSet();
 
-            // The title is pinned to top, bottom and left but not right, so long titles are not
-            // stopped short of the chevron.
+            // The title is pinned to top, bottom and left, and its right edge to the chevron, so long
+            // titles wrap before reaching the chevron.
             constraints.Connect(title.AsNative().Id, (int)ConstraintSet.Top, layout.Id, (int)ConstraintSet.Top, Constants.Padding2);
             constraints.Connect(title.AsNative().Id, (int)ConstraintSet.Bottom, layout.Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             constraints.Connect(title.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, Constants.Padding2);
+            constraints.Connect(title.AsNative().Id, (int)ConstraintSet.Right, arrow.AsNative().Id, (int)ConstraintSet.Left, Constants.Padding2);
+            constraints.ConstrainWidth(title.AsNative().Id, ConstraintSet.MatchConstraint);
             constraints.ConstrainHeight(title.AsNative().Id, ConstraintSet.WrapContent);
 
             constraints.Connect(arrow.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, Constants.Padding2);
