@@ -115,7 +115,7 @@ namespace Pelnetix.Views
                 int fontSize = 65;
 
                 // Length counts a minus sign too, so -12 is 3 characters and gets 60. Six or more
-                // characters keep the default 65.
+                // characters get the smallest size, 50.
                 switch (value.ToString().Length)
                 {
                     case 1: fontSize = 65; break;
@@ -123,7 +123,7 @@ namespace Pelnetix.Views
                     case 3: fontSize = 60; break;
                     case 4: fontSize = 55; break;
                     case 5: fontSize = 50; break;
-
+                    default: fontSize = 50; break;
                 }
 
                 PointsLabel.Font = BrandFont.MuliRegular(fontSize);
