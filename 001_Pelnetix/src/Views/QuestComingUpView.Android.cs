@@ -57,6 +57,7 @@ public class QuestComingUpView : QuestView
 
         pagerDots = new PageControl(Context)
         {
+            Id = AView.GenerateViewId(),
             PageIndicatorTintColor = (Android.Graphics.Color)Colour.FromString("#D4CFC9"),
             CurrentPageIndicatorTintColor = (Android.Graphics.Color)BrandColour.Orange1,
             NumberOfPages = levels.Count() + (displayNotStartedView ? 1 : 0),
