@@ -303,12 +303,12 @@ namespace Pelnetix.Views
                 if (match.Success)
                 {
                     var number = int.Parse(match.Value);
-                    // Every digit is removed, not only the matched run. The suffix is built only
-                    // from the non-digit characters.
-                    var nonNumeric = new string(fullText.Where(x => !Char.IsDigit(x)).ToArray());
+                    // Only the matched run is replaced. The text before and after it is kept as is.
+                    var prefix = fullText.Substring(0, match.Index);
+                    var nonNumeric = fullText.Substring(match.Index + match.Length);
                     var animator = ValueAnimator.OfInt(0, number);
                     animator.SetDuration(1000);
-                    animator.Update += (sender, e) => valueLabel.Text = $"{e.Animation.AnimatedValue}{nonNumeric}";
+                    animator.Update += (sender, e) => valueLabel.Text = $"{prefix}{e.Animation.AnimatedValue}{nonNumeric}";
 
                     animator.Start();
                 }
@@ -376,6 +376,7 @@ namespace Pelnetix.Views
                 unitsLabel.AsNative().Alpha = 0;
 
                 percentLabel.Text = $"{(int)(Score * 100)}";
+                percentLabel.IsHidden = false;
                 percentLabel.AsNative().Alpha = 1;
                 tickView.AsNative().Alpha = 0;
                 tickViewContainer.AsNative().Alpha = 0;
