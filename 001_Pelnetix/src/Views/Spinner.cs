@@ -47,7 +47,7 @@ namespace Pelnetix.Views
         /// </summary>
         void StopAnimatingNative()
         {
-            animation.Cancel();
+            animation?.Cancel();
         }
 
         public Colour TintColour
