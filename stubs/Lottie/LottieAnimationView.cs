@@ -50,6 +50,8 @@ namespace Com.Airbnb.Lottie
 
         public void RemoveAnimatorListener(Animator.IAnimatorListener listener) => listeners.Remove(listener);
 
+        public void RemoveAllAnimatorListeners() => listeners.Clear();
+
         /// <summary>A looping animation stays playing; any other ends at once: Progress goes to the end and the end listeners run on the main looper.</summary>
         public void PlayAnimation()
         {

@@ -178,8 +178,8 @@ namespace Pelnetix.Views {
     }
 
     /// <summary>
-    /// Loads Lottie/{animationName}.json from assets and plays it in animView. Each call adds
-    /// another finishing listener, so earlier completions can fire again on later runs. On a load
+    /// Loads Lottie/{animationName}.json from assets and plays it in animView. Each call replaces
+    /// any earlier finishing listener, so only the latest completion runs. On a load
     /// failure the error is only logged and completion is never called.
     /// </summary>
     public async void PlayAnimation(string animationName, bool repeats, Action completion) {
@@ -187,6 +187,7 @@ namespace Pelnetix.Views {
         using (var stream = new System.IO.StreamReader(Android.App.Application.Context.Assets.Open($"Lottie/{animationName}.json"))) {
           string jsonString = await stream.ReadToEndAsync();
 
+          animView.RemoveAllAnimatorListeners();
           animView.SetAnimationFromJson(jsonString, animationName);
           // With repeats true the animation loops, so whether completion ever runs depends on the
           // listener's handling of looping.
