@@ -88,6 +88,7 @@ namespace Pelnetix.Views {
 
     public void Start() {
       videoView.Start();
+      timer.Enabled = true;
     }
 
     protected override void Dispose(bool disposing) {
