@@ -102,9 +102,10 @@ namespace Pelnetix.Tests
             device.Tap("My notes");
             Assert.True(device.WaitForText("Ask a colleague"), device.Screen());
             device.Tap("pencil");
-            device.Type("Enter notes", "Ask two colleagues");
+            device.Type("Enter notes", @"Ask two colleagues (Sales\Support)");
             device.Tap("ADD");
-            Assert.True(device.WaitForText("Ask two colleagues"), device.Screen());
+            Assert.True(device.WaitForText(@"Ask two colleagues (Sales\Support)"), device.Screen());
+            Assert.Single(Entries(user, "notes"), n => (string)n["content"] == @"Ask two colleagues (Sales\Support)");
 
             device.Tap("delete");
             device.Tap("Delete");

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System;
+using System.Globalization;
 using System.Text.Json;
 
 namespace Pelnetix.Models
@@ -24,11 +25,11 @@ namespace Pelnetix.Models
             UserID = json.GetProperty("user_id").GetString();
 
             var createdString = json.GetProperty("created").GetString();
-            // ParseExact with a null provider uses the current culture, and any other layout
+            // ParseExact with the invariant culture accepts only this layout; any other layout
             // throws FormatException. The result has DateTimeKind.Unspecified.
-            CreationDate = DateTime.ParseExact(createdString, "yyyy-MM-dd HH:mm:ss", null);
+            CreationDate = DateTime.ParseExact(createdString, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             var updatedString = json.GetProperty("updated").GetString();
-            UpdatedDate = DateTime.ParseExact(updatedString, "yyyy-MM-dd HH:mm:ss", null);
+            UpdatedDate = DateTime.ParseExact(updatedString, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Builds a note on the client for sending. CreationDate stays at DateTime.MinValue and
@@ -54,8 +55,8 @@ namespace Pelnetix.Models
         public DateTime UpdatedDate { get; private set; }
 
         /// <summary>
-        /// Builds the request body by hand, so only double quotes and newlines are altered;
-        /// backslashes, tabs and other control characters pass through as they are.
+        /// Builds the request body by hand, so only double quotes, backslashes and newlines are altered;
+        /// tabs and other control characters pass through as they are.
         /// </summary>
         public string GetJSONString()
         {
@@ -63,6 +64,7 @@ namespace Pelnetix.Models
             // Straight quotes become a typographic quote so that they cannot end the JSON string
             // early, e.g. say "hi" becomes say ”hi”.
             content = content.Replace("\"", "”");
+            content = content.Replace("\\", "\\\\");
             content = content.Replace("\n", "\\n");
 
             string jsonString = "";
