@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -48,7 +49,7 @@ namespace Pelnetix.Models
             UserID = json.GetProperty("user_id").GetString();
 
             var createdString = json.GetProperty("created").GetString();
-            CreationDate = DateTime.ParseExact(createdString, "yyyy-MM-dd HH:mm:ss", null);
+            CreationDate = DateTime.ParseExact(createdString, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Builds a reflection on the client for sending. A null tags value becomes an empty array,
