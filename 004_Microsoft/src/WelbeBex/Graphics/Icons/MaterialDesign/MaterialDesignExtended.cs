@@ -44,7 +44,7 @@ namespace WelbeBex.Graphics.Icons.MaterialDesign
             => GetType()
                 .Assembly
                 .GetManifestResourceNames()
-                .Where(i => i.EndsWith(".svg"))
+                .Where(i => i.StartsWith(resourcePrefix, StringComparison.Ordinal) && i.EndsWith(".svg"))
                 .Select(i => i.Remove(i.Length - 4).Substring(resourcePrefix.Length)).ToArray();
 
         XIconData? IXIconSource.GetIconData(string iconName)
