@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -76,7 +77,7 @@ namespace WelbeBex.Logging.LogDNA
     private string GetUnixTimestamp(DateTimeOffset dateTime)
     {
       // Seconds with millisecond precision, e.g. 1700000000123 ms becomes "1700000000.123".
-      return ((double)dateTime.ToUnixTimeMilliseconds() / 1000).ToString("0.000");
+      return ((double)dateTime.ToUnixTimeMilliseconds() / 1000).ToString("0.000", CultureInfo.InvariantCulture);
     }
 
     private void Log(LogLevel level, string message, Exception exception)
@@ -119,7 +120,7 @@ namespace WelbeBex.Logging.LogDNA
           // Ready when full or when the oldest (first) line has reached MaximumBatchAge. Example:
           // age 20 s and a line queued at 12:00:00 goes out on the first tick at or after
           // 12:00:20.
-          if (lines.Count >= options.MaximumBatchSize || lines[0].Timestamp <= (DateTimeOffset.Now.Subtract(options.MaximumBatchAge)))
+          if (lines.Count > 0 && (lines.Count >= options.MaximumBatchSize || lines[0].Timestamp <= (DateTimeOffset.Now.Subtract(options.MaximumBatchAge))))
           {
             // The queue is swapped out under the lock so new lines can be added while this batch
             // is serialized and sent.
