@@ -13,9 +13,9 @@ namespace WelbeBex.Xplat.UI.Droid
 
         public override void UpdateDrawState(Android.Text.TextPaint tp)
         {
-            // The spacing is 1 sp divided by Kern, so a larger Kern gives tighter spacing; a Kern
-            // of zero divides by zero.
-            tp.LetterSpacing = 1.sp () / Kern;
+            // Kern is in sp; it is converted to pixels and expressed in ems of the current text size,
+            // so a larger Kern gives wider spacing and a Kern of zero gives no extra spacing.
+            tp.LetterSpacing = Kern * 1.sp () / tp.TextSize;
         }
     }
 }
