@@ -17,18 +17,19 @@ namespace WelbeBex.Xplat.UI.Droid
 
         public override void UpdateDrawState(Android.Text.TextPaint tp)
         {
-            // Without a colour nothing is drawn; this span has no plain underline to fall back on.
+            // Without a colour nothing is drawn.
             if (Colour != null)
             {
                 try
                 {
-                    // Reflection call on a (colour, thickness) overload; any exception is
-                    // swallowed and the text is left without an underline.
+                    // Reflection call on a (colour, thickness) overload; on any exception
+                    // the text gets a plain underline instead.
                     var method = Class.FromType(typeof (Android.Text.TextPaint)).GetMethod("setUnderlineText", new [] { Integer.Type, Float.Type });
                     method.Invoke(tp, (int)(Color)Colour.Value, 1f);
                 }
                 catch
                 {
+                    tp.UnderlineText = true;
                 }
             }
         }
