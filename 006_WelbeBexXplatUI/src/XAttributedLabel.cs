@@ -22,6 +22,11 @@ namespace WelbeBex.Xplat.UI
         /// </summary>
         private bool hasSetFont;
 
+        /// <summary>
+        /// Width the text was last fitted to before a draw; -1 when the text must be fitted again.
+        /// </summary>
+        private float fittedWidth = -1;
+
         public new Font Font 
         {
             get
@@ -32,6 +37,7 @@ namespace WelbeBex.Xplat.UI
             {
                 base.Font = value;
                 hasSetFont = true;
+                fittedWidth = -1;
             }
         }
 
@@ -66,6 +72,7 @@ namespace WelbeBex.Xplat.UI
                 // Handlers are attached to span objects in value itself; the copies below keep
                 // those same span objects, so taps still reach this label.
                 AddLinkActions(value);
+                fittedWidth = -1;
 
                 if (value == null)
                 {
@@ -97,12 +104,14 @@ namespace WelbeBex.Xplat.UI
         }
 
         /// <summary>
-        /// Fits the text again before each draw, so the size follows width changes after layout.
+        /// Fits the text again before a draw when the width changed or the text or font was set,
+        /// so the size follows width changes after layout.
         /// </summary>
         public override bool OnPreDraw()
         {
-            if (AdjustsFontSizeToFitWidth)
+            if (AdjustsFontSizeToFitWidth && this.WidthFloat != fittedWidth)
             {
+                fittedWidth = this.WidthFloat;
                 // Font must not be null when fitting is on, because FontSizeThatFitsWidth reads
                 // its size.
                 TextFormatted = new SpannableString(AttributedText.WithFontSize(AttributedText.FontSizeThatFitsWidth(Font, this.WidthFloat).Value));
