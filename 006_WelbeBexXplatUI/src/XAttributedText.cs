@@ -218,7 +218,7 @@ namespace WelbeBex.Xplat.UI
         /// </summary>
         public FontSizeValue FontSizeThatFitsWidth(Font baseFont, float maxWidth) {
             // A width under 1 counts as unlaid-out and returns the base size unchanged.
-            if ((int)maxWidth == 0) {
+            if ((int)maxWidth <= 0) {
                 return baseFont.Size;
             }
 
