@@ -151,13 +151,13 @@ namespace WelbeBex.Xplat.UI.Droid
 		/// Half the interitem spacing is taken off each edge because the decorator adds that half
 		/// around every item.
 		/// </summary>
-		public override int PaddingTop => SectionInset.Top - InteritemSpacing.dp () / 2;
+		public override int PaddingTop => SectionInset.Top.dp () - InteritemSpacing.dp () / 2;
 
-		public override int PaddingLeft => SectionInset.Left - InteritemSpacing.dp () / 2;
+		public override int PaddingLeft => SectionInset.Left.dp () - InteritemSpacing.dp () / 2;
 
-		public override int PaddingRight => SectionInset.Right - InteritemSpacing.dp () / 2;
+		public override int PaddingRight => SectionInset.Right.dp () - InteritemSpacing.dp () / 2;
 
-		public override int PaddingBottom => SectionInset.Bottom - InteritemSpacing.dp () / 2;
+		public override int PaddingBottom => SectionInset.Bottom.dp () - InteritemSpacing.dp () / 2;
 
 		/// <summary>
 		/// Removing before adding keeps repeated attaches from stacking the decorator twice. It
