@@ -536,6 +536,8 @@ namespace AndroidX.RecyclerView.Widget
 
             public int ConvertNewPositionToOld(int newListPosition) => newToOld[newListPosition];
 
+            public int ConvertOldPositionToNew(int oldListPosition) => Array.IndexOf(newToOld, oldListPosition);
+
             /// <summary>Every change ends in the stand-in's full rebind, so the adapter is told its data changed.</summary>
             public void DispatchUpdatesTo(RecyclerView.Adapter adapter) => adapter.NotifyDataSetChanged();
         }

@@ -764,10 +764,10 @@ namespace WelbeBex.Xplat.UI.Droid
         }
 
         /// <summary>
-        /// This walks new-list indices and keeps those with no old counterpart, then maps them
+        /// This walks old-list indices and keeps those with no new counterpart, then maps them
         /// through the adapter's current positions.
         /// </summary>
-        private Position[] GetRemovedPositions(DiffSet set, DiffUtil.DiffResult diff) => Enumerable.Range(0, set.NewListSize).Where(index => diff.ConvertNewPositionToOld(index) == DiffUtil.DiffResult.NoPosition).Select(Adapter.GetIntAsPosition).ToArray();
+        private Position[] GetRemovedPositions(DiffSet set, DiffUtil.DiffResult diff) => Enumerable.Range(0, set.OldListSize).Where(index => diff.ConvertOldPositionToNew(index) == DiffUtil.DiffResult.NoPosition).Select(Adapter.GetIntAsPosition).ToArray();
 
         protected void SetLayout(ICollectionViewLayout layout)
         {
@@ -782,9 +782,8 @@ namespace WelbeBex.Xplat.UI.Droid
 
             var oldLayout = _recyclerView.GetLayoutManager() as ICollectionViewLayout;
 
-            // The span lookup is attached only on the first layout assignment, when no earlier
-            // ICollectionViewLayout is present.
-            if (layout is GridLayout grid && oldLayout is null)
+            // The span lookup is attached to every grid layout that is assigned.
+            if (layout is GridLayout grid)
             {
                 grid.SetSpanSizeLookup(new GridSpanSizeLookup(GetSpanForPosition));
             }
@@ -900,6 +899,7 @@ namespace WelbeBex.Xplat.UI.Droid
             {
                 if (value == true)
                 {
+                    snapHelper?.AttachToRecyclerView(null);
                     switch (Pagination)
                     {
                         case PaginationMode.Smooth:
@@ -937,7 +937,7 @@ namespace WelbeBex.Xplat.UI.Droid
                     // accepts only one fling listener, so attaching two would fail.
                     snapHelper?.AttachToRecyclerView(null);
                     snapHelper = null;
-                    PagingEnabled = PagingEnabled; // Reapply snapping
+                    PagingEnabled = true; // Reapply snapping
                 }
             }
         }
