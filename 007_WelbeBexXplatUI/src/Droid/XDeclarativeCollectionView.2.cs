@@ -225,7 +225,9 @@ namespace WelbeBex.Xplat.UI.Droid
 
         protected IObserver<IEnumerable<T>> Observe<T>(IObservable<IEnumerable<T>> iobservable, Action<IEnumerable<T>> onChange)
         {
-           return new CollectionObserver<T>(iobservable, onChange);
+           var observer = new CollectionObserver<T>(iobservable, onChange);
+           disposables.Add(() => observer.OnCompleted());
+           return observer;
         }
 
         /// <summary>
@@ -301,8 +303,8 @@ namespace WelbeBex.Xplat.UI.Droid
 
     /// <summary>
     /// Subscribes as soon as it is built, and unsubscribes itself when the source completes or
-    /// fails; it is not entered in disposables, so the subscription otherwise lives until the
-    /// source ends it.
+    /// fails; it is also entered in disposables, so the owning view ends the subscription when
+    /// it is disposed.
     /// </summary>
     internal class CollectionObserver<T> : IObserver<IEnumerable<T>>
     {
