@@ -31,6 +31,8 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
     
     readonly WeakReference<IEnumerable<P1>?> enumerableRef = new(default);
     IEnumerable<P1> enumerable => enumerableRef.Get()!;
+    // Keeps the current data list alive while the view uses it.
+    IEnumerable<P1>? heldEnumerable;
 
     Func<IEnumerable<object>, IEnumerable<P1>>? untypedObserableCollectionTransform;
 
@@ -49,7 +51,7 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
     internal XDeclarativeCollectionView(ObservableCollection<P1> observableCollection)
     {
         observableCollectionRef.SetTarget(observableCollection);
-        enumerableRef.SetTarget(Array.Empty<P1>());
+        enumerableRef.SetTarget(observableCollection);
         
         // Subscribing is deferred to final initialisation, so collection changes are only observed
         // once the view has been set up.
@@ -93,6 +95,7 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
                     foreach (var element in observableCollection)
                         enumerable.Add(untypedObservableElementTransform!(element));
                     enumerableRef.SetTarget(enumerable);
+                    heldEnumerable = enumerable;
                     // replaceOriginal is false, so the transformed list is shown without running
                     // the filters again.
                     Async.DoOnMain(() => UpdateWith(this.enumerable, replaceOriginal: false, updatesAreAnimated));
@@ -485,7 +488,8 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
         // filters, which call back here with replaceOriginal false.
         if (replaceOriginal)
         {
-            enumerableRef.SetTarget(newData ?? Array.Empty<P1>());
+            heldEnumerable = newData ?? Array.Empty<P1>();
+            enumerableRef.SetTarget(heldEnumerable);
             InvokeFilters(executeImmediately: true);
         }
         else
