@@ -124,9 +124,9 @@ namespace WelbeBex.Xplat.UI.Droid {
 
                                 Async.DoOnMain(() =>
                                 {
-                                    // replaceOriginal is false here, so this snapshot is shown
-                                    // directly and the active filters are not re-applied.
-                                    UpdateWith(enumerable, additionalValue, false, updatesAreAnimated);
+                                    // replaceOriginal is true here, so this snapshot is stored
+                                    // and passed through the active filters.
+                                    UpdateWith(newDataSource, additionalValue, true, updatesAreAnimated);
                                 });
                             }
                             catch
@@ -631,10 +631,10 @@ namespace WelbeBex.Xplat.UI.Droid {
         }
 
         private DeclarativeDataSource TransformEnumerable(IEnumerable<P1> newData, P2 p2) {
-            // Without a sections transform, the result is a flat list in source order, and item
-            // ordering is not applied here.
+            // Without a sections transform, the result is a flat list ordered by the item
+            // ordering, when one is set.
             if (fullDictionaryTransform == null)
-                return DeclarativeDataSource.Create(newData.SelectMany(item => itemBinderEnumerable(ItemBinder.With(item, p2))));
+                return DeclarativeDataSource.Create(GetOrderingOrDefault(itemOrdering)(newData).SelectMany(item => itemBinderEnumerable(ItemBinder.With(item, p2))));
 
             return DeclarativeDataSource.Create(fullDictionaryTransform(newData, p2, itemOrdering, itemBinderEnumerable));
         }
