@@ -39,13 +39,13 @@ public class Either<T, U> : IEquatable<Either<T, U>>
 
 	public override int GetHashCode()
 	{
-		return Match(left => one!.GetHashCode(), right => two!.GetHashCode());
+		return Match(left => one!.GetHashCode(), right => EqualityComparer<U?>.Default.GetHashCode(two!));
 	}
 
 	public bool Equals(Either<T, U>? other)
 	{
 		// Two values are equal only when they are on the same side and their values are equal.
 		return Match(left => other!.Match(l => l!.Equals(left), r => false),
-			right => other!.Match(l => false, r => r!.Equals(right)));
+			right => other!.Match(l => false, r => EqualityComparer<U?>.Default.Equals(r, right)));
 	}
 }
