@@ -240,8 +240,10 @@ public partial interface ICollectionViewBinder
 
 		for (int section = 0; section < numSections; section++)
 		{
-			// The header tuple captures p before Section, Row and AdapterPosition are changed, so
-			// it holds the previous section's values, or zeros for the first section.
+			// The header tuple captures p with this section set and before AdapterPosition is
+			// advanced, so it holds the header's own section and slot.
+			p.Section = section;
+			p.Row = 0;
 			p.IsSectionHeader = DisplaySectionHeaders();
 			var sectionHash = GetDataForSectionHeader(section)?.GetHashCode() ?? -1;
 			var sectionPositionEtc = (p, sectionHash);
