@@ -75,7 +75,7 @@ namespace WelbeBex.Xplat.UI
                 {
                     foreach (var i in collection)
                     {
-                        hashCode.Add(i.GetHashCode());
+                        hashCode.Add(i is null ? 0 : i.GetHashCode());
                     }
                 }
                 else
