@@ -24,6 +24,12 @@ namespace WelbeBex.Xplat.UI
         static ConcurrentDictionary<Type, bool> stableHashVerifications = new ConcurrentDictionary<Type, bool>();
 
         /// <summary>
+        /// Objects currently being cloned on this thread, from the root down to the current member.
+        /// </summary>
+        [ThreadStatic]
+        static System.Collections.Generic.List<object> clonePath;
+
+        /// <summary>
         /// oldHashes must hold one entry per row currently displayed, in display order, because
         /// DiffSet reads it by old position.
         /// </summary>
@@ -173,9 +179,16 @@ namespace WelbeBex.Xplat.UI
         [UnconditionalSuppressMessage("Trimming", "IL2087:Dynamic Access Detected", Justification = "Needs to dynamically list all properties and fields")]
         private static T RecursivelyClone<T>(T obj)
         {
+            // Null members and objects already being cloned higher up are kept as they are.
+            if (obj == null || (clonePath ??= new System.Collections.Generic.List<object>()).Any(o => ReferenceEquals(o, obj)))
+            {
+                return obj;
+            }
+
             // MemberwiseClone copies the runtime type's whole state, private members included,
             // without needing a copy constructor.
             var cloneMethod = obj.GetType().GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance);
+            clonePath.Add(obj);
 
             try
             {
@@ -239,6 +252,10 @@ namespace WelbeBex.Xplat.UI
             catch (Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                clonePath.RemoveAt(clonePath.Count - 1);
             }
         }
 
