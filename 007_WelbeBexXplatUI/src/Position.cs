@@ -30,14 +30,20 @@ namespace WelbeBex.Xplat.UI
         {
             // A default(Position) argument sorts after every position, so it acts as "no
             // position".
-            if (other.Equals(default(Position)))
-                return -1;
+            bool thisIsDefault = Equals(default(Position));
+            bool otherIsDefault = other.Equals(default(Position));
+            if (thisIsDefault || otherIsDefault)
+                return thisIsDefault.CompareTo(otherIsDefault);
 
             if (Section < other.Section || (Section == other.Section && Row < other.Row))
                 return -1;
-            if (Equals(other))
-                return 0;
-            return 1;
+            if (Section != other.Section || Row != other.Row)
+                return 1;
+            if (IsSectionHeader != other.IsSectionHeader)
+                return IsSectionHeader ? -1 : 1;
+            if (AdapterPosition != other.AdapterPosition)
+                return AdapterPosition.CompareTo(other.AdapterPosition);
+            return Nullable.Compare(_defaultPreventer, other._defaultPreventer);
         }
 
         public static Position Max(Position first, Position second)
