@@ -86,6 +86,7 @@ namespace Pelnetix.Models
             Title = Title!.Replace("\"", "”");
             string content = Content!;
             content = content.Replace("\"", "”");
+            content = content.Replace("\\", "\\\\");
             content = content.Replace("\n", "\\n");
 
             // Tags are not escaped, so a quote inside a tag would break the output. The index
