@@ -96,9 +96,9 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
                         enumerable.Add(untypedObservableElementTransform!(element));
                     enumerableRef.SetTarget(enumerable);
                     heldEnumerable = enumerable;
-                    // replaceOriginal is false, so the transformed list is shown without running
-                    // the filters again.
-                    Async.DoOnMain(() => UpdateWith(this.enumerable, replaceOriginal: false, updatesAreAnimated));
+                    // replaceOriginal is true, so the transformed list is stored and passed
+                    // through the active filters.
+                    Async.DoOnMain(() => UpdateWith(enumerable, replaceOriginal: true, updatesAreAnimated));
                 }
                 catch
                 {
@@ -142,8 +142,10 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
                 {
                     // The whole-list transform receives the live collection, so any iteration
                     // inside it is exposed to concurrent changes.
-                    enumerableRef.SetTarget(untypedObserableCollectionTransform!(observableCollection));
-                    Async.DoOnMain(() => UpdateWith(enumerable, replaceOriginal: false, updatesAreAnimated));
+                    IEnumerable<P1> transformed = untypedObserableCollectionTransform!(observableCollection);
+                    enumerableRef.SetTarget(transformed);
+                    heldEnumerable = transformed;
+                    Async.DoOnMain(() => UpdateWith(transformed, replaceOriginal: true, updatesAreAnimated));
                 }
                 catch
                 {
