@@ -22,6 +22,8 @@ namespace WelbeBex.Xplat.UI.Droid {
 
         private IEnumerable<P1> enumerable => this.enumerableRef.Get();
         private readonly WeakReference<IEnumerable<P1>> enumerableRef = new WeakReference<IEnumerable<P1>>(null);
+        // Keeps the list last stored by UpdateWith alive, as the view may have built it itself.
+        private IEnumerable<P1> heldEnumerable;
 
         private ObservableCollection<P1> observableCollection => observableCollectionRef.Get();
         private readonly WeakReference<ObservableCollection<P1>> observableCollectionRef = new WeakReference<ObservableCollection<P1>>(null);
@@ -524,7 +526,8 @@ namespace WelbeBex.Xplat.UI.Droid {
         public void UpdateWith(IEnumerable<P1> newData, P2 newP2, bool replaceOriginal = true, bool animated = true) {
             if (collectionView == null) return;
             if (replaceOriginal) {
-                this.enumerableRef.SetTarget(newData ?? Array.Empty<P1>());
+                this.heldEnumerable = newData ?? Array.Empty<P1>();
+                this.enumerableRef.SetTarget(this.heldEnumerable);
                 InvokeFilters(true);
                 return;
             }
