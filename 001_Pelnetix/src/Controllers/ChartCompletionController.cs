@@ -1,146 +1,176 @@
 using System;
-using Android.Views;
-using WelbeBex.Xplat;
+using System.Linq;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
+using WelbeBex.Xplat;
+using Pelnetix.Models;
+using Pelnetix.Views;
+using Pelnetix.Services;
+using static Pelnetix.Constants;
 
 namespace Pelnetix.Controllers
 {
     public partial class ChartCompletionController : ViewController
     {
-        AndroidX.ConstraintLayout.Widget.ConstraintLayout layout;
-        AndroidX.Core.Widget.NestedScrollView scrollView;
+        Level level;
+        Quest quest;
+        CompletionType completionType;
+        bool IsFinalScreen;
+
+        ILabel title;
+        IContainerView chartBackground;
+        ChartView chartView;
+        ILabel subtitle;
+        BigButton continueButton;
+        AchievementView achievementView;
 
         /// <summary>
-        /// Runs the shared setup first through the base call, so title, chart, subtitle, button and
-        /// achievement views already exist when they are added and constrained here.
+        /// Level completions never show an achievement; every other completion type may.
         /// </summary>
-        public override void OnViewLoadedNative()
+        bool ShowsAchievement => completionType != CompletionType.Level;
+
+        /// <summary>
+        /// IsFinalScreen makes the button close the host screen and its parent instead of moving on
+        /// to the sidekick screen.
+        /// </summary>
+        public ChartCompletionController(Quest quest, Level level, CompletionType type, bool IsFinalScreen = false)
         {
-            base.OnViewLoadedNative();
-            AddSubviews();
-            ConfigureConstraintsNative();
+            this.quest = quest;
+            this.level = level;
+            completionType = type;
+            this.IsFinalScreen = IsFinalScreen;
+        }
+
+        public override void OnViewLoadedShared()
+        {
+            base.OnViewLoadedShared();
+
+            SetupViews();
+            AnimateViewNative();
+        }
+
+        public override void OnViewAppearedShared(bool animated)
+        {
+            base.OnViewAppearedShared(animated);
+
+            // IndexOf gives -1 when the quest is absent, so the logged quest number becomes 0;
+            // found quests are numbered from 1.
+            var questNumber = AppData.Quests.ToList().IndexOf(quest) + 1;
+            var levelNumber = level.Number;
+            AnalyticsHelper.LogScreenView($"Q{questNumber}L{levelNumber}: Completion - Segment reveal");
+
+            SoundsManager.Instance.PlaySound("segment_reveal");
+            // The success sound plays only when the segment animation calls back, after the reveal
+            // sound.
+            chartView.AnimateSegment(quest, level, () => {
+                SoundsManager.Instance.PlaySound("quest_success");
+            });
+
+            // With no matching achievement, the button appears at once instead of after the 3
+            // second delay.
+            if (ShowsAchievement && achievementView.Achievement is not null)
+            {
+                Async.DoAfter(3, () => {
+                    RevealAchievementNative();
+                    RevealContinueButtonNative();
+                });
+            }
+            else
+            {
+                RevealContinueButtonNative();
+            }
+        }
+
+        void SetupViews()
+        {
+            // Starts transparent so AnimateViewNative can fade the whole screen in.
+            View.Alpha = 0;
+
+            View.BackgroundColour = Colour.FromString(quest.ColorHexString);
+
+            title = CreateView<ILabel>(view =>
+            {
+                view.Font = BrandFont.MuliExtraBold(22);
+                view.TextColour = Colour.White;
+                view.VerticalGravity = VerticalGravity.Centre;
+                view.HorizontalGravity = HorizontalGravity.Centre;
+                view.MaximumLines = 0;
+
+                // Only used for Status completions, which on the final screen show the user's
+                // status title instead of the quest's.
+                var completeQuest = IsFinalScreen ? App.UserData.Status.Title + " Quest Complete" : quest.Title + "\nQuest Complete";
+
+                switch (completionType)
+                {
+                    case CompletionType.Level: view.Text = $"Level {level.Number} Complete"; break;
+                    case CompletionType.Quest: view.Text = quest.Title + "\nQuest Complete"; break;
+                    case CompletionType.Status: view.Text = completeQuest; break;
+                    // MiniQuest leaves the title empty.
+                    case CompletionType.MiniQuest: break;
+                }
+            });
+
+            subtitle = CreateView<ILabel>(view =>
+            {
+                view.Font = BrandFont.MuliExtraBold(18);
+                view.TextColour = Colour.White;
+                view.VerticalGravity = VerticalGravity.Centre;
+                view.HorizontalGravity = HorizontalGravity.Centre;
+                view.MaximumLines = 0;
+                if (completionType == CompletionType.Level)
+                {
+                    view.Text = $"New levels unlocked";
+                }
+            });
+
+            // The chart always shows the chapter 1 quests, whatever chapter the finished quest is
+            // in.
+            var mainquestChart = AppData.Quests.Where(q => q.ChapterID == 1).ToList();
+
+            chartView = new ChartView(mainquestChart, false);
+
+            chartBackground = CreateView<IContainerView>(view => {
+                view.BackgroundColour = Colour.White;
+            });
+
+            continueButton = CreateView<BigButton>(view => {
+                view.Text = IsFinalScreen ? "SEE WHAT'S NEXT!" : "TAP TO CONTINUE";
+                view.Style = IsFinalScreen ? ButtonStyle.FilledPurpleWithShadow : ButtonStyle.TransparentWhite;
+                view.TextColour = Colour.White;
+                view.Alpha = 0;
+                view.IsHidden = true;
+
+                view.Actioned += ContinueActioned;
+            });
+
+            achievementView = CreateView<AchievementView>(view => {
+                view.Alpha = 0;
+
+                if (ShowsAchievement)
+                {
+                    // Takes the first achievement for this quest; null if none, which skips the
+                    // delayed reveal.
+                    view.Achievement = App.UserData.Achievements.FirstOrDefault(a => a.QuestID == quest.ID);
+                }
+
+                view.IsHidden = !ShowsAchievement;
+            });
         }
 
         /// <summary>
-        /// Nests the views in a ConstraintLayout inside a NestedScrollView so the screen can scroll
-        /// when the content is taller than the screen.
+        /// Both branches cast the parent to CompletionControllerSwitcher, so this controller must
+        /// be hosted by one.
         /// </summary>
-        public void AddSubviews()
+        async void ContinueActioned(object sender, EventArgs e)
         {
-            layout = new AndroidX.ConstraintLayout.Widget.ConstraintLayout(App.Activity);
-            layout.Id = Android.Views.View.GenerateViewId();
+            if (IsFinalScreen)
+            {
+                (ParentController as CompletionControllerSwitcher).Dismiss(true);
+                return;
+            }
 
-            scrollView = new AndroidX.Core.Widget.NestedScrollView(Activity);
-            // FillViewport stretches the layout to at least the screen height, which the bottom
-            // constraint of the continue button relies on.
-            scrollView.FillViewport = true;
-
-            // Every view constrained below must be a child of this layout before ApplyTo runs, or
-            // its constraints have nothing to attach to.
-            layout.AddViews(title.AsNative(), chartBackground.AsNative(), chartView, subtitle.AsNative(), continueButton.AsNative(), achievementView.AsNative());
-
-            scrollView.AddView(layout, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            View.AddView(scrollView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-
-            // A tap anywhere on the layout continues as well, even before the continue button has
-            // faded in.
-            layout.Clickable = true;
-            layout.Click += (s, e) => ContinueActioned(this, EventArgs.Empty);
-        }
-
-        /// <summary>
-        /// Builds one ConstraintSet and applies it once, top to bottom: title, chart, subtitle,
-        /// achievement, then button.
-        /// </summary>
-        public void ConfigureConstraintsNative()
-        {
-            var constraints = new AndroidX.ConstraintLayout.Widget.ConstraintSet();
-            var parent = layout;
-
-            constraints.Connect(title.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Top, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Top, Constants.PaddingDoubled * 2);
-            constraints.Connect(title.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, Constants.Padding2);
-            constraints.Connect(title.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, Constants.Padding2);
-            constraints.ConstrainHeight(title.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
-
-
-            // The chart is tied to both sides with no margin, so a fixed 318dp square centres
-            // horizontally.
-            constraints.Connect(chartView.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Top, title.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Bottom, Constants.Padding2);
-            constraints.Connect(chartView.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left);
-            constraints.Connect(chartView.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right);
-            constraints.ConstrainHeight(chartView.Id, 318.dp());
-            constraints.ConstrainWidth(chartView.Id, 318.dp());
-
-            // The white background shares the chart's centre and size, so it sits behind the chart
-            // as a disc.
-            constraints.CenterHorizontally(chartBackground.AsNative().Id, chartView.Id);
-            constraints.CenterVertically(chartBackground.AsNative().Id, chartView.Id);
-            constraints.ConstrainHeight(chartBackground.AsNative().Id, 318.dp());
-            constraints.ConstrainWidth(chartBackground.AsNative().Id, 318.dp());
-
-
-            constraints.Connect(subtitle.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Top, chartView.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Bottom, Constants.Padding2);
-            constraints.Connect(subtitle.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, Constants.Padding2);
-            constraints.Connect(subtitle.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, Constants.Padding2);
-            constraints.ConstrainHeight(subtitle.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
-
-            constraints.Connect(achievementView.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Top, subtitle.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Bottom, Constants.Padding2);
-            constraints.Connect(achievementView.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, Constants.Padding2);
-            constraints.Connect(achievementView.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, Constants.Padding2);
-            constraints.ConstrainHeight(achievementView.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
-
-            // The button is tied both to the layout bottom and to the achievement view, so it sits
-            // between them and stays below the achievement when the content is tall.
-            constraints.Connect(continueButton.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Bottom, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Bottom, Constants.Padding);
-            constraints.Connect(continueButton.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Left, Constants.Padding2);
-            constraints.Connect(continueButton.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, layout.Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Right, Constants.Padding2);
-            constraints.Connect(continueButton.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Top, achievementView.AsNative().Id, AndroidX.ConstraintLayout.Widget.ConstraintSet.Bottom, Constants.Padding);
-            constraints.ConstrainHeight(continueButton.AsNative().Id, 58.dp());
-
-            // Applying the set only affects views already in the layout, so this must follow
-            // AddSubviews.
-            constraints.ApplyTo(parent);
-
-            // Hidden and transparent until RevealContinueButtonNative fades it in; Gone also
-            // removes its space from the layout.
-            continueButton.AsNative().Visibility = Android.Views.ViewStates.Gone;
-            continueButton.AsNative().Alpha = 0;
-
-            // Visibility is set now so the layout keeps space for the achievement, but alpha 0
-            // keeps it unseen until revealed.
-            achievementView.AsNative().Visibility = ShowsAchievement ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
-            achievementView.AsNative().Alpha = 0;
-
-            // A corner radius of half the 318dp size turns the square background into a circle;
-            // ClipToOutline clips drawing to it.
-            chartBackground.AsNative().OutlineProvider = new Views.RoundedCornerOutlineProvider(318.dp() / 2);
-            // Equal elevation on background and chart keeps the chart drawn above the background,
-            // since it was added later.
-            chartBackground.AsNative().Elevation = 10.dp();
-            chartBackground.AsNative().ClipToOutline = true;
-
-            chartView.AsNative().Elevation = 10.dp();
-        }
-
-        void AnimateViewNative()
-        {
-            // Fades in from the alpha 0 set in SetupViews over 500 ms.
-            View.Animate().SetDuration(500).Alpha(1).Start();
-        }
-
-        void RevealAchievementNative()
-        {
-            // Visibility is reapplied here so the view is shown even if it was still Gone.
-            achievementView.AsNative().Visibility = ShowsAchievement ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
-            achievementView.AsNative().Animate().SetDuration(500).Alpha(1).Start();
-            Pelnetix.Services.SoundsManager.Instance.PlaySound("certificate_reveal");
-        }
-
-        void RevealContinueButtonNative()
-        {
-            continueButton.AsNative().Visibility = Android.Views.ViewStates.Visible;
-            continueButton.AsNative().Animate().SetDuration(500).Alpha(1).Start();
+            var controller = new SidekickRevealController(quest, level, completionType);
+            (ParentController as CompletionControllerSwitcher).SwitchToViewController(controller);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Android.Views;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
 using WelbeBex.Xplat;
@@ -13,76 +12,62 @@ namespace Pelnetix.Controllers
 {
     public partial class CompletionControllerSwitcher : ViewController
     {
-        public override void OnViewLoadedNative()
-        {
-            base.OnViewLoadedNative();
+        Quest quest;
+        Level level;
+        CompletionType completionType;
 
-            CreateSubviewsNative();
+        /// <summary>
+        /// Null until the first switch, which SwitchToViewControllerNative treats as the
+        /// no-old-child case.
+        /// </summary>
+        ViewController currentChildController = null;
+        IContainerView childControllerContainerView;
+
+        public event EventHandler DismissParent;
+
+        public CompletionControllerSwitcher(Quest quest, Level level, CompletionType completionType)
+        {
+            this.quest = quest;
+            this.level = level;
+            this.completionType = completionType;
         }
 
-        void CreateSubviewsNative()
+        public override void OnViewLoadedShared()
         {
-            var layout = new Android.Widget.LinearLayout(Activity);
-            layout.Orientation = Android.Widget.Orientation.Vertical;
-
-            View.AddView(layout, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            layout.AddView(childControllerContainerView.AsNative(), ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+            base.OnViewLoadedShared();
+            CreateViews();
         }
 
-        void SwitchToViewControllerNative(ViewController oldChildController, ViewController newChildController)
+        /// <summary>
+        /// Runs after the native container exists, so the first child has somewhere to attach.
+        /// </summary>
+        public override void OnAfterViewLoadedShared()
         {
-
-            // First child: attach it, add its view and finish the move, with no old child to
-            // dismiss.
-            if (oldChildController == null)
+            base.OnAfterViewLoadedShared();
+            // Every type except MiniQuest starts with a Level screen, whatever completionType
+            // holds.
+            if (completionType == CompletionType.MiniQuest)
             {
-                AddChildController(newChildController);
-                childControllerContainerView.AsNative<XContainerView>().AddView(newChildController.View, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                newChildController.DidMoveToParentController(this);
-                currentChildController = newChildController;
-                return;
-            }
-
-            // A child that is already attached is not added a second time.
-            if (newChildController.ParentController == null)
-            {
-                AddChildController(newChildController);
-            }
-
-            // A view with no parent is added and moved in; one already in the container is only
-            // brought to front.
-            if (newChildController.View.Parent == null)
-            {
-                childControllerContainerView.AsNative<XContainerView>().AddView(newChildController.View, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                newChildController.DidMoveToParentController(this);
+                SwitchToViewController(new GenericCompletionController(quest, level, CompletionType.MiniQuest));
             }
             else
             {
-                newChildController.View.BringToFront();
+                SwitchToViewController(new GenericCompletionController(quest, level, CompletionType.Level));
             }
-
-            // The new child becomes current before the old one is dismissed.
-            currentChildController = newChildController;
-            oldChildController.DismissController(false, null);
         }
 
-        public void Dismiss(bool shouldDismissParent = false)
+        public void CreateViews()
         {
-            // The fade lasts 500 ms but dismissal starts at 250 ms, so the screen closes while
-            // still half visible.
-            View.Animate().SetDuration(500).Alpha(0).Start();
+            childControllerContainerView = CreateView<IContainerView>();
+        }
 
-            Async.DoAfter(0.25, () =>
-            {
-                DismissController(false, () =>
-                {
-                    if (shouldDismissParent)
-                    {
-                        // The parent is closed only after this controller's dismissal completes.
-                        DismissParent?.Invoke(this, EventArgs.Empty);
-                    }
-                });
-            });
+        /// <summary>
+        /// Reads the current child before the native switch replaces it.
+        /// </summary>
+        public void SwitchToViewController(ViewController newChildController)
+        {
+            var oldChildController = currentChildController;
+            SwitchToViewControllerNative(oldChildController, newChildController);
         }
     }
 }
