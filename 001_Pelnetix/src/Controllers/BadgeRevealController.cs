@@ -289,12 +289,12 @@ namespace Pelnetix.Controllers
         public override void OnViewAppearedShared(bool animated)
         {
             base.OnViewAppearedShared(animated);
-            // q is the quest's 1-based position in AppData.Quests, and becomes 0 when the quest is
+            // questIndex is the quest's 1-based position in AppData.Quests, and becomes 0 when the quest is
             // not found (IndexOf returns -1). For example, the third quest at level 2 logs "Q3L2:
             // Completion - Mini Quest".
-            var q = AppData.Quests.ToList().IndexOf(quest) + 1;
-            var c = level.Number;
-            AnalyticsHelper.LogScreenView($"Q{q}L{c}: Completion - Mini Quest");
+            var questIndex = AppData.Quests.ToList().IndexOf(quest) + 1;
+            var levelNumber = level.Number;
+            AnalyticsHelper.LogScreenView($"Q{questIndex}L{levelNumber}: Completion - Mini Quest");
         }
         private void Reload()
         {

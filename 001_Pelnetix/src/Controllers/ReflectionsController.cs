@@ -5,7 +5,7 @@ using Pelnetix.Models;
 using Pelnetix.Views;
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using RelativeLayout = AndroidX.ConstraintLayout.Widget.ConstraintLayout;
+using ConstraintLayout = AndroidX.ConstraintLayout.Widget.ConstraintLayout;
 
 using Constraints = AndroidX.ConstraintLayout.Widget.ConstraintSet;
 
@@ -17,7 +17,7 @@ namespace Pelnetix.Controllers
 	/// </summary>
 	public class ReflectionsController : ViewController
 	{
-		RelativeLayout layout;
+		ConstraintLayout layout;
 		AndroidX.Core.Widget.NestedScrollView scrollView;
 		System.Threading.CancellationTokenSource cancellationTokenSource;
 
@@ -42,7 +42,7 @@ namespace Pelnetix.Controllers
 
 		void AddSubviewsNative()
 		{
-			layout = new RelativeLayout(Activity);
+			layout = new ConstraintLayout(Activity);
 			layout.Id = Android.Views.View.GenerateViewId();
 
 			scrollView = new AndroidX.Core.Widget.NestedScrollView(Activity);

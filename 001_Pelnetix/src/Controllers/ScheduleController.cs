@@ -1,6 +1,6 @@
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using RelativeLayout = AndroidX.ConstraintLayout.Widget.ConstraintLayout;
+using ConstraintLayout = AndroidX.ConstraintLayout.Widget.ConstraintLayout;
 
 using Constraints = AndroidX.ConstraintLayout.Widget.ConstraintSet;
 using System;
@@ -17,7 +17,7 @@ namespace Pelnetix.Controllers
 	/// </summary>
 	public class ScheduleController : ViewController
 	{
-		RelativeLayout		layout;
+		ConstraintLayout	layout;
 
 		Android.Webkit.WebView webView;
 		Page page;
@@ -34,7 +34,7 @@ namespace Pelnetix.Controllers
 		public override void OnViewLoadedNative()
 		{
 			base.OnViewLoadedNative();
-			layout = new RelativeLayout(Activity);
+			layout = new ConstraintLayout(Activity);
 			layout.Id = Android.Views.View.GenerateViewId();
 
 			webView = new Android.Webkit.WebView(Activity);
@@ -98,8 +98,8 @@ namespace Pelnetix.Controllers
 				webView.LoadDataWithBaseURL("fake-url", preparedHTML, "text/html", "UTF-8", null);
 
 				// Receives the spinner and web view so it can end the loading state.
-				var rot = new CustomWebChromeClient(dataLoadSpinner, webView);
-				webView.SetWebChromeClient(rot);
+				var chromeClient = new CustomWebChromeClient(dataLoadSpinner, webView);
+				webView.SetWebChromeClient(chromeClient);
 
 				var webViewClient = new CustomWebViewClient();
 				webView.SetWebViewClient(webViewClient);

@@ -89,9 +89,9 @@ namespace Pelnetix.Controllers
             // One-based position of the quest in AppData.Quests, or 0 when the quest is not in
             // that list (IndexOf returns -1). For example, the third quest at level 2 produces
             // "Q3L2: <title>".
-            var cardBag = AppData.Quests.ToList().IndexOf(quest) + 1;
+            var questNumber = AppData.Quests.ToList().IndexOf(quest) + 1;
             var currentLevel = level.Number;
-            var screenName = $"Q{cardBag}L{currentLevel}: {Title}";
+            var screenName = $"Q{questNumber}L{currentLevel}: {Title}";
             AnalyticsHelper.LogScreenView(screenName);
         }
 

@@ -265,9 +265,9 @@ namespace WelbeBex.Xplat.UI.Droid
                     var rowsInSection = (int)Math.Ceiling((double)itemsInSection / (double)NumberOfColumns);
                     var relativePosition = Math.Max (position - startOfSection - 1, 0);
                     var firstRow = rowsInSection == 1 || relativePosition < NumberOfColumns;
-                    var isLastRow = rowsInSection * NumberOfColumns - 1;
-                    var last = isLastRow - NumberOfColumns;
-                    var lastInSection = rowsInSection == 1 || relativePosition >= last || relativePosition <= isLastRow;
+                    var lastIndexInGrid = rowsInSection * NumberOfColumns - 1;
+                    var last = lastIndexInGrid - NumberOfColumns;
+                    var lastInSection = rowsInSection == 1 || relativePosition >= last || relativePosition <= lastIndexInGrid;
 
                     SetProperties(outRect, relativePosition, firstRow, lastInSection);
 
