@@ -107,9 +107,7 @@ internal static class OnEventExtensions
 			{
 				var a = new Action<object, TEventArgs>((obj, args) => action(obj, selector(args)));
 
-				var d = CreateEventHandlerAndAttach(emitter, foundEventHandler, a);
-
-				return d;
+				return CreateEventHandlerAndAttach(emitter, foundEventHandler, a);
 			}
 
 			throw new ArgumentException($"OnEvent.Do(): {emitter?.GetType().Name ?? "(object is null)"} does not have any events that emit {typeof(TEventArgs).Name}");
@@ -122,9 +120,7 @@ internal static class OnEventExtensions
 			{
 				var a = new Action<object, TEventArgs>((obj, args) => action(selector(args)));
 
-				var d = CreateEventHandlerAndAttach(emitter, foundEventHandler, a);
-
-				return d;
+				return CreateEventHandlerAndAttach(emitter, foundEventHandler, a);
 			}
 
 			throw new ArgumentException($"OnEvent.Do(): {emitter?.GetType().Name ?? "(object is null)"} does not have any events that emit {typeof(TEventArgs).Name}");
@@ -137,9 +133,7 @@ internal static class OnEventExtensions
 			{
 				var a = new Action<object, TEventArgs>((obj, args) => action());
 
-				var d = CreateEventHandlerAndAttach(emitter, foundEventHandler, a);
-
-				return d;
+				return CreateEventHandlerAndAttach(emitter, foundEventHandler, a);
 			}
 
 			throw new ArgumentException($"OnEvent.Do(): {emitter?.GetType().Name ?? "(object is null)"} does not have any events that emit {typeof(TEventArgs).Name}");

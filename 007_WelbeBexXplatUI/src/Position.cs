@@ -71,8 +71,7 @@ namespace WelbeBex.Xplat.UI
 
         public static bool operator >(Position pos, Position other)
         {
-            var result = pos.Section > other.Section || (pos.Section == other.Section && pos.Row > other.Row);
-            return result;
+            return pos.Section > other.Section || (pos.Section == other.Section && pos.Row > other.Row);
         }
 
         public static bool operator >=(Position pos, Position other)

@@ -444,8 +444,7 @@ namespace Pelnetix.Controllers
 			get
 			{
 				Level selfAwareness1 = AppData.Quests.First().Levels.FirstOrDefault(l => l.Number == 1);
-				var hasCompletedSelfAwareness = App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == selfAwareness1.ID).Status == Pelnetix.Models.Status.Complete;
-				return hasCompletedSelfAwareness;
+				return App.UserData.QuestLevels.FirstOrDefault(ql => ql.ID.ToString() == selfAwareness1.ID).Status == Pelnetix.Models.Status.Complete;
 			}
 		}
 

@@ -16,8 +16,7 @@ namespace Pelnetix.Controllers
         {
             get
             {
-                var countedSelected = selectionList.Where(v => v.IsSelected).Count();
-                return countedSelected;
+                return selectionList.Count(v => v.IsSelected);
             }
         }
 

@@ -25,10 +25,9 @@ namespace Pelnetix.Services
             var mediaPlayer = new MediaPlayer();
             try
             {
-                var file = ".mp3";
                 // The path becomes "Sounds/<name>.mp3", so "click" opens "Sounds/click.mp3"; a
                 // missing asset throws into the catch.
-                using (var afd = Application.Context.Assets.OpenFd($"Sounds/{soundName}{file}"))
+                using (var afd = Application.Context.Assets.OpenFd($"Sounds/{soundName}.mp3"))
                 {
                     // Playback starts from the Prepared handler, attached before Prepare runs.
                     mediaPlayer.Prepared += (s, e) => mediaPlayer.Start();

@@ -150,11 +150,9 @@ namespace Pelnetix.Models
                 {
                     foreach (var x in ansersElement.EnumerateArray())
                     {
-                        var o = "A.";
                         // The position in the array, not the JSON content, decides the ordinal:
                         // index 0 gives the first ordinal, index 1 the second, and so on.
-                        o = IQuestion.OrdinalForInt(index);
-                        answers.Add(new ModuleAnswer((ILogger<CoreLog>)Log, x, o));
+                        answers.Add(new ModuleAnswer((ILogger<CoreLog>)Log, x, IQuestion.OrdinalForInt(index)));
                         index++;
                     }
                 }
