@@ -35,8 +35,8 @@ namespace Pelnetix
             var pixelSize = (int)Math.Round(size * screenDensity);
 
             // GetRequiredService throws if the icon service was never registered.
-            return ((Image)App.Instance.ServiceProvider.GetRequiredService<global::WelbeBex.Graphics.Icons.XIconService>()
-                .Get(iconName, pixelSize, colour)).AtScale(screenDensity);
+            return App.Instance.ServiceProvider.GetRequiredService<global::WelbeBex.Graphics.Icons.XIconService>()
+                .Get(iconName, pixelSize, colour).AtScale(screenDensity);
         }
     }
 }

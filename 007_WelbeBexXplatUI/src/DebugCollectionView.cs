@@ -26,7 +26,7 @@ namespace WelbeBex.Xplat.UI
         /// built; later messages do not appear.
         /// </summary>
         readonly List<string> data = Logger.LogMessages
-                                        .Select((log, index) => (string)($"{index + 1}. {log}"))
+                                        .Select((log, index) => $"{index + 1}. {log}")
                                         .ToList()
                                         .Where(msg => !msg.Contains("LoggerItem"))
                                         .Where(msg => !msg.Contains("DebugCollectionView"))

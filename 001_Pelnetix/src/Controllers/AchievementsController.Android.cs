@@ -89,30 +89,30 @@ namespace Pelnetix.Controllers
             // full width and relies on its section inset for side margins.
             var constraints = new ConstraintSet();
             constraints.Connect(title.AsNative().Id, (int) ConstraintSet.Top, layout.Id, (int) ConstraintSet.Top,
-                (int) Constants.Padding2);
+                Constants.Padding2);
             constraints.Connect(title.AsNative().Id, (int) ConstraintSet.Right, layout.Id, (int) ConstraintSet.Right,
-                (int) Constants.Padding2);
+                Constants.Padding2);
             constraints.Connect(title.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left,
-                (int) Constants.Padding2);
-            constraints.ConstrainHeight(title.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+                Constants.Padding2);
+            constraints.ConstrainHeight(title.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
             
             constraints.Connect(subtitle.AsNative().Id, (int) ConstraintSet.Top, title.AsNative().Id,
-                (int) ConstraintSet.Bottom, (int) Constants.Padding2);
+                (int) ConstraintSet.Bottom, Constants.Padding2);
             constraints.Connect(subtitle.AsNative().Id, (int) ConstraintSet.Right, layout.Id, (int) ConstraintSet.Right,
-                (int) Constants.Padding2);
+                Constants.Padding2);
             constraints.Connect(subtitle.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left,
-                (int) Constants.Padding2);
-            constraints.ConstrainHeight(subtitle.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+                Constants.Padding2);
+            constraints.ConstrainHeight(subtitle.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
             
             constraints.Connect(achievementsCollectionView.AsNative().Id, (int) ConstraintSet.Top, subtitle.AsNative().Id,
-                (int) ConstraintSet.Bottom, (int) Constants.Padding2);
+                (int) ConstraintSet.Bottom, Constants.Padding2);
             constraints.Connect(achievementsCollectionView.AsNative().Id, (int) ConstraintSet.Right, layout.Id, (int) ConstraintSet.Right);
             constraints.Connect(achievementsCollectionView.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left);
             // The table is pinned to the bottom and wraps its content, so the table sets the
             // layout's height and the scroll view scrolls the whole page instead of the table
             // scrolling on its own.
             constraints.Connect(achievementsCollectionView.AsNative().Id, (int) ConstraintSet.Bottom, layout.Id, (int) ConstraintSet.Bottom);
-            constraints.ConstrainHeight(achievementsCollectionView.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+            constraints.ConstrainHeight(achievementsCollectionView.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
 
             constraints.ApplyTo(layout);
         }

@@ -52,37 +52,37 @@ namespace Pelnetix.Controllers
         {
             var constraints = new ConstraintSet();
             constraints.Connect(title.AsNative().Id, (int) ConstraintSet.Top, layout.Id, (int) ConstraintSet.Top,
-                (int) Constants.Padding2);
+                Constants.Padding2);
             constraints.Connect(title.AsNative().Id, (int) ConstraintSet.Right, layout.Id, (int) ConstraintSet.Right,
-                (int) Constants.Padding2);
+                Constants.Padding2);
             constraints.Connect(title.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left,
-                (int) Constants.Padding2);
-            constraints.ConstrainHeight(title.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+                Constants.Padding2);
+            constraints.ConstrainHeight(title.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
             
             constraints.Connect(subtitle.AsNative().Id, (int) ConstraintSet.Top, title.AsNative().Id,
-                (int) ConstraintSet.Bottom, (int) Constants.Padding2);
+                (int) ConstraintSet.Bottom, Constants.Padding2);
             constraints.Connect(subtitle.AsNative().Id, (int) ConstraintSet.Right, layout.Id, (int) ConstraintSet.Right,
-                (int) Constants.Padding2);
+                Constants.Padding2);
             constraints.Connect(subtitle.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left,
-                (int) Constants.Padding2);
-            constraints.ConstrainHeight(subtitle.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+                Constants.Padding2);
+            constraints.ConstrainHeight(subtitle.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
             
             // The button is pinned only on the left and wraps its height. Its width comes from its
             // own text, so it does not stretch across the screen.
             constraints.Connect(whatAreTheseButton.AsNative().Id, (int) ConstraintSet.Top, subtitle.AsNative().Id,
-                (int) ConstraintSet.Bottom, (int) Constants.Padding2);
+                (int) ConstraintSet.Bottom, Constants.Padding2);
             constraints.Connect(whatAreTheseButton.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left,
-                (int) Constants.Padding2);
-            constraints.ConstrainHeight(whatAreTheseButton.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+                Constants.Padding2);
+            constraints.ConstrainHeight(whatAreTheseButton.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
                 
             // The table is pinned to the bottom and wraps its content so that the outer scroll
             // view does all the scrolling.
             constraints.Connect(badgesCollectionView.AsNative().Id, (int) ConstraintSet.Top, whatAreTheseButton.AsNative().Id,
-                (int) ConstraintSet.Bottom, (int) Constants.Padding2);
+                (int) ConstraintSet.Bottom, Constants.Padding2);
             constraints.Connect(badgesCollectionView.AsNative().Id, (int) ConstraintSet.Right, layout.Id, (int) ConstraintSet.Right);
             constraints.Connect(badgesCollectionView.AsNative().Id, (int) ConstraintSet.Left, layout.Id, (int) ConstraintSet.Left);
             constraints.Connect(badgesCollectionView.AsNative().Id, (int) ConstraintSet.Bottom, layout.Id, (int) ConstraintSet.Bottom);
-            constraints.ConstrainHeight(badgesCollectionView.AsNative().Id, (int) ViewGroup.LayoutParams.WrapContent);
+            constraints.ConstrainHeight(badgesCollectionView.AsNative().Id, ViewGroup.LayoutParams.WrapContent);
 
             constraints.ApplyTo(layout);
         }

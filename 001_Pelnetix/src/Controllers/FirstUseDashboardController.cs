@@ -92,14 +92,14 @@ namespace Pelnetix.Controllers
             constraintsSet.Connect(centeringView.Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right);
             constraintsSet.Connect(centeringView.Id, ConstraintSet.Top, layout.Id, ConstraintSet.Top);
 
-            constraintsSet.Connect(section1Title.AsNative().Id, ConstraintSet.Top, layout.Id, ConstraintSet.Top, (int)Constants.Padding2);
-            constraintsSet.Connect(section1Title.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-            constraintsSet.Connect(section1Title.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2);
+            constraintsSet.Connect(section1Title.AsNative().Id, ConstraintSet.Top, layout.Id, ConstraintSet.Top, Constants.Padding2);
+            constraintsSet.Connect(section1Title.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+            constraintsSet.Connect(section1Title.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2);
             constraintsSet.ConstrainHeight(section1Title.AsNative().Id, ConstraintSet.WrapContent);
 
-            constraintsSet.Connect(infoView2.AsNative().Id, ConstraintSet.Top, section1Title.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2);
-            constraintsSet.Connect(infoView2.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-            constraintsSet.Connect(infoView2.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2);
+            constraintsSet.Connect(infoView2.AsNative().Id, ConstraintSet.Top, section1Title.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2);
+            constraintsSet.Connect(infoView2.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+            constraintsSet.Connect(infoView2.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2);
             constraintsSet.ConstrainHeight(infoView2.AsNative().Id, ConstraintSet.WrapContent);
 
             // This must mirror the HasPartner branch in AddSubviewsNative. Whichever card is
@@ -109,26 +109,26 @@ namespace Pelnetix.Controllers
             {
                 // Cards are separated by twice the standard padding. Titles and info text use a
                 // single padding.
-                constraintsSet.Connect(firstTimePartnerView.AsNative().Id, ConstraintSet.Top, infoView2.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2 * 2);
-                constraintsSet.Connect(firstTimePartnerView.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-                constraintsSet.Connect(firstTimePartnerView.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2);
+                constraintsSet.Connect(firstTimePartnerView.AsNative().Id, ConstraintSet.Top, infoView2.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2 * 2);
+                constraintsSet.Connect(firstTimePartnerView.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+                constraintsSet.Connect(firstTimePartnerView.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2);
                 constraintsSet.ConstrainHeight(firstTimePartnerView.AsNative().Id, ConstraintSet.WrapContent);
 
-                constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Top, firstTimePartnerView.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2 * 2);
+                constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Top, firstTimePartnerView.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2 * 2);
             }
             else
             {
-                constraintsSet.Connect(firstTimeQuestView.AsNative().Id, ConstraintSet.Top, infoView2.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2 * 2);
-                constraintsSet.Connect(firstTimeQuestView.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-                constraintsSet.Connect(firstTimeQuestView.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2);
+                constraintsSet.Connect(firstTimeQuestView.AsNative().Id, ConstraintSet.Top, infoView2.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2 * 2);
+                constraintsSet.Connect(firstTimeQuestView.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+                constraintsSet.Connect(firstTimeQuestView.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2);
                 constraintsSet.ConstrainHeight(firstTimeQuestView.AsNative().Id, ConstraintSet.WrapContent);
 
-                constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Top, firstTimeQuestView.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2 * 2);
+                constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Top, firstTimeQuestView.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2 * 2);
             }
 
 
-            constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-            constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left,(int) Constants.Padding2);
+            constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+            constraintsSet.Connect(firstTimeSkillView.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left,Constants.Padding2);
             constraintsSet.ConstrainHeight(firstTimeSkillView.AsNative().Id, ConstraintSet.WrapContent);
 
             // The separator uses the larger PaddingDoubled gap above it. It carries no side
@@ -139,19 +139,19 @@ namespace Pelnetix.Controllers
             // This is a fixed 1dp hairline rather than wrap content.
             constraintsSet.ConstrainHeight(separatorLine2.AsNative().Id, 1.dp());
 
-            constraintsSet.Connect(section2Title.AsNative().Id, ConstraintSet.Top, separatorLine2.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2);
-            constraintsSet.Connect(section2Title.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-            constraintsSet.Connect(section2Title.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2);
+            constraintsSet.Connect(section2Title.AsNative().Id, ConstraintSet.Top, separatorLine2.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2);
+            constraintsSet.Connect(section2Title.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+            constraintsSet.Connect(section2Title.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2);
             constraintsSet.ConstrainHeight(section2Title.AsNative().Id, ConstraintSet.WrapContent);
 
-            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Top, section2Title.AsNative().Id, ConstraintSet.Bottom, (int)Constants.Padding2);
-            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
-            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2);
+            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Top, section2Title.AsNative().Id, ConstraintSet.Bottom, Constants.Padding2);
+            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
+            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2);
             // This bottom connection closes the vertical chain from section1Title down to
             // infoView3. It lets the ConstraintLayout's height follow its content, so the
             // ScrollView has something to scroll. Without it, the last card has nothing tying it
             // to the layout's bottom edge.
-            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Bottom, layout.Id, ConstraintSet.Bottom, (int)Constants.Padding2);
+            constraintsSet.Connect(infoView3.AsNative().Id, ConstraintSet.Bottom, layout.Id, ConstraintSet.Bottom, Constants.Padding2);
             constraintsSet.ConstrainHeight(infoView3.AsNative().Id, ConstraintSet.WrapContent);
 
             // ApplyTo runs after every connection is recorded. Views left out of the set keep no

@@ -110,27 +110,27 @@ namespace Pelnetix.Controllers
             set.ConstrainHeight(fireworksAnimation.Id, ConstraintSet.MatchParent);
 
             //title
-            set.Connect(title.AsNative().Id, (int)ConstraintSet.Top, layout.Id, (int)ConstraintSet.Top, (int)Constants.PaddingDoubled * 2);
-            set.Connect(title.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, (int)Constants.Padding2);
-            set.Connect(title.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, (int)Constants.Padding2);
+            set.Connect(title.AsNative().Id, (int)ConstraintSet.Top, layout.Id, (int)ConstraintSet.Top, Constants.PaddingDoubled * 2);
+            set.Connect(title.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, Constants.Padding2);
+            set.Connect(title.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, Constants.Padding2);
             set.ConstrainHeight(title.AsNative().Id, ConstraintSet.WrapContent);
 
             //animation view
-            set.Connect(animationView.Id, (int)ConstraintSet.Top, title.AsNative().Id, (int)ConstraintSet.Bottom, (int)Constants.Padding2);
+            set.Connect(animationView.Id, (int)ConstraintSet.Top, title.AsNative().Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             set.Connect(animationView.Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
             set.Connect(animationView.Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
             set.ConstrainHeight(animationView.Id, 200.dp());
 
             //subtitle
-            set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Top, animationView.Id, (int)ConstraintSet.Bottom, (int)Constants.Padding2);
-            set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, (int)Constants.Padding2);
-            set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, (int)Constants.Padding2);
+            set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Top, animationView.Id, (int)ConstraintSet.Bottom, Constants.Padding2);
+            set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, Constants.Padding2);
+            set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, Constants.Padding2);
             set.ConstrainHeight(subtitle.AsNative().Id, ConstraintSet.WrapContent);
 
             //subtitle2
             set.Connect(subtitle2.AsNative().Id, (int)ConstraintSet.Top, subtitle.AsNative().Id, (int)ConstraintSet.Bottom, 10.dp());
-            set.Connect(subtitle2.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, (int)Constants.Padding2);
-            set.Connect(subtitle2.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, (int)Constants.Padding2);
+            set.Connect(subtitle2.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, Constants.Padding2);
+            set.Connect(subtitle2.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, Constants.Padding2);
             set.ConstrainHeight(subtitle2.AsNative().Id, ConstraintSet.WrapContent);
 
             //button

@@ -107,7 +107,7 @@ namespace Pelnetix.Views
 
             //Step icon constrained with padding of 2 left
             set.Connect(stepIcon.AsNative().Id, (int)ConstraintSet.Top, layout.Id, ConstraintSet.Top, 4.dp());
-            set.Connect(stepIcon.AsNative().Id, (int)ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2 - 1.dp());
+            set.Connect(stepIcon.AsNative().Id, (int)ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2 - 1.dp());
             set.ConstrainHeight(stepIcon.AsNative().Id, ConstraintSet.WrapContent);
             set.ConstrainWidth(stepIcon.AsNative().Id, 24.dp());
 
@@ -116,32 +116,32 @@ namespace Pelnetix.Views
             // The line sits under the icon's centre. The icon starts at Padding2 - 1dp and is 24dp
             // wide, so its centre is at Padding2 + 11dp. The 1dp line starts at Padding2 + 10dp,
             // so its centre is at Padding2 + 10.5dp.
-            set.Connect(sideLine.AsNative().Id, (int)ConstraintSet.Left, layout.Id, ConstraintSet.Left, (int)Constants.Padding2 + (10.dp()));
+            set.Connect(sideLine.AsNative().Id, (int)ConstraintSet.Left, layout.Id, ConstraintSet.Left, Constants.Padding2 + (10.dp()));
             set.Connect(sideLine.AsNative().Id, (int)ConstraintSet.Bottom, layout.Id, ConstraintSet.Bottom);
             set.ConstrainWidth(sideLine.AsNative().Id, 1.dp());
 
             //Step title
             set.Connect(stepTitle.AsNative().Id, (int)ConstraintSet.Top, layout.Id, ConstraintSet.Top);
-            set.Connect(stepTitle.AsNative().Id, (int)ConstraintSet.Left, stepIcon.AsNative().Id, ConstraintSet.Right, (int)Constants.Padding2);
+            set.Connect(stepTitle.AsNative().Id, (int)ConstraintSet.Left, stepIcon.AsNative().Id, ConstraintSet.Right, Constants.Padding2);
             set.ConstrainHeight(stepTitle.AsNative().Id, ConstraintSet.WrapContent);
             set.ConstrainWidth(stepTitle.AsNative().Id, ConstraintSet.WrapContent);
 
             //Completion points title (purple bit); full point bit is in container so can animate easily
             set.Connect(completionPointsTitle.AsNative().Id, (int)ConstraintSet.Top, stepTitle.AsNative().Id, ConstraintSet.Top, 0); //Centred to title vertically
             set.Connect(completionPointsTitle.AsNative().Id, (int)ConstraintSet.Bottom, stepTitle.AsNative().Id, ConstraintSet.Bottom, 0);
-            set.Connect(completionPointsTitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
+            set.Connect(completionPointsTitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
             set.ConstrainHeight(completionPointsTitle.AsNative().Id, 28.dp());
             set.ConstrainWidth(completionPointsTitle.AsNative().Id, 84.dp());
 
             //Points title 12 points
             set.Connect(pointsTitle.AsNative().Id, (int)ConstraintSet.Top, stepTitle.AsNative().Id, ConstraintSet.Bottom, 0);
-            set.Connect(pointsTitle.AsNative().Id, (int)ConstraintSet.Left, stepIcon.AsNative().Id, ConstraintSet.Right, (int)Constants.Padding2);
-            set.Connect(pointsTitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, ConstraintSet.Right, (int)Constants.Padding2);
+            set.Connect(pointsTitle.AsNative().Id, (int)ConstraintSet.Left, stepIcon.AsNative().Id, ConstraintSet.Right, Constants.Padding2);
+            set.Connect(pointsTitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, ConstraintSet.Right, Constants.Padding2);
             set.ConstrainHeight(pointsTitle.AsNative().Id, ConstraintSet.WrapContent);
 
             //Container view contains the action items
             set.Connect(containerView.AsNative().Id, (int)ConstraintSet.Top, stepTitle.AsNative().Id, ConstraintSet.Bottom,
-                (int)Constants.Padding);
+                Constants.Padding);
             // The action and completion containers share the points label's left and right edges,
             // so they line up with the text column rather than the icon.
             set.Connect(containerView.AsNative().Id, (int)ConstraintSet.Left, pointsTitle.AsNative().Id, ConstraintSet.Left);

@@ -83,7 +83,7 @@ namespace Pelnetix.Views
 
             container.AddView(title.AsNative(), -1, -2, config =>
             {
-                config.SetMargins((int)Constants.Padding, (int)Constants.Padding, (int)Constants.Padding, (int)Constants.Padding);
+                config.SetMargins(Constants.Padding, Constants.Padding, Constants.Padding, Constants.Padding);
             });
             container.AddView(constraintLayout, -1, -2);
 

@@ -60,11 +60,11 @@ namespace Pelnetix.Views {
 					// Rows are stacked from -5dp down, each starting at the previous top plus its
 					// height plus -6dp. For example, with 60px rows and spacings of -15px and
 					// -18px, the rows sit at -15, 27, 69 and so on.
-					layoutParams.TopMargin = (int)offsetY;
+					layoutParams.TopMargin = offsetY;
 					mask.ImageView1.LayoutParameters = layoutParams;
 
 					layoutParams = mask.ImageView2.LayoutParameters as Android.Widget.FrameLayout.LayoutParams;
-					layoutParams.TopMargin = (int)offsetY;
+					layoutParams.TopMargin = offsetY;
 					mask.ImageView2.LayoutParameters = layoutParams;
 
 					offsetY += mask.ImageView1.LayoutParameters.Height + interRowSpacing;

@@ -340,7 +340,7 @@ namespace Pelnetix.Views
             var difference = target2.Subtract(today);
 
             daysDigitLabel.Text = hasInProgressMission ? Extensions.GetRemainingTimeValue(difference) : "";
-            daysDigitLabel.BackgroundColour = hasInProgressMission ? (Colour)BrandColour.Sky2.WithAlpha(0.5) : BrandColour.Pepper;
+            daysDigitLabel.BackgroundColour = hasInProgressMission ? BrandColour.Sky2.WithAlpha(0.5) : BrandColour.Pepper;
             // With no started level the days label reads "Level not started" and the digit box
             // gets the Pepper background.
             daysTitleLabel.Text = hasInProgressMission ? $"{Extensions.GetRemainingTimeLabelFormatted(difference)} to complete mission" : "Level not\nstarted";
@@ -379,7 +379,7 @@ namespace Pelnetix.Views
                 }
 
                 actionsDigitLabel.Text = totalModules.ToString();
-                actionsDigitLabel.BackgroundColour = hasInProgressMission ? (Colour)BrandColour.Sky2.WithAlpha(0.5) : BrandColour.Pepper;
+                actionsDigitLabel.BackgroundColour = hasInProgressMission ? BrandColour.Sky2.WithAlpha(0.5) : BrandColour.Pepper;
                 actionsTitleLabel.Text = hasInProgressMission ? "Actions\nremaining" : "Level not\nstarted";
 
                 textButton.Text = "CONTINUE MY MISSION"; // mission

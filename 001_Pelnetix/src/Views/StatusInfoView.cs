@@ -36,7 +36,7 @@ namespace Pelnetix.Views
             constraintLayout.AddViews(subviews);
             // The corner radius of 15dp matches the rounded clip used by StatusView, so the two
             // cards look alike.
-            this.AsNative().SetLayerBorderDrawable((int)15.dp(), 1.dp(), BrandColour.Stone4, Colour.Transparent);
+            this.AsNative().SetLayerBorderDrawable(15.dp(), 1.dp(), BrandColour.Stone4, Colour.Transparent);
             SetConstraints();
         }
 

@@ -61,7 +61,7 @@ namespace Pelnetix.Views
             ConstraintSet set = new ConstraintSet();
             var parent = layout;
 
-            set.Connect(title.AsNative().Id, (int)ConstraintSet.Top, parent.Id, (int)ConstraintSet.Top, (int)Constants.Padding);
+            set.Connect(title.AsNative().Id, (int)ConstraintSet.Top, parent.Id, (int)ConstraintSet.Top, Constants.Padding);
             set.Connect(title.AsNative().Id, (int)ConstraintSet.Left, parent.Id, (int)ConstraintSet.Left);
             set.Connect(title.AsNative().Id, (int)ConstraintSet.Right, parent.Id, (int)ConstraintSet.Right);
             set.ConstrainHeight(title.AsNative().Id, ViewGroup.LayoutParams.WrapContent);

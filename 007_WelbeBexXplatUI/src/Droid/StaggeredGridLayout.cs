@@ -132,10 +132,10 @@ namespace WelbeBex.Xplat.UI.Droid
         /// keep outer edges at the inset. Example: inset 16 and 8 dp spacing at density 2 gives 32
         /// - 16/2 = 24. The inset is converted from dp here, as in the table layouts.
         /// </summary>
-        public override int PaddingTop => ((float)SectionInset.Top).dp() - InteritemSpacing.dp() / 2;
-        public override int PaddingLeft => ((float)SectionInset.Left).dp() - InteritemSpacing.dp() / 2;
-        public override int PaddingRight => ((float)SectionInset.Right).dp() - InteritemSpacing.dp() / 2;
-        public override int PaddingBottom => ((float)SectionInset.Bottom).dp() - InteritemSpacing.dp() / 2;
+        public override int PaddingTop => SectionInset.Top.dp() - InteritemSpacing.dp() / 2;
+        public override int PaddingLeft => SectionInset.Left.dp() - InteritemSpacing.dp() / 2;
+        public override int PaddingRight => SectionInset.Right.dp() - InteritemSpacing.dp() / 2;
+        public override int PaddingBottom => SectionInset.Bottom.dp() - InteritemSpacing.dp() / 2;
 
         public override bool CanScrollHorizontally() => false;
 

@@ -310,8 +310,8 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
                     enumerated
                         .Select((values, index) => (values, index))
                         .ToDictionary(
-                            tuple => (Either<int?, ItemBinder>) this.GetSectionBindOrDefault(bind, tuple.Item2)(ItemBinder.With(tuple.Item1.Item1)), 
-                            tuple => tuple.Item1.Item2.SelectMany(el => (IEnumerable<ItemBinder>) itemTransform(ItemBinder.With(el))));
+                            tuple => this.GetSectionBindOrDefault(bind, tuple.Item2)(ItemBinder.With(tuple.Item1.Item1)), 
+                            tuple => tuple.Item1.Item2.SelectMany(el => itemTransform(ItemBinder.With(el))));
             };
         
 
@@ -336,7 +336,7 @@ public class XDeclarativeCollectionView<P1>  : XDeclarativeCollectionView, IDecl
                         .Select(itemOrder)
                         .Select((values, index) => (index, values))
                         .ToDictionary(
-                            tuple => (Either<int?, ItemBinder>)this.GetSectionBindOrDefault(bind, tuple.Item1)(ItemBinder.With(tuple.Item2.AsEnumerable())),
+                            tuple => this.GetSectionBindOrDefault(bind, tuple.Item1)(ItemBinder.With(tuple.Item2.AsEnumerable())),
                             tuple => tuple.Item2.SelectMany(el => itemTransform(ItemBinder.With(el))));
             };
         
