@@ -13,7 +13,6 @@ using static Android.Views.ViewGroup;
 
 using WelbeBex.Xplat.UI;
 using WelbeBex.Xplat.UI.Droid;
-using Ext = System.Linq.Enumerable;
 using Pelnetix.Controllers;
 using Pelnetix.Models;
 
@@ -115,7 +114,7 @@ namespace Pelnetix.Views
             {
                 // Counts the levels with Status.Complete across every entry in
                 // App.UserData.QuestLevels, not only those of this status.
-                var levelsCompleted = Ext.Count(Ext.Where(App.UserData.QuestLevels, l => l.Status == Pelnetix.Models.Status.Complete));
+                var levelsCompleted = App.UserData.QuestLevels.Count(l => l.Status == Pelnetix.Models.Status.Complete);
                 // Status.Levels is text and must parse as an integer, or int.Parse throws.
                 // Example: Levels "5" with 3 levels done leaves 2, shown as "Complete 2 more
                 // levels".

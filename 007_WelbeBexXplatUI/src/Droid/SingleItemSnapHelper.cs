@@ -2,8 +2,6 @@ using Android.Graphics;
 using AndroidX.RecyclerView.Widget;
 using WelbeBex.Xplat.UI;
 using RecyclerView = AndroidX.RecyclerView.Widget.RecyclerView;
-using Point = System.Drawing.Point;
-using AbsListView = AndroidX.RecyclerView.Widget.RecyclerView;
 
 namespace WelbeBex.Xplat.UI.Droid
 {
