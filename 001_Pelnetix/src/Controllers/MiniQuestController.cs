@@ -372,7 +372,7 @@ namespace Pelnetix.Controllers
             constraints.Connect(topContainer.Id, (int)ConstraintSet.Top, layout.Id, (int)ConstraintSet.Top, Constants.Padding);
             constraints.Connect(topContainer.Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
             constraints.Connect(topContainer.Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
-            constraints.ConstrainHeight(topContainer.Id, -2);
+            constraints.ConstrainHeight(topContainer.Id, ConstraintSet.WrapContent);
 
             constraints.Connect(modeTabBar.AsNative().Id, (int)ConstraintSet.Top, topContainer.Id, (int)ConstraintSet.Bottom, Constants.Padding);
             constraints.Connect(modeTabBar.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
@@ -385,7 +385,7 @@ namespace Pelnetix.Controllers
             constraints.Connect(questViewsContainer.Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
             constraints.Connect(questViewsContainer.Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
             constraints.Connect(questViewsContainer.Id, (int)ConstraintSet.Bottom, layout.Id, (int)ConstraintSet.Bottom, Constants.Padding2);
-            constraints.ConstrainHeight(questViewsContainer.Id, -2);
+            constraints.ConstrainHeight(questViewsContainer.Id, ConstraintSet.WrapContent);
 
             // Constrained like the tab bar and list, directly under topContainer and pinned to the
             // bottom. Visibility decides which of the two is actually shown.
@@ -393,7 +393,7 @@ namespace Pelnetix.Controllers
             constraints.Connect(unlockMiniQuestViewsContainer.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
             constraints.Connect(unlockMiniQuestViewsContainer.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
             constraints.Connect(unlockMiniQuestViewsContainer.AsNative().Id, (int)ConstraintSet.Bottom, layout.Id, (int)ConstraintSet.Bottom, Constants.Padding2);
-            constraints.ConstrainHeight(unlockMiniQuestViewsContainer.AsNative().Id, -2);
+            constraints.ConstrainHeight(unlockMiniQuestViewsContainer.AsNative().Id, ConstraintSet.WrapContent);
             constraints.ApplyTo(layout);
         }
 

@@ -85,7 +85,7 @@ namespace Pelnetix.Controllers
             set.Connect(progressBarTitle.AsNative().Id, (int) ConstraintSet.Start, parent.Id, (int) ConstraintSet.Start, Constants.Padding);
             set.Connect(progressBarTitle.AsNative().Id, (int) ConstraintSet.End, parent.Id, (int) ConstraintSet.End, Constants.Padding);
             // -2 is WRAP_CONTENT, so these labels take the height of their text.
-            set.ConstrainHeight(progressBarTitle.AsNative().Id, -2);
+            set.ConstrainHeight(progressBarTitle.AsNative().Id, ConstraintSet.WrapContent);
 
             set.Connect(progressBar.Id, (int) ConstraintSet.Top, progressBarTitle.AsNative().Id, (int) ConstraintSet.Bottom, 5.dp());
             set.Connect(progressBar.Id, (int) ConstraintSet.Start, parent.Id, (int) ConstraintSet.Start, Constants.Padding);
@@ -95,12 +95,12 @@ namespace Pelnetix.Controllers
             set.Connect(reviewTitle.AsNative().Id, (int) ConstraintSet.Top, progressBar.Id, (int) ConstraintSet.Bottom, Constants.Padding);
             set.Connect(reviewTitle.AsNative().Id, (int) ConstraintSet.Start, parent.Id, (int) ConstraintSet.Start, Constants.Padding);
             set.Connect(reviewTitle.AsNative().Id, (int) ConstraintSet.End, parent.Id, (int) ConstraintSet.End, Constants.Padding);
-            set.ConstrainHeight(reviewTitle.AsNative().Id, -2);
+            set.ConstrainHeight(reviewTitle.AsNative().Id, ConstraintSet.WrapContent);
 
             set.Connect(reviewDescription.AsNative().Id, (int) ConstraintSet.Top, reviewTitle.AsNative().Id, (int) ConstraintSet.Bottom, Constants.Padding);
             set.Connect(reviewDescription.AsNative().Id, (int) ConstraintSet.Start, parent.Id, (int) ConstraintSet.Start, Constants.Padding);
             set.Connect(reviewDescription.AsNative().Id, (int) ConstraintSet.End, parent.Id, (int) ConstraintSet.End, Constants.Padding);
-            set.ConstrainHeight(reviewDescription.AsNative().Id, -2);
+            set.ConstrainHeight(reviewDescription.AsNative().Id, ConstraintSet.WrapContent);
 
             // The description sits above the tab bar, although it comes after the title in the
             // order the views are connected.
@@ -115,7 +115,7 @@ namespace Pelnetix.Controllers
             set.Connect(strengthsReviewCollectionView.AsNative().Id, (int) ConstraintSet.Top, reviewTabBar.AsNative().Id, (int) ConstraintSet.Bottom, Constants.Padding);
             set.Connect(strengthsReviewCollectionView.AsNative().Id, (int) ConstraintSet.Start, parent.Id, (int) ConstraintSet.Start);
             set.Connect(strengthsReviewCollectionView.AsNative().Id, (int) ConstraintSet.End, parent.Id, (int) ConstraintSet.End);
-            set.ConstrainHeight(strengthsReviewCollectionView.AsNative().Id, -2);
+            set.ConstrainHeight(strengthsReviewCollectionView.AsNative().Id, ConstraintSet.WrapContent);
 
             set.Connect(nextButton.AsNative().Id, (int) ConstraintSet.Top, strengthsReviewCollectionView.AsNative().Id, (int) ConstraintSet.Bottom, Constants.Padding);
             set.Connect(nextButton.AsNative().Id, (int) ConstraintSet.Start, parent.Id, (int) ConstraintSet.Start, Constants.Padding);

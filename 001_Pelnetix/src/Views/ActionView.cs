@@ -138,13 +138,13 @@ public class ActionView : XContainerView
 
 		set.Connect(verticalContainer.Id, (int)ConstraintSet.Top, parent.Id, (int)ConstraintSet.Top, dp(12));
 		set.Connect(verticalContainer.Id, (int)ConstraintSet.Left, parent.Id, (int)ConstraintSet.Left, Constants.Padding2);
-		set.ConstrainWidth(verticalContainer.Id, -2);
-		set.ConstrainHeight(verticalContainer.Id, -2);
+		set.ConstrainWidth(verticalContainer.Id, ConstraintSet.WrapContent);
+		set.ConstrainHeight(verticalContainer.Id, ConstraintSet.WrapContent);
 
 		set.Connect(showTitle.AsNative().Id, (int)ConstraintSet.Top, parent.Id, (int)ConstraintSet.Top, dp(12));
 		set.Connect(showTitle.AsNative().Id, (int)ConstraintSet.Left, verticalContainer.Id, (int)ConstraintSet.Right, Constants.Padding);
 		set.Connect(showTitle.AsNative().Id, (int)ConstraintSet.Right, arrowIcon.AsNative().Id, (int)ConstraintSet.Left, Constants.Padding2);
-		set.ConstrainHeight(showTitle.AsNative().Id, -2);
+		set.ConstrainHeight(showTitle.AsNative().Id, ConstraintSet.WrapContent);
 		
 		set.Connect(arrowIcon.AsNative().Id, (int)ConstraintSet.Top, parent.Id, (int)ConstraintSet.Top, Constants.Padding2);
 		set.Connect(arrowIcon.AsNative().Id, (int)ConstraintSet.Right, parent.Id, (int)ConstraintSet.Right, Constants.Padding2);
@@ -179,7 +179,7 @@ public class ActionView : XContainerView
 			set.Connect(description.AsNative().Id, (int)ConstraintSet.Top, separator.AsNative().Id, (int)ConstraintSet.Bottom, dp(12));
 			set.Connect(description.AsNative().Id, (int)ConstraintSet.Right, separator.AsNative().Id, (int)ConstraintSet.Right);
 			set.Connect(description.AsNative().Id, (int)ConstraintSet.Left, separator.AsNative().Id, (int)ConstraintSet.Left);
-			set.ConstrainHeight(description.AsNative().Id, -2);
+			set.ConstrainHeight(description.AsNative().Id, ConstraintSet.WrapContent);
 
 			set.Connect(descriptionSeparator.AsNative().Id, (int)ConstraintSet.Top, description.AsNative().Id, (int)ConstraintSet.Bottom, dp(12));
 			set.Connect(descriptionSeparator.AsNative().Id, (int)ConstraintSet.Right, contentContainer.AsNative().Id, (int)ConstraintSet.Right, Constants.Padding2);
@@ -189,7 +189,7 @@ public class ActionView : XContainerView
 			set.Connect(myNotesButton.Id, (int)ConstraintSet.Top, descriptionSeparator.AsNative().Id, (int)ConstraintSet.Bottom);
 			set.Connect(myNotesButton.Id, (int)ConstraintSet.Right, contentContainer.AsNative().Id, (int)ConstraintSet.Right);
 			set.Connect(myNotesButton.Id, (int)ConstraintSet.Left, contentContainer.AsNative().Id, (int)ConstraintSet.Left);
-			set.ConstrainHeight(myNotesButton.Id, -2);
+			set.ConstrainHeight(myNotesButton.Id, ConstraintSet.WrapContent);
 
 			set.Connect(reflectionsContainer.Id, (int)ConstraintSet.Top, myNotesButton.AsNative().Id, (int)ConstraintSet.Bottom);
 			set.Connect(reflectionsContainer.Id, (int)ConstraintSet.Right, separator.AsNative().Id, (int)ConstraintSet.Right);
@@ -199,7 +199,7 @@ public class ActionView : XContainerView
 			// button hides once logged and the reflections show only then.
 			set.Connect(reflectionsContainer.Id, (int)ConstraintSet.Bottom, contentContainer.AsNative().Id, (int)ConstraintSet.Bottom, Constants.Padding2);
 
-			set.ConstrainHeight(reflectionsContainer.Id, -2);
+			set.ConstrainHeight(reflectionsContainer.Id, ConstraintSet.WrapContent);
 
 			set.Connect(logActionButton.AsNative().Id, (int)ConstraintSet.Top, descriptionSeparator.AsNative().Id, (int)ConstraintSet.Bottom, dp(12));
 			set.Connect(logActionButton.AsNative().Id, (int)ConstraintSet.Right, separator.AsNative().Id, (int)ConstraintSet.Right);

@@ -48,7 +48,7 @@ public class DashboardQuestStartLevelCollectionItem: DashboardQuestCollectionIte
         properties.Connect(skillTitle!.AsNative().Id,(int)ConstraintSetCircleDirection.Left,layout.Id,(int)ConstraintSetCircleDirection.Left,Constants.Padding2);
         properties.Connect(skillTitle!.AsNative().Id, (int)ConstraintSetCircleDirection.Right, layout.Id,(int)ConstraintSetCircleDirection.Right,Constants.Padding2);
         // -2 is WRAP_CONTENT, so the title grows with its text.
-        properties.ConstrainHeight(skillTitle!.AsNative().Id,-2);
+        properties.ConstrainHeight(skillTitle!.AsNative().Id,ConstraintSet.WrapContent);
         
         properties.Connect(containerView!.AsNative().Id, (int)ConstraintSetCircleDirection.Top, skillTitle!.AsNative().Id,(int)ConstraintSetCircleDirection.Bottom, 5.dp());
         properties.Connect(containerView!.AsNative().Id, (int)ConstraintSetCircleDirection.Left, layout.Id, (int)ConstraintSetCircleDirection.Left);
@@ -60,7 +60,7 @@ public class DashboardQuestStartLevelCollectionItem: DashboardQuestCollectionIte
         properties.Connect(titleLabel!.AsNative().Id,(int)ConstraintSetCircleDirection.Top, containerView!.AsNative().Id, (int)ConstraintSetCircleDirection.Top, Constants.Padding);
         properties.Connect(titleLabel!.AsNative().Id,(int)ConstraintSetCircleDirection.Left, containerView!.AsNative().Id, (int)ConstraintSetCircleDirection.Left, Constants.Padding);
         properties.Connect(titleLabel!.AsNative().Id, (int)ConstraintSetCircleDirection.Right, containerView!.AsNative().Id, (int)ConstraintSetCircleDirection.Right, Constants.Padding);
-        properties.ConstrainHeight(titleLabel!.AsNative().Id,-2);
+        properties.ConstrainHeight(titleLabel!.AsNative().Id,ConstraintSet.WrapContent);
 
         properties.Connect(textButton!.AsNative().Id,(int)ConstraintSetCircleDirection.Top, titleLabel!.AsNative().Id, (int)ConstraintSetCircleDirection.Bottom, Constants.Padding);
         properties.Connect(textButton!.AsNative().Id,(int)ConstraintSetCircleDirection.Left, containerView!.AsNative().Id, (int)ConstraintSetCircleDirection.Left, Constants.Padding);

@@ -53,7 +53,7 @@ public class FirstTimePartnerView : XContainerView
 		properties.Connect(subtitle!.AsNative().Id, (int)ConstraintSetCircleDirection.Top, imageView!.AsNative().Id, (int)ConstraintSetCircleDirection.Bottom, Constants.Padding);
 		properties.Connect(subtitle!.AsNative().Id, (int)ConstraintSetCircleDirection.Left, parent.Id, (int)ConstraintSetCircleDirection.Left, Constants.Padding);
 		properties.Connect(subtitle!.AsNative().Id, (int)ConstraintSetCircleDirection.Right, parent.Id, (int)ConstraintSetCircleDirection.Right, Constants.Padding);
-		properties.ConstrainHeight(subtitle!.AsNative().Id,-2);
+		properties.ConstrainHeight(subtitle!.AsNative().Id,ConstraintSet.WrapContent);
 		
 		// The button is chained to both subtitle and parent bottom, so the card height is image
 		// plus text plus a fixed 58dp button.

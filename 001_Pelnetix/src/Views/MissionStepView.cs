@@ -271,24 +271,24 @@ namespace Pelnetix.Views
             set.Connect(description.AsNative().Id, (int)ConstraintSet.Top, layout.Id, (int)ConstraintSet.Top, Constants.Padding);
             set.Connect(description.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
             set.Connect(description.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
-            set.ConstrainHeight(description.AsNative().Id, -2);
+            set.ConstrainHeight(description.AsNative().Id, ConstraintSet.WrapContent);
             set.Connect(moreInfoButton.AsNative().Id, (int)ConstraintSet.Top, description.AsNative().Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             set.Connect(moreInfoButton.AsNative().Id, (int)ConstraintSet.Left, description.AsNative().Id, (int)ConstraintSet.Left);
-            set.ConstrainHeight(moreInfoButton.AsNative().Id, -2);
+            set.ConstrainHeight(moreInfoButton.AsNative().Id, ConstraintSet.WrapContent);
             // moreInfoLabel takes the same slot under the description as the button. It starts
             // Gone, so only one of the two takes up space.
             set.Connect(moreInfoLabel.AsNative().Id, (int)ConstraintSet.Top, description.AsNative().Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             set.Connect(moreInfoLabel.AsNative().Id, (int)ConstraintSet.Left, description.AsNative().Id, (int)ConstraintSet.Left);
             set.Connect(moreInfoLabel.AsNative().Id, (int)ConstraintSet.Right, description.AsNative().Id, (int)ConstraintSet.Right);
-            set.ConstrainHeight(moreInfoLabel.AsNative().Id, -2);
+            set.ConstrainHeight(moreInfoLabel.AsNative().Id, ConstraintSet.WrapContent);
             // The container hangs below the more info button. ShowMoreInfoNative moves this anchor
             // once the button is hidden.
             set.Connect(container.Id, (int)ConstraintSet.Top, moreInfoButton.AsNative().Id, (int)ConstraintSet.Bottom, Constants.Padding2);
-            set.ConstrainWidth(container.Id, -1);
+            set.ConstrainWidth(container.Id, ConstraintSet.MatchParent);
             set.Connect(actionViewsContainer.Id, (int)ConstraintSet.Top, container.Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             set.Connect(actionViewsContainer.Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);
             set.Connect(actionViewsContainer.Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right);
-            set.ConstrainHeight(actionViewsContainer.Id, -2);
+            set.ConstrainHeight(actionViewsContainer.Id, ConstraintSet.WrapContent);
 
             set.Connect(completeButton.AsNative().Id, (int)ConstraintSet.Top, actionViewsContainer.Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             set.Connect(completeButton.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left);

@@ -152,8 +152,8 @@ namespace Pelnetix.Views
         {
             var constraints = new ConstraintSet();
 
-            constraints.ConstrainHeight(container.Id, -2);
-            constraints.ConstrainWidth(container.Id, -2);
+            constraints.ConstrainHeight(container.Id, ConstraintSet.WrapContent);
+            constraints.ConstrainWidth(container.Id, ConstraintSet.WrapContent);
 
 
 
@@ -186,11 +186,11 @@ namespace Pelnetix.Views
             if (Style == ScoreViewStyle.TimeRemaining)
             {
                 containerConstraints.Connect(unitsLabel.AsNative().Id, ConstraintSet.Top, container.Id, ConstraintSet.Top);
-                containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, ConstraintSet.WrapContent);
                 containerConstraints.ConstrainWidth(unitsLabel.AsNative().Id, DroidExtensions.dp(150));
                 containerConstraints.Connect(valueLabel.AsNative().Id, ConstraintSet.Top, unitsLabel.AsNative().Id, ConstraintSet.Bottom);
                 containerConstraints.Connect(valueLabel.AsNative().Id, ConstraintSet.Bottom, container.Id, ConstraintSet.Bottom);
-                containerConstraints.ConstrainHeight(valueLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainHeight(valueLabel.AsNative().Id, ConstraintSet.WrapContent);
                 containerConstraints.ConstrainWidth(valueLabel.AsNative().Id, DroidExtensions.dp(150));
             }
 
@@ -206,25 +206,25 @@ namespace Pelnetix.Views
 
                 containerConstraints.CenterHorizontally(valueLabel.AsNative().Id, container.Id);
                 containerConstraints.ConstrainWidth(valueLabel.AsNative().Id, DroidExtensions.dp(60));
-                containerConstraints.ConstrainHeight(valueLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainHeight(valueLabel.AsNative().Id, ConstraintSet.WrapContent);
 
                 containerConstraints.Connect(unitsLabel.AsNative().Id, ConstraintSet.Top, valueLabel.AsNative().Id, ConstraintSet.Bottom);
                 containerConstraints.Connect(unitsLabel.AsNative().Id, ConstraintSet.Bottom, container.Id, ConstraintSet.Bottom);                
-                containerConstraints.ConstrainWidth(unitsLabel.AsNative().Id, -2);
-                containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainWidth(unitsLabel.AsNative().Id, ConstraintSet.WrapContent);
+                containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, ConstraintSet.WrapContent);
                 containerConstraints.CenterHorizontally(unitsLabel.AsNative().Id, valueLabel.AsNative().Id);
                                 
 
                 containerConstraints.CenterVertically(percentLabel.AsNative().Id, container.Id);
                 containerConstraints.CenterHorizontally(percentLabel.AsNative().Id, container.Id);
-                containerConstraints.ConstrainHeight(percentLabel.AsNative().Id, -2);
-                containerConstraints.ConstrainWidth(percentLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainHeight(percentLabel.AsNative().Id, ConstraintSet.WrapContent);
+                containerConstraints.ConstrainWidth(percentLabel.AsNative().Id, ConstraintSet.WrapContent);
 
                 containerConstraints.Connect(completionPercentageLabel.AsNative().Id, ConstraintSet.Top, percentLabel.AsNative().Id, ConstraintSet.Bottom);
                 containerConstraints.CenterHorizontally(completionPercentageLabel.AsNative().Id, percentLabel.AsNative().Id);
                 containerConstraints.Connect(completionPercentageLabel.AsNative().Id, ConstraintSet.Bottom, container.Id, ConstraintSet.Bottom, Pelnetix.Constants.Padding);
-                containerConstraints.ConstrainHeight(completionPercentageLabel.AsNative().Id, -2);
-                containerConstraints.ConstrainWidth(completionPercentageLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainHeight(completionPercentageLabel.AsNative().Id, ConstraintSet.WrapContent);
+                containerConstraints.ConstrainWidth(completionPercentageLabel.AsNative().Id, ConstraintSet.WrapContent);
 
             }
             else if(Style == ScoreViewStyle.RewardNoRing)
@@ -238,12 +238,12 @@ namespace Pelnetix.Views
 
                 containerConstraints.CenterHorizontally(valueLabel.AsNative().Id, container.Id);
                 containerConstraints.ConstrainWidth(valueLabel.AsNative().Id, DroidExtensions.dp(60));
-                containerConstraints.ConstrainHeight(valueLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainHeight(valueLabel.AsNative().Id, ConstraintSet.WrapContent);
 
                 containerConstraints.Connect(unitsLabel.AsNative().Id, ConstraintSet.Top, valueLabel.AsNative().Id, ConstraintSet.Bottom);
                 containerConstraints.Connect(unitsLabel.AsNative().Id, ConstraintSet.Bottom, container.Id, ConstraintSet.Bottom);                
-                containerConstraints.ConstrainWidth(unitsLabel.AsNative().Id, -2);
-                containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, -2);
+                containerConstraints.ConstrainWidth(unitsLabel.AsNative().Id, ConstraintSet.WrapContent);
+                containerConstraints.ConstrainHeight(unitsLabel.AsNative().Id, ConstraintSet.WrapContent);
                 containerConstraints.CenterHorizontally(unitsLabel.AsNative().Id, valueLabel.AsNative().Id);
 
             }

@@ -94,12 +94,12 @@ namespace Pelnetix.Views
             // picture.
             set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Left, layout.Id, (int)ConstraintSet.Left, Constants.Padding2);
             set.Connect(subtitle.AsNative().Id, (int)ConstraintSet.Right, layout.Id, (int)ConstraintSet.Right, Constants.Padding2);
-            set.ConstrainHeight(subtitle.AsNative().Id, -2);
+            set.ConstrainHeight(subtitle.AsNative().Id, ConstraintSet.WrapContent);
 
             set.Connect(description.AsNative().Id, (int)ConstraintSet.Top, subtitle.AsNative().Id, (int)ConstraintSet.Bottom, Constants.Padding2);
             set.Connect(description.AsNative().Id, (int)ConstraintSet.Left, subtitle.AsNative().Id, (int)ConstraintSet.Left);
             set.Connect(description.AsNative().Id, (int)ConstraintSet.Right, subtitle.AsNative().Id, (int)ConstraintSet.Right);
-            set.ConstrainHeight(description.AsNative().Id, -2);
+            set.ConstrainHeight(description.AsNative().Id, ConstraintSet.WrapContent);
 
             // The arrow is linked to the description's bottom, so it moves down when the
             // description expands and sits just under the intro when it is gone.
