@@ -246,7 +246,15 @@ namespace Pelnetix.Controllers
                 cv.BackgroundColour = Colour.Transparent;
                 cv.Layout = badgesCollectionviewLayout;
             });
-            BindBadges();
+            // The binder receives every mini quest from all categories together with a copy of the
+            // user's current badges, taken when the view is created and again on each step update.
+            badgesBinder = new BadgesBinder(AppData.MiniQuestCategories.SelectMany(m => m.Quests).ToList(), App.UserData.Badges.ToList(), false);
+            badgesBinder.RowActioned += (sender, e) => {
+                // The tapped position is passed on so the badges screen opens at that badge.
+                var badgeController = new BadgesController(((CollectionViewItemEventArgs)e).Position);
+                NavigationController.PushController(badgeController, true);
+            };
+            badgesCollectionView.Adapter = new XCollectionViewAdapter(badgesBinder);
 
             howThisWorks = this.CreateView<XTextButton>(view =>
             {
@@ -256,19 +264,6 @@ namespace Pelnetix.Controllers
                 view.SetUnderlinedAttributedButtonText("How this works", BrandColour.Orange1, (Color)BrandColour.Orange1);
                 view.Actioned += HowThisWorksActioned;
             });
-        }
-
-        void BindBadges()
-        {
-            // The binder receives every mini quest from all categories together with a copy of the
-            // user's current badges, taken each time the binder is built.
-            badgesBinder = new BadgesBinder(AppData.MiniQuestCategories.SelectMany(m => m.Quests).ToList(), App.UserData.Badges.ToList(), false);
-            badgesBinder.RowActioned += (sender, e) => {
-                // The tapped position is passed on so the badges screen opens at that badge.
-                var badgeController = new BadgesController(((CollectionViewItemEventArgs)e).Position);
-                NavigationController.PushController(badgeController, true);
-            };
-            badgesCollectionView.Adapter = new XCollectionViewAdapter(badgesBinder);
         }
 
         void AddSubviewsNative()
@@ -672,7 +667,7 @@ namespace Pelnetix.Controllers
         {
             SwitchToMode(currentMode);
             UpdateViewsVisibility();
-            BindBadges();
+            badgesBinder.userBadges = App.UserData.Badges.ToList();
             badgesCollectionView.Reload();
         }
 

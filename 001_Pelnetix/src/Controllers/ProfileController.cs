@@ -935,15 +935,8 @@ namespace Pelnetix.Controllers
 
 			var hasAnyBadges = App.UserData.Badges.Any();
 
-			// This builds a new binder from the current badges and attaches it to the collection
-			// view through a new adapter before the Reload below.
-			this.miniQuestBinder = new BadgesBinder(AppData.MiniQuestCategories.SelectMany(m => m.Quests).ToList(), App.UserData.Badges.ToList(), true);
-			this.miniQuestBinder.RowActioned += (s, e) =>
-			{
-				var badgesController = new BadgesController((e as CollectionViewItemEventArgs).Position);
-				this.NavigationController.PushController(badgesController);
-			};
-			this.miniQuestCollectionView.Adapter = new XCollectionViewAdapter(this.miniQuestBinder);
+			// The binder the collection view shows takes the current badges before the Reload below.
+			this.miniQuestBinder.userBadges = App.UserData.Badges.ToList();
 			this.miniQuestCollectionView.Reload();
 
 			// With no badges, the collection is hidden and the empty label takes its place.
