@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Android.BillingClient.Api;
 using Com.Google.Android.Play.Core.Review;
 using Pelnetix.Host;
@@ -138,6 +139,9 @@ namespace Pelnetix.Tests
                 Set(data, "steps", "1012", 1);
                 data["levels"]["3"]["points"] = 60;
             });
+            // The skills quest's chart is built before the level finishes.
+            device.Tap("SKILLS QUEST");
+            device.Tap("HOME");
             device.Tap("CONTINUE MY REFLECTION");
 
             Reflect(device, "CONTINUE REFLECTION", "I notice my reactions sooner");
@@ -146,6 +150,15 @@ namespace Pelnetix.Tests
             Assert.Contains(Entries(user, "reflections"), r => (string)r["content"] == "I notice my reactions sooner" && (string)r["parent_id"] == "5015");
             Assert.Equal(2, (int)user.Data["levels"]["3"]["status"]);
             Assert.Contains("100 / 100 pts", device.Screen());
+
+            // The chart's in-progress segment for level 3 was replaced by the completed one.
+            foreach (var (shown, button) in new[] { ("Level 3 Complete", "TAP TO CONTINUE"), ("pelnetix_graphs", "TAP TO CONTINUE"), ("[DONE]", "DONE"), ("[image icon_arrow_left]", "icon_arrow_left") })
+            {
+                Assert.True(device.WaitForText(shown), device.Screen());
+                device.Tap(button);
+            }
+            device.Tap("SKILLS QUEST");
+            Assert.Single(Regex.Matches(device.Screen(), @"\(image pelnetix_graphs_selfawareness_3\)"));
         }
 
         [Fact]

@@ -91,8 +91,7 @@ public class ChartView : XContainerView {
         }
 
         var constraints = new ConstraintSet();
-        // The set is cloned so the existing BaseImage and bandsView constraints are kept, but it
-        // is never applied, so these connections have no effect.
+        // The set is cloned so the existing BaseImage and bandsView constraints are kept.
         constraints.Clone(constraintLayout);
 
         foreach (var segment in Segments) {
@@ -102,12 +101,12 @@ public class ChartView : XContainerView {
             constraints.Connect(segment.Value.view.AsNative().Id, (int)ConstraintSet.Right, this.constraintLayout.Id, (int)ConstraintSet.Right);
             constraints.Connect(segment.Value.view.AsNative().Id, (int)ConstraintSet.Bottom, this.constraintLayout.Id, (int)ConstraintSet.Bottom);
         }
+
+        constraints.ApplyTo(constraintLayout);
     }
 
-    void AddSegmentNative() {
+    void AddSegmentNative((IImageView view, Status status) seg) {
 
-        // Assumes the segment just added is last in the dictionary's enumeration.
-        var seg = Segments.Values.Last();
         seg.view.AsNative().Alpha = seg.status == Status.Complete ? 0.9f : 0.3f;
 
         seg.view.AsNative().Id = View.GenerateViewId();
@@ -120,6 +119,8 @@ public class ChartView : XContainerView {
         constraints.Connect(seg.view.AsNative().Id, (int)ConstraintSet.Left, this.constraintLayout.Id, (int)ConstraintSet.Left);
         constraints.Connect(seg.view.AsNative().Id, (int)ConstraintSet.Right, this.constraintLayout.Id, (int)ConstraintSet.Right);
         constraints.Connect(seg.view.AsNative().Id, (int)ConstraintSet.Bottom, this.constraintLayout.Id, (int)ConstraintSet.Bottom);
+
+        constraints.ApplyTo(constraintLayout);
     }
 
     public void AnimateSegment(Quest quest, Level level, Action completion) {
@@ -307,17 +308,18 @@ public class ChartView : XContainerView {
 
         });
 
-        // The key is one past the image number, so a Completed segment whose image is "_2" is
-        // stored under "_3". Any existing entry with that key is replaced in the dictionary.
-        string key = $"{quest.ID}_{(status == Status.Complete ? completionLevel.inprogress : completionLevel.total) + 1}";
+        // The key is the image number, as for the initial segments. Any existing entry with that
+        // key is replaced, in the dictionary and in the layout.
+        string key = $"{quest.ID}_{(status == Status.Complete ? completionLevel.inprogress : completionLevel.total)}";
 
         if (Segments.ContainsKey(key)) {
+            constraintLayout.RemoveView(Segments[key].view.AsNative());
             Segments.Remove(key);
         }
 
         Segments.Add(key, (segment, status));
 
-        AddSegmentNative();
+        AddSegmentNative((segment, status));
     }
 
     (int completed, int inprogress, int total) GetCompletedInprogressLevelsForQuest(Quest q) {
