@@ -127,6 +127,22 @@ namespace Pelnetix.Tests
         }
 
         [Fact]
+        public void J29_ASidekickRowOpensItsOwnSidekickWhenAnEarlierOneIsNotListed()
+        {
+            using var device = Profile(out _, data =>
+            {
+                data["levels"]["5"]["status"] = 0;
+                data["levels"]["7"]["status"] = 2;
+                data["levels"]["11"]["status"] = 2;
+            });
+            device.Tap("My Sidekicks");
+            Assert.DoesNotContain("Sidekick 2", device.Screen());
+            device.Tap("chevron-down");
+
+            Assert.Contains("\nYour companion for Working Together.\n", device.Screen());
+        }
+
+        [Fact]
         public void J30_SuperpowersShowTopAndBottomFiveShareAndProfilePage()
         {
             using var device = Profile(out var user);

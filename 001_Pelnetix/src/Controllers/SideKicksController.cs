@@ -287,7 +287,7 @@ namespace Pelnetix.Controllers
             sidekicksBinder.RowActioned += (sender, e) =>
             {
                 var args = e as CollectionViewItemEventArgs;
-                var sidekick = App.UserData.Sidekicks[args.Position.Row];
+                var sidekick = sidekicksBinder.Sidekicks[args.Position.Row];
                 var quest = AppData.Quests.FirstOrDefault(q => q.ID == sidekick.QuestID);
 
                 if (quest.IsSidekickRevealed())
